@@ -1,0 +1,10 @@
+namespace LANROTEC.Thick.Base.Common
+{
+    public enum ERR_STATE
+    {
+        /// <summary>
+        /// ONCE appears to mean a single occurrence rather than a lasting ON or OFF condition.
+        /// </summary>
+        ON, OFF, ONCE
+    }
+}

@@ -1,0 +1,7 @@
+namespace LANROTEC.Thick.Base.IService
+{
+    /// <summary>
+    /// OK on success; ERR_LEVEL and ERR_PW separate a level mismatch from a wrong password.
+    /// </summary>
+    public enum AUTHORIZE_RESULT { OK, ERR_LEVEL, ERR_PW}
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Navigation;
+using LANROTEC.Weight.Client;
+using LANROTEC.OBJComponents.Common;
+using LANROTEC.OBJComponents.Client;
+
+namespace LANROTEC.Weight.UI.Client
+{
+	/// <summary>
+	/// Page_Hopper.xaml 的交互逻辑
+	/// </summary>
+	public partial class Page_Hopper : Page
+	{
+		WeightSystemClient mWeighterCsService;
+		List<SetPLCUpdatePlan> setPlan_items = new List<SetPLCUpdatePlan>();
+		public Page_Hopper()
+		{
+			InitializeComponent();
+			Init();
+		}
+
+		/// <summary>
+		/// Runs from the constructor, so TDGage.Current must already exist.
+		/// </summary>
+		private void Init()
+		{
+			mWeighterCsService = TDGage.Current.mWeighterCsService;
+			root_grid.DataContext = mWeighterCsService;
+			RebuildPlans();
+			// The handler is never removed here, so the service keeps this page alive after it
+			// unloads.
+			mWeighterCsService.ResetItemsEvent += MWeighterCsService_ResetItemsEvent;
+		}
+
+		private void MWeighterCsService_ResetItemsEvent()
+		{
+			RebuildPlans();
+		}
+		/// <summary>
+		/// One plan per layer, all using the same fixed parameter names; old plans are disposed
+		/// first so none stay alive.
+		/// </summary>
+		void RebuildPlans()
+		{
+			foreach (var item in setPlan_items)
+				item.Dispose();
+			setPlan_items.Clear();
+			for (int i = 0; i < mWeighterCsService.Items.Count(); i++)
+			{
+				setPlan_items.Add(new SetPLCUpdatePlan(mWeighterCsService.PLCos, mWeighterCsService.Items[i],
+					new string[] { "UnloadingTime", "ZeroStableTime", "FlowSwitchEnable", "SampleTimeSet",
+						"WeightStableTime", "MixingTimeSet", "MixSet", "ScrewMotorRatedFreq",
+						"MaterialLowLimitSet", "AlarmDeviationSet", "WeightCorrectFactor", "LackErrorSet" }
+					));
+			}
+		}
+		private void button_back_Click(object sender, RoutedEventArgs e)
+		{
+			NavigationService.GoBack();
+		}
+
+		private void button_apply_Click(object sender, RoutedEventArgs e)
+		{
+		}
+
+		/// <summary>
+		/// Plans are disposed on unload but the list is kept, so a later ResetItemsEvent disposes
+		/// them a second time.
+		/// </summary>
+		private void Page_Unloaded(object sender, RoutedEventArgs e)
+		{
+			foreach (var item in setPlan_items)
+			{
+				item.Dispose();
+			}
+		}
+	}
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Navigation;
+using LANROTEC.Weight.Client;
+using LANROTEC.OBJComponents.Common;
+using LANROTEC.OBJComponents.Client;
+
+namespace LANROTEC.Weight.UI.Client
+{
+	/// <summary>
+	/// Page_Ingredient.xaml 的交互逻辑
+	/// </summary>
+	public partial class Page_Ingredient : Page
+	{
+		WeightSystemClient mWeighterCsService;
+		List<SetPLCUpdatePlan> setPlan_items = new List<SetPLCUpdatePlan>();
+		public Page_Ingredient()
+		{
+			InitializeComponent();
+			Init();
+		}
+
+		/// <summary>
+		/// Runs from the constructor, so the service must already exist through TDGage.Current.
+		/// </summary>
+		private void Init()
+		{
+			mWeighterCsService = TDGage.Current.mWeighterCsService;
+			root_grid.DataContext = mWeighterCsService;
+			RebuildPlans();
+			// The handler is never removed here, so the service keeps this page alive after it
+			// unloads.
+			mWeighterCsService.ResetItemsEvent += MWeighterCsService_ResetItemsEvent;
+		}
+
+		private void MWeighterCsService_ResetItemsEvent()
+		{
+			RebuildPlans();
+		}
+		/// <summary>
+		/// Old plans are disposed before new ones are made, so a layer count change leaves no stale
+		/// plan pushing parameters.
+		/// </summary>
+		void RebuildPlans()
+		{
+			foreach (var item in setPlan_items)
+				item.Dispose();
+			setPlan_items.Clear();
+			for (int i = 0; i < mWeighterCsService.Items.Count(); i++)
+			{
+				List<string> names = new List<string>();
+				// Each bin n (from 1) adds six names with suffix _n; a layer with 4 bins adds 24
+				// names.
+				for (int j = 0; j < mWeighterCsService.Items[i].BinCnt; j++)
+				{
+					int n = j + 1;
+					names.Add("FeedingDeviation_" + n);
+					names.Add("FeedSet_" + n);
+					names.Add("InitTime_" + n);
+					names.Add("MinTime_" + n);
+					names.Add("StableTime_" + n);
+					names.Add("BinAlarmSet_" + n);
+				}
+				setPlan_items.Add(new SetPLCUpdatePlan(mWeighterCsService.PLCos, mWeighterCsService.Items[i],
+					names));
+			}
+		}
+
+		private void button_apply_Click(object sender, RoutedEventArgs e)
+		{
+		}
+
+		private void button_back_Click(object sender, RoutedEventArgs e)
+		{
+			NavigationService.GoBack();
+		}
+
+		/// <summary>
+		/// Plans are disposed on unload but the list is kept, so a later ResetItemsEvent disposes
+		/// them a second time.
+		/// </summary>
+		private void Page_Unloaded(object sender, RoutedEventArgs e)
+		{
+			foreach (var item in setPlan_items)
+			{
+				item.Dispose();
+			}
+		}
+	}
+}

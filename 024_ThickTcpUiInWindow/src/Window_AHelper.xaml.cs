@@ -1,0 +1,40 @@
+using System.Windows;
+using System.Windows.Controls;
+using LANROTEC.ControlLibrary;
+
+namespace ThickTcpUiInWindow
+{
+    /// <summary>
+    /// Window_AHelper.xaml 的交互逻辑
+    /// </summary>
+    public partial class Window_AHelper : WindowBigClose
+    {
+        ABHelper mABHelper;
+        public double A ;
+        double a ;
+        public Window_AHelper()
+        {
+            InitializeComponent();
+            mABHelper = new ABHelper();
+            this.DataContext = mABHelper;
+            
+        }
+        /// <summary>
+        /// Seeds the dialog with the current slope; A keeps this start value until the caller reads
+        /// it again.
+        /// </summary>
+        public void Init(double Comp)
+        {
+            a = Comp;           
+            mABHelper.A = a;
+            A = mABHelper.A;          
+        }
+        /// <summary>
+        /// Closing with true only signals acceptance; the edited value stays in the bound helper.
+        /// </summary>
+        private void button_apply_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = true;
+        }
+    }
+}
