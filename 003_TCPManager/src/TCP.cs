@@ -176,7 +176,7 @@ namespace TCPManager
 
 				if (recv > 0)
 				{
-					in_buffer.AddRange(rbuf);
+					in_buffer.AddRange(rbuf.Take(recv));
 					receive_result += recv;
 					comm_time = DateTime.Now;
 				}

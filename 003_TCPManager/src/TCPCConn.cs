@@ -97,7 +97,8 @@ namespace TCPManager
                     break;
 
                 case STATE.Connecting:
-                    if (sock.Connected)
+                    // Mono sets Connected only once Poll has seen the socket writable.
+                    if (sock.Poll(0, SelectMode.SelectWrite) && sock.Connected)
                     {
                         state = STATE.Connected;
 
@@ -124,7 +125,11 @@ namespace TCPManager
 
                 case STATE.Err_Connect:
                     if (DateTime.Now - conn_delay_time > TimeSpan.FromMilliseconds(1000))
-                        state = STATE.Not_Connect;
+                    {
+                        // A new socket for each try: Mono cannot connect a socket again after a failed connect.
+                        sock.Close();
+                        ReStart();
+                    }
                     break;
             }
 

@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Threading;
+using FObjBase;
+
+/// <summary>
+/// The poll loop of the tests: one thread that owns PollModule and runs its Dispatcher, as a
+/// program's start does. Tests hand their work to it and wait for results.
+/// </summary>
+static class Loop
+{
+    static Dispatcher dispatcher;
+
+    static Loop()
+    {
+        var ready = new ManualResetEvent(false);
+        Dispatcher d = null;
+        var thread = new Thread(() =>
+        {
+            d = Dispatcher.CurrentDispatcher;
+            PollModule.Current.Start();
+            ready.Set();
+            Dispatcher.Run();
+        });
+        thread.IsBackground = true;
+        thread.Start();
+        ready.WaitOne();
+        dispatcher = d;
+    }
+
+    public static T Invoke<T>(Func<T> func)
+    {
+        T result = default(T);
+        Invoke(() => { result = func(); });
+        return result;
+    }
+
+    /// <summary>Runs action on the loop and waits for it (Mono's Dispatcher.Invoke hangs when called from another thread).</summary>
+    public static void Invoke(Action action)
+    {
+        Exception error = null;
+        var done = new ManualResetEvent(false);
+        dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+        {
+            try { action(); } catch (Exception e) { error = e; }
+            done.Set();
+        }));
+        done.WaitOne();
+        if (error != null)
+            throw new Exception("on the poll loop", error);
+    }
+
+    /// <summary>Waits until cond, run on the loop, is true; false after ms.</summary>
+    public static bool WaitFor(Func<bool> cond, int ms = 5000)
+    {
+        var sw = Stopwatch.StartNew();
+        while (sw.ElapsedMilliseconds < ms)
+        {
+            if (Invoke(cond))
+                return true;
+            Thread.Sleep(20);
+        }
+        return false;
+    }
+
+    static int port = 21000 + Process.GetCurrentProcess().Id % 2000 * 10;
+
+    /// <summary>A fresh 127.0.0.1 endpoint for a test's server.</summary>
+    public static System.Net.IPEndPoint NewEP()
+    {
+        return new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, Interlocked.Increment(ref port));
+    }
+}
