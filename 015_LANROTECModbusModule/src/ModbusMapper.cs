@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using LANROTEC.SharePropertyDefine;
 using System.Runtime.CompilerServices;
 
 namespace LANROTEC.ModbusModule

@@ -264,7 +264,7 @@ namespace LANROTEC.ModbusModule
                 if (!p_doing.isDoing)
                 {
                     //执行MAP表
-                    if (p_doing.dataarea == Modbus_DataArea.Undefined || p_doing.dataarea == Modbus_DataArea.Input_Coils)
+                    if (p_doing.dataarea == Modbus_DataArea.Out_Coils || p_doing.dataarea == Modbus_DataArea.Input_Coils)
                     {
                         if (mclient.Do_01((ushort)p_doing.addr, (ushort)p_doing.num, Do_01_callback, p_doing) == ModbusClient_Errno.OK)
                             p_doing.isDoing = true;

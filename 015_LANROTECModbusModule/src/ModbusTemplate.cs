@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
 
-using LANROTEC.TCPManager;
+using TCPManager;
 
 namespace LANROTEC.ModbusModule
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Net;
 
-using LANROTEC.TCPManager;
+using TCPManager;
 
 namespace LANROTEC.ModbusModule
 {

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace LANROTEC.ModbusModule
 {
-    public class PLCRegister
+    public class PLCRegister : IModbusRegister
     {
         private ushort[] m_D_regs;
 
@@ -192,6 +192,31 @@ namespace LANROTEC.ModbusModule
         }
 
 
+        /// <summary>
+        /// IModbusRegister, as ServerTCP calls it: the coil areas as bool[], the registers as ushort[].
+        /// </summary>
+        public object GetModbusData(Modbus_DataArea dataarea, int addr, int num)
+        {
+            if (dataarea == Modbus_DataArea.Out_Coils || dataarea == Modbus_DataArea.Input_Coils)
+            {
+                bool[] coils = new bool[num];
+                GetValue(addr, coils);
+                return coils;
+            }
+            ushort[] regs = new ushort[num];
+            GetValue(addr, regs);
+            return regs;
+        }
+
+        public bool SetModbusData(Modbus_DataArea dataarea, int addr, object val)
+        {
+            if (val is bool[])
+                SetValue(addr, (bool[])val);
+            else
+                SetValue(addr, (ushort[])val);
+            return true;
+        }
+
         public int RegsCount
         {
             get { return D_regs.Length; }
@@ -207,7 +232,8 @@ namespace LANROTEC.ModbusModule
             public enum REG_TYPE
             {
                 REG = 0,
-                COIL = 1
+                COIL = 1,
+                HoldRegister = REG, Coil = COIL
             };
 
             public RegChangedEventArgs(REG_TYPE type, int addr, int len)

@@ -11,6 +11,7 @@ using System.Timers;
 using Misc;
 
 using TCPManager;
+using TCPCConn = TCPManager.TCPCConn;
 
 using FObjBase;
 
@@ -539,7 +540,7 @@ namespace LANROTEC.Modbus
             {
                 if (actUpdateInterval == value) return;
                 actUpdateInterval = value;
-                NotifyPropertyChanged(() => ActUpdateInterval);
+                ar(r.ActUpdateInterval);
             }
         }
         public int UpdateInterval = 200;
