@@ -1,5 +1,3 @@
-using LANROTEC.Thick.Base.OBJ_INTERFACE;
-
 namespace LANROTEC.Thick.Base.Common
 {
     /// <summary>
@@ -26,7 +24,8 @@ namespace LANROTEC.Thick.Base.Common
     {
         NO_ERR,
         DUP_ACCESS,//重复调用
-        ERR_ACCESS
+        ERR_ACCESS,
+        OK = NO_ERR, ERR_CONFIRM = DUP_ACCESS
     }
 
     /// <summary>
@@ -35,7 +34,8 @@ namespace LANROTEC.Thick.Base.Common
     public enum AD2ValueFlag
     {
         Revised,
-        NoRevised
+        NoRevised,
+        USESAMPLE = Revised, RevisedAD = Revised, NOUSESAMPLE = NoRevised, OrgAD = NoRevised
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ namespace LANROTEC.Thick.Base.Common
         /// </summary>
         NULL,
         VF0,
-        SERVO
+        SERVO,
+        FlIMONLY
     }
 }

@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
+using LANROTEC.Thick.Base.Common;
 
 namespace BriveNia
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using FObjBase;
+using LANROTEC.Thick.Base.Common;
 
 namespace DORRETEC
 {
@@ -26,6 +27,7 @@ namespace DORRETEC
         /// <para><typeparamref name="Pack_DriveParam"/></para>
         /// </summary>
         public const ushort GET_DRIVEPARAM = (1 << 8) + 2;
+        public static class PUSH_DATA { public const ushort GETING_STATE = GET_STATE, GETING_PARAM = GET_DRIVEPARAM; }
         /// <summary>
         /// 设置调速参数
         /// <para><typeparamref name="Pack_DriveParam"/></para>
@@ -176,7 +178,7 @@ namespace DORRETEC
             /// <summary>
             /// 马达类型
             /// </summary>
-            public BriveNia.MOTORTYPE motortype;
+            public MOTORTYPE motortype;
             /// <summary>
             /// A single byte holding the motor type; the enum value must fit in one byte.
             /// </summary>
@@ -193,7 +195,7 @@ namespace DORRETEC
                     return false;
                 }
                 int idx = 0;
-                this.motortype = (BriveNia.MOTORTYPE)value[idx];
+                this.motortype = (MOTORTYPE)value[idx];
                 idx += 1;
                 return true;
             }

@@ -31,6 +31,7 @@ namespace DORRETEC
         /// <para><typeparamref name="Pack_GetAD2"/></para>
         /// </summary>
         public const ushort GET_AD2 = (1 << 8) + 3;
+        public static class PUSH_DATA { public const ushort GETING_POS1_AD1 = GET_POS1AD1, GETING_POS2 = GET_POS2; }
 
         /// <summary>
         /// 重置编码器位置为0

@@ -21,6 +21,7 @@ namespace DORRETEC
         /// <para><typeparamref name="Pack_GetIO"/></para>
         /// </summary>
         public const ushort GET_IO = (1 << 8) + 1;
+        public static class PUSH_DATA { public const ushort GETING_IO = GET_IO; }
 
         /// <summary>
         /// 配置输出端口输出状态。受ds_port权限管理。

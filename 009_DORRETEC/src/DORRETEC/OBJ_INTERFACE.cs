@@ -5,6 +5,7 @@ using System.Text;
 
 using Misc;
 using FObjBase;
+using LANROTEC.Thick.Base.Common;
 
 namespace DORRETEC
 {
@@ -23,6 +24,7 @@ namespace DORRETEC
         public const UInt16 GET_SYSPARAM = 0x0102;         //获得设备数据采集初始化参数
         public const UInt16 GET_SYSINFO = 0x0103;          //获得设备总体状态0：正常，1：使用过，2：不可访问
         public const UInt16 GET_ZERO_POS = 0x0104;
+        public static class PUSH_DATA { public const UInt16 GETING_INIT_INFO = GET_IP, GETING_PARAM = GET_SYSPARAM, GETING_INFO = GET_SYSINFO, GETING_POS0 = GET_ZERO_POS; }
         public class Pack_IP : IPack
         {
             public System.Net.IPEndPoint ep;
@@ -114,8 +116,8 @@ namespace DORRETEC
 
         public class Pack_SysInfo : IPack
         {
-            public BriveNia.AREA_STATUS status;
-            public BriveNia.AREA_ERR ret;
+            public AREA_STATUS status;
+            public AREA_ERR ret;
             public Byte[] code = new Byte[6];
             public UInt16 surplus;
             public Byte[] access = new Byte[8];
@@ -141,8 +143,8 @@ namespace DORRETEC
                 if (value.Count() < 18)
                     return false;
                 int index = 0;
-                status = (BriveNia.AREA_STATUS)value[index]; index++;
-                ret = (BriveNia.AREA_ERR)value[index]; index++;
+                status = (AREA_STATUS)value[index]; index++;
+                ret = (AREA_ERR)value[index]; index++;
                 Array.Copy(value, index, code, 0, 6); index += 6;
                 surplus = BitConverter.ToUInt16(value, index); index += 2;
                 Array.Copy(value, index, access, 0, 8); index += 8;
@@ -214,6 +216,10 @@ namespace DORRETEC
     public class PUSH_DATA_INTERFACE
     {
         public const UInt32 ID = 0x10080005;
+        /// <summary>
+        /// The _2 packs read both the short and the long layout, so their pushes keep the same ids.
+        /// </summary>
+        public const UInt16 PUSH_POS1_2 = PUSH_POS1, PUSH_POS2_2 = PUSH_POS2, PUSH_IO_2 = PUSH_IO, PUSH_TGRID = PUSH_TIMEGRID, PUSH_GRID_2 = PUSH_MINIGRID;
 
         public const UInt16 PUSH_POS1 = 0;
         /// <summary>
