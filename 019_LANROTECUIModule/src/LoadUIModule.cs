@@ -29,7 +29,7 @@ namespace LANROTEC.UI.Module
             foreach (var i in di.GetDirectories())
             {
                 // Each subfolder must hold module.xml; folders without a readable one are skipped.
-                var module_file = i.FullName + "\\module.xml";
+                var module_file = Path.Combine(i.FullName, "module.xml");
                 var mplist = UIModuleParam.Load(module_file);
                 if (mplist == null)
                 {

@@ -511,7 +511,7 @@ namespace LANROTEC.ControlLibrary
         /// axis centre c0 as a percent of c0. Example: c0 = 30 and p = 33 give "10.0%". At c0
         /// itself the plain value is printed.
         /// </summary>
-        protected virtual void SetCustomLabel(Axis axisY, double p, GridTickTypes gt, System.Drawing.Color c, bool ispercent, string message)
+        protected virtual void SetCustomLabel(Axis axisY, double p, GridTickTypes gt, System.Drawing.Color c, bool ispercent, string message = null)
         {
             double d = axisY.Maximum - axisY.Minimum;
             double pp = p + d / 2;
