@@ -4,6 +4,10 @@ using System.Threading;
 using System.Windows.Threading;
 using FObjBase;
 
+// The tests share one poll loop, object system and working directory (servers change into their
+// folder), so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// The poll loop of the tests: one thread that owns PollModule and runs its Dispatcher, as a
 /// program's start does. Tests hand their work to it and wait for results.
