@@ -42,6 +42,21 @@ namespace FObjBase
             this.srcid = srcid;
             this.magic = magic;
         }
+
+        /// <summary>
+        /// The same caller: one connection and object, whatever call (magic) it came with. The
+        /// services find a caller's subscriptions so when it cancels them.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            ConnContext c = obj as ConnContext;
+            return c != null && c.from == from && c.srcid == srcid;
+        }
+
+        public override int GetHashCode()
+        {
+            return (int)srcid;
+        }
     }
 
     /// <summary>

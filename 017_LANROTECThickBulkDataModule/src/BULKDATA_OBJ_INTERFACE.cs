@@ -72,6 +72,14 @@ namespace LANROTEC.Thick.BulkDataModule
         /// </summary>
         public const ushort PUSH_CHANGED = 16;
 
+        // The names BulkDataServiceClient uses for the same ids.
+        public const ushort funID_GetFrameData = CALL_GET_FRAMEDATA, funID_ClosePushFrameData = CALL_CLOSE_PUSH_FRAMEDATA,
+            funID_GetTrendData = CALL_GET_TRENDDATA, funID_ClosePushTrendData = CALL_CLOSE_PUSH_TRENDDATA, funID_ClearAll = CALL_CLEAR,
+            funID_PushNewFrameData = CALL_PUSH_NEWFRAMEDATA, funID_ClosePushNewFrameData = CALL_CLOSE_PUSH_NEWFRAMEDATA,
+            funID_GetFrameData2 = CALL_GET_FRAMEDATAMIX, funID_ClosePushFrameData2 = CALL_CLOSE_PUSH_FRAMEDATAMIX,
+            funID_RequestList = CALL_GET_LIST_NEW_10, funID_RequestList2 = CALL_GET_LIST_OTHER,
+            infoID_Params = PUSH_PARAMS, infoID_Changed = PUSH_CHANGED;
+
         /// <summary>
         /// All packs use BitConverter, so the byte order is the host's (little-endian on the usual
         /// platforms). Both ends must agree on it.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using Misc;
-using BULKDATA_OBJ_INTERFACE;
+using static LANROTEC.Thick.BulkDataModule.BULKDATA_OBJ_INTERFACE;
 using FObjBase;
 
 namespace LANROTEC.Thick.BulkDataModule

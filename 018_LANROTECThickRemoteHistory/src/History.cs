@@ -49,13 +49,13 @@ namespace LANROTEC.Thick.RemoteHistory
             if (CurrPath == null)
             {
                 DateTime dt = datas.First().Time;
-                string path = RootPath + @"\" + dt.ToString(@"yyyy\\MM\\dd");
+                string path = Path.Combine(RootPath, dt.ToString("yyyy"), dt.ToString("MM"), dt.ToString("dd"));
                 if (!System.IO.Directory.Exists(path)) System.IO.Directory.CreateDirectory(path);
                 Keep(dt);
                 if (string.IsNullOrEmpty(FileNameCustom))
-                    CurrPath = path + @"\" + dt.ToString(@"HH_mm_ss") + ".csv";
+                    CurrPath = Path.Combine(path, dt.ToString(@"HH_mm_ss") + ".csv");
                 else
-                    CurrPath = path + @"\" + dt.ToString(@"HH_mm_ss") + "_" + FileNameCustom + ".csv";
+                    CurrPath = Path.Combine(path, dt.ToString(@"HH_mm_ss") + "_" + FileNameCustom + ".csv");
             }
         }
 
@@ -127,7 +127,7 @@ namespace LANROTEC.Thick.RemoteHistory
                 if (dateInRootPath[i].Date >= dt_begin.Date && dateInRootPath[i].Date <= dt_end.Date)
                 {
                     var dt = dateInRootPath[i].Date;
-                    string path = RootPath + @"\" + dt.ToString(@"yyyy\\MM\\dd");
+                    string path = Path.Combine(RootPath, dt.ToString("yyyy"), dt.ToString("MM"), dt.ToString("dd"));
                     DirectoryInfo di = new DirectoryInfo(path);
                     FileSystemInfo[] fsinfos = di.GetFileSystemInfos();
                     for (int j = 0; j < fsinfos.Count(); j++)
@@ -135,7 +135,7 @@ namespace LANROTEC.Thick.RemoteHistory
                         FileSystemInfo fsi = fsinfos[j];
                         if (fsi.Attributes != FileAttributes.Directory && regex.IsMatch(fsi.Name))
                         {
-                            paths.Add(path + @"\" + fsi.Name);
+                            paths.Add(Path.Combine(path, fsi.Name));
                         }
                     }
                 }
@@ -192,7 +192,7 @@ namespace LANROTEC.Thick.RemoteHistory
         {
             while (dateInRootPath.Count > KeeyDay)
             {
-                string path = RootPath + @"\" + dateInRootPath.First().ToString(@"yyyy\\MM\\dd");
+                string path = Path.Combine(RootPath, dateInRootPath.First().ToString("yyyy"), dateInRootPath.First().ToString("MM"), dateInRootPath.First().ToString("dd"));
                 Directory.Delete(path, true);
                 dateInRootPath.RemoveAt(0);
             }
