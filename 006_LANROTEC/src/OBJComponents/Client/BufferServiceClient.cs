@@ -6,7 +6,7 @@ using Misc;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using LANROTEC.OBJComponents.Common;
-using LANROTEC.OBJComponents.OBJ_INTERFACE.BUFFER_OBJ_INTERFACE;
+using static LANROTEC.OBJComponents.OBJ_INTERFACE.BUFFER_OBJ_INTERFACE;
 using LANROTEC.OBJComponents.IService;
 
 namespace LANROTEC.OBJComponents.Client

@@ -1,6 +1,6 @@
 using LANROTEC.OBJComponents.Common;
 using LANROTEC.OBJComponents.IService;
-using LANROTEC.OBJComponents.OBJ_INTERFACE.PLCOS_OBJ_INTERFACE;
+using static LANROTEC.OBJComponents.OBJ_INTERFACE.PLCOS_OBJ_INTERFACE;
 using FObjBase;
 using Misc;
 using Newtonsoft.Json;
@@ -167,7 +167,7 @@ namespace LANROTEC.OBJComponents.Client
         DispatcherTimer timer;
         string objname;
         IEnumerable<string> propertynames;
-        public SetPLCUpdatePlan(IPLCProxySystemService plsos, INotifyPropertyChanged obj, IEnumerable<string> propertynames)
+        public SetPLCUpdatePlan(IPLCProxySystemService plsos, INotifyPropertyChanged obj, params string[] propertynames)
         {
             this.PLCos = plsos;
             this.propertynames = propertynames;

@@ -128,6 +128,7 @@ namespace LANROTEC.OBJComponents.Client
             switch (funcid)
             {
                 case FUNC_ID_GETVALUE:
+                case FUNC_ID_OBJADD:
                     string str = Misc.Converter.BytesToString(retdata);
                     var dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Object>>>(str);
                     foreach (KeyValuePair<string, Dictionary<string, object>> kv in dict)

@@ -1,6 +1,6 @@
 using LANROTEC.OBJComponents.Common;
 using LANROTEC.OBJComponents.IService;
-using LANROTEC.OBJComponents.OBJ_INTERFACE.WarningService_OBJ_INTERFACE;
+using static LANROTEC.OBJComponents.OBJ_INTERFACE.WARNING_OBJ_INTERFACE;
 using FObjBase;
 using Misc;
 using Newtonsoft.Json;
@@ -70,8 +70,8 @@ namespace LANROTEC.OBJComponents.Client
 
             string str = JsonConvert.SerializeObject(dict);
 
-            // A local change goes out as a Properties push, e.g. {"Enable":true}.
-            base.CurrObjSys.PushObjInfoEx(this, (ushort)PUSH_INFOID.Properties, Misc.Converter.StringToBytes(str));
+            // A local change is set on the server as Properties, e.g. {"Enable":true}.
+            base.CurrObjSys.SetValueEx(mConn, mServerID, this.ID, (ushort)MEMBER_ID.Properties, Misc.Converter.StringToBytes(str));
         }
 
         public void Reset()

@@ -8,6 +8,8 @@ namespace LANROTEC.OBJComponents.Common
 		ON = 0,
 		OFF = 1,
         ONCE = 2,
+		ALARM = ON, HAPPENING = ON, ERR_STATE_HAPPEN = ON,
+		CLEAR = OFF, NORMAL = OFF, ERR_STATE_RECOVER = OFF,
 	}
 
     public struct ERRNO

@@ -15,6 +15,10 @@ namespace LANROTEC.OBJComponents.OBJ_INTERFACE
         public const ushort CALL_GETRECORD_NEWEST = 2;
         public const ushort CALL_RESET = 3;
 
+        public enum MEMBER_ID { Property = GET_PARAMS }
+        public enum PUSH_INFOID { Property = PUSH_PARAMS, Changed = PUSH_BUFFERCHANGED }
+        public enum FUNC_ID { GetRecord = CALL_GETRECORD, GetRecordNewest = CALL_GETRECORD_NEWEST, Reset = CALL_RESET }
+
         public class Pack_GetRecordRequest
         {
             ///<summary>最近的一条记录号
@@ -35,12 +39,18 @@ namespace LANROTEC.OBJComponents.OBJ_INTERFACE
         public const ushort SET_PARAMS = 0;
         public const ushort PUSH_PARAMS = 0;
         public const ushort CALL_RESET = 1;
+
+        public enum MEMBER_ID { Properties = GET_PARAMS }
+        public enum PUSH_INFOID { Properties = PUSH_PARAMS }
+        public enum FUNC_ID { Reset = CALL_RESET }
     }
 
     public class PLCOS_OBJ_INTERFACE
     {
         public const ushort CALL_SET_PLAN = 3;
         public const ushort CALL_FEED_PLAN = 4;
+
+        public enum FUNC_ID { SetPlan = CALL_SET_PLAN, FeedPlan = CALL_FEED_PLAN }
 
         public class Pack_SetPlanRequest
         {

@@ -14,7 +14,7 @@ namespace LANROTEC.OBJComponents.Server
     /// Keeps object properties and PLC registers in step. DRMap links each owner/property pair to
     /// its mapper.
     /// </summary>
-    public class PLCProxySystem : IPLCProxySystemService
+    public class PLCProxySystem : IPLCProxySystemService, IPropertyOpt
     {
         public List<ModbusMapper.DataToRegs> DRMap = new List<ModbusMapper.DataToRegs>();
 

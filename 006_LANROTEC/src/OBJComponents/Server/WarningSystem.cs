@@ -39,9 +39,14 @@ namespace LANROTEC.OBJComponents.Server
 
         public void Reset()
         {
-            // Only raises ResetEvent. Neither list is touched here.
+            // Raises ResetEvent where the owner set one; otherwise clears both lists.
             if (this.ResetEvent != null)
                 this.ResetEvent();
+            else
+            {
+                ReasonList.Reset();
+                NewestList.Reset();
+            }
         }
 
         public void Add(byte errcode, string description, ERR_STATE state)
