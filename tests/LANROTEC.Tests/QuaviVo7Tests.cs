@@ -43,7 +43,7 @@ public class QuaviVo7Tests
     [Fact]
     public void TimeGridEventBringsTheAdSamples()
     {
-        TimeGridEventArgs got = null;
+        BriveNia.TimeGridEventArgs got = null;
         TimeGridEventHandler h = (s, e) => got = e;
         Loop.Invoke(() => qv.TimeGridEvent += h);
         Assert.True(Loop.WaitFor(() => got != null));

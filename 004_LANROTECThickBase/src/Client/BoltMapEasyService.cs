@@ -17,8 +17,8 @@ namespace LANROTEC.Thick.Base.Client
         uint mServerID;
         public BoltMapEasyService()
         {
-            // (0x30 << 24) | (0x06 << 16) | 1 = 0x30060001.
-            mServerID = 0x30 << 24 | 0x06 << 16 | 1;
+            // (0x30 << 24) | (0x0A << 16) | 1 = 0x300A0001, BOLTMAPEASY_OBJ_INTERFACE.ID.
+            mServerID = 0x30 << 24 | 0x0A << 16 | 1;
         }
 
         /// <summary>

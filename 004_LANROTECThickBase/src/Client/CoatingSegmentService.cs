@@ -120,7 +120,7 @@ namespace LANROTEC.Thick.Base.Client
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, (ushort)COATINGSEGMENT_OBJ_MEMBER.COATINGSEGMENT_OBJ_MEMBER_PARAMS);
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, (ushort)COATINGSEGMENT_OBJ_MEMBER.COATINGSEGMENT_OBJ_MEMBER_PROFILE);
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, (ushort)COATINGSEGMENT_OBJ_MEMBER.COATINGSEGMENT_OBJ_MEMBER_LAST_HISTORY);
-                // The recent history arrives through CallFunction, not PushGetValue, and rebuilds
+                // The recent history arrives through PushCallFunction, not PushGetValue, and rebuilds
                 // Recent from scratch.
                 CurrObjSys.CallFunctionEx(mConn, mServerID, ID, (ushort)COATINGSEGMENT_OBJ_FUNC.COATINGSEGMENT_OBJ_FUNC_RECENT_HISTORY, null);
                 // uint.MaxValue subscribes to every notification bit, so later changes arrive
@@ -185,7 +185,7 @@ namespace LANROTEC.Thick.Base.Client
             PushGetValue(from, srcid, infoid, infodata);
         }
 
-        public override void CallFunction(IFConn from, uint srcid, uint magic, ushort funcid, byte[] infodata)
+        public override void PushCallFunction(IFConn from, uint srcid, uint magic, ushort funcid, byte[] infodata, object AsyncDelegate, object AsyncState)
         {
             switch (funcid)
             {

@@ -38,13 +38,12 @@ namespace LANROTEC.Thick.Base.Client
 
         public void Apply()
         {
-            // OrderBy returns a new sequence and its result is dropped, so Curves is sent in its
-            // current order.
-            Curves.OrderBy(c => c.Value);
+            // Sent sorted by Value; the server's push brings the sorted list back into Curves.
+            var sorted = Curves.OrderBy(c => c.Value);
 
             CURVE_OBJ_INTERFACE.Pack_CurveList pcl = new CURVE_OBJ_INTERFACE.Pack_CurveList();
 
-            pcl.list = Curves.ToArray();
+            pcl.list = sorted.ToArray();
             pcl.flag = Flag;
             pcl.correctway = CorrectWay;
             CurrObjSys.SetValueEx(mConn, mServerID, ID, (ushort)CURVE_OBJ_MEMBER.CURVE_OBJ_MEMBER_CURVES, pcl.ToBytes());

@@ -9,7 +9,7 @@ using LANROTEC.Thick.Base;
 
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Base.Common;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.PASSWORD_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.PASSWORD_OBJ_INTERFACE;
 
 namespace LANROTEC.Thick.Base.Client
 {

@@ -10,6 +10,8 @@ namespace LANROTEC.Thick.Base.Common
         BYPLC,
         BYINPUT,
         VALID,
-        INVALID
+        INVALID,
+        // The host 016's names: film speed (EN2), device state, input bit 5, forced valid/invalid.
+        FILMVELOCITY = BYEN2, BYDEVICESTATE = BYPLC, ISTATUSBIT5 = BYINPUT, SOFTWARE = VALID, POWEROFF = INVALID
     }
 }

@@ -65,7 +65,7 @@ namespace LANROTEC.Thick.Base.Common
         /* 是否连接了服务器 */
         private bool serverIsConnect = false;
 
-        private LANROTEC.Thick.Base.GAGE_TYPE gagetype = LANROTEC.Thick.Base.GAGE_TYPE.Normal;
+        private LANROTEC.Thick.Base.Common.GAGE_TYPE gagetype = LANROTEC.Thick.Base.Common.GAGE_TYPE.Normal;
 
         private string productName = "default";
 
@@ -407,7 +407,7 @@ namespace LANROTEC.Thick.Base.Common
             set { this.serverIsConnect = value; this.NotifyPropertyChanged("ServerIsConnected"); }
         }
 
-        public LANROTEC.Thick.Base.GAGE_TYPE GageType
+        public LANROTEC.Thick.Base.Common.GAGE_TYPE GageType
         {
             get { return this.gagetype; }
             set

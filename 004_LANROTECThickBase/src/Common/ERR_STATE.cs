@@ -5,6 +5,8 @@ namespace LANROTEC.Thick.Base.Common
         /// <summary>
         /// ONCE appears to mean a single occurrence rather than a lasting ON or OFF condition.
         /// </summary>
-        ON, OFF, ONCE
+        ON, OFF, ONCE,
+        // The hosts' (016, 007) names.
+        START = ON, ERROR = ON, END = OFF, NORMAL = OFF, MESSAGE = ONCE
     }
 }

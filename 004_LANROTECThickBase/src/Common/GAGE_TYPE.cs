@@ -9,6 +9,7 @@ namespace LANROTEC.Thick.Base.Common
         Normal,         //正常测量模式 
         BlowingFix,     //吹扫-厚度固定
         BlowingScan,    //吹扫-范围固定
-        Sync            //两侧传感器同步测量
+        Sync,           //两侧传感器同步测量
+        BLOWING = BlowingFix
     }
 }

@@ -1,4 +1,4 @@
-using LANROTEC.Thick.Base.Misc;
+using Misc;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ using LANROTEC.Thick.RemoteHistory;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
-using LANROTEC.Thick.Base.Misc;
+using Misc;
 
 namespace LANROTEC.Thick.Base.Common
 {

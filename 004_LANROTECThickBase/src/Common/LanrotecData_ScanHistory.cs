@@ -1,7 +1,7 @@
 using LANROTEC.Thick.RemoteHistory;
 using System;
 using System.Linq;
-using LANROTEC.Thick.Base.Misc;
+using Misc;
 namespace LANROTEC.Thick.Base.Common
 {
     /// <summary>
@@ -91,7 +91,7 @@ namespace LANROTEC.Thick.Base.Common
                 str += ",";
                 // An invalid value leaves an empty cell, which TryParse turns back into
                 // NULL_VALUE.
-                if (LANROTEC.Thick.Base.Misc.MyBase.ISVALIDATA(d))
+                if (Misc.MyBase.ISVALIDATA(d))
                 {
                     str += ((double)d / 100.0).ToString("F2");
                     count += d;

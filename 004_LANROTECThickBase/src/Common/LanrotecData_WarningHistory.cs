@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using LANROTEC.Thick.RemoteHistory;
-using LANROTEC.Thick.Base.Misc;
+using Misc;
 
 namespace LANROTEC.Thick.Base.Common
 {

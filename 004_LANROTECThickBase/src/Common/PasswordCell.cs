@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using LANROTEC.Thick.Base.Misc;
+using Misc;
 
 namespace LANROTEC.Thick.Base.Common
 {

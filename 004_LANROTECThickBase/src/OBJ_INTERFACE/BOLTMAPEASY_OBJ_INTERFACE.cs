@@ -7,7 +7,11 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 {
     public class BOLTMAPEASY_OBJ_INTERFACE
     {
-        public const uint ID = 0x30060001;
+        // Its own id: 0x30060001 is the bolt map's (BOLTMAP_OBJ_INTERFACE.ID).
+        public const uint ID = 0x300A0001;
+        public const uint BASE_MODULE_BOLTMAPEASY = ID;
+        public const UInt16 BOLTMAPEASY_ADID_PARAMS = GET_PARAMS;
+        public enum MEMBER : ushort { PARAM = GET_PARAMS }
 
         #region GET
         public const UInt16 GET_PARAMS = 0;

@@ -54,6 +54,8 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         /// 推送孔洞信息
         /// </summary>
         public const UInt16 PUSH_BOLTSINFO = 2;
+        public const uint BASE_MODULE_BOLTMAP = ID;
+        public const UInt16 BOLTMAP_ADID_PARAMS = GET_PARAMS, BOLTMAP_ADID_BORDERPARAMS = GET_BORDERPARAMS, BOLTMAP_ADID_BOLTSINFO = GET_BOLTSINFO;
 
 
         /// <summary>

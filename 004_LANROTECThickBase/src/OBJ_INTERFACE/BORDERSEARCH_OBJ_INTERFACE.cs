@@ -50,6 +50,8 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         /// 推送检测数据
         /// </summary>
         public const UInt16 PUSH_DATAS = 2;
+        public const uint BASE_MODULE_BORDERSEARCH = ID;
+        public const UInt16 BORDERSEARCH_ADID_PARAMS = GET_PARAMS, BORDERSEARCH_ADID_RESULT = GET_RESULT, BORDERSEARCH_ADID_DATAS = GET_DATAS;
 
 
         /// <summary>

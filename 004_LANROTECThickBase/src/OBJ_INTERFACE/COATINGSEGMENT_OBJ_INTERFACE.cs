@@ -60,6 +60,9 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 
 
         public const UInt16 CALL_GETRECENT = 1;
+        public const uint BASE_MODULE_COATINGSEGMENT = ID;
+        public const UInt16 COATINGSEGMENT_ADID_PARAMS = GET_PARAMS, COATINGSEGMENT_ADID_PROFILE = GET_PROFILE, COATINGSEGMENT_ADID_LAST = GET_LAST;
+        public const UInt16 COATINGSEGMENT_FUNC_RECENT = CALL_GETRECENT;
 
         /// <summary>
         /// Fixed 30-byte layout: two bools (1 each), three Int32 values (12), two doubles (16).

@@ -18,6 +18,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 
         public const UInt16 PUSH_PARAMS = 0;
         public const UInt16 PUSH_STATE = 1;
+        public enum MEMBERID_ENUM : ushort { PARAMS = GET_PARAMS, STATE = GET_STATE }
 
 
         //SampleCell

@@ -17,6 +17,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         public const UInt16 SET_PARAMS = 0;
 
         public const UInt16 PUSH_PARAMS = 0;
+        public enum MEMBERID_ENUM : ushort { PARAMS = GET_PARAMS }
 
         public class Pack_Params : FObjBase.IPack
         {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
+using Misc;
 
 namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 {

@@ -16,6 +16,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         public const UInt16 SET_PWLIST = 1;
 
         public const UInt16 PUSH_PWLIST = 1;
+        public enum MEMBERID_ENUM : ushort { LIST = GET_PWLIST }
 
         public class Pack_List
         {

@@ -17,6 +17,8 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         public const UInt16 CALL_GETLIST = 0;
         public const UInt16 CALL_DEL = 1;
         public const UInt16 CALL_READ = 2;
+        public enum MEMBERID_ENUM : ushort { PARAM = GET_PARAMS }
+        public enum FUNCID_ENUM : ushort { GETLIST = CALL_GETLIST, DEL = CALL_DEL, READ = CALL_READ }
 
 
         public class Pack_StringList : FObjBase.IPack

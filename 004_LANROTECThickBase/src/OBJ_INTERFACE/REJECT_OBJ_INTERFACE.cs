@@ -24,6 +24,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         public const UInt16 PUSH_FILTERDATAS = 3;
         public const UInt16 PUSH_REJECTDATAS = 4;
         public const UInt16 PUSH_SIGMADATAS = 5;
+        public enum MEMBERID_ENUM : ushort { PARAMS = GET_PARAMS, POSINFO = GET_POSINFO, FILTERDATAS = GET_FILTERDATAS, REJECTDATAS = GET_REJECTDATAS, SIGMADATAS = GET_SIGMADATAS }
 
         /// <summary>
         /// 剔除参数

@@ -37,6 +37,15 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         public const ushort PUSH_ENABLE = 2;
         public const ushort PUSH_VALIDRANGE = 9;
 
+        // The client's names for the same member and call numbers.
+        public enum MEMBER : ushort
+        {
+            STATE = GET_PROGRESS, ENABLE = GET_ENABLE, PARAMS = GET_STARTPARAMS, GROUPINFO0 = GET_GROUPPARAMS,
+            MAP0_FORW = GET_GROUP0_FORW, MAP0_BACKW = GET_GROUP0_BACKW, MAP1_FORW = GET_GROUP1_FORW, MAP1_BACKW = GET_GROUP1_BACKW,
+            VALIDRANGE = GET_VALIDRANGE
+        }
+        public enum FUNC : ushort { START = CALL_START, CLEAR = CALL_CLEAR, SMOOTHGROUP = CALL_SMOOTH }
+
 
 
         public class Pack_CallStart : IPack
@@ -85,7 +94,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 
         public class Pack_GetState : IPack
         {
-            public float progress;
+            public int progress;
             public bool ing;
 
             public byte[] ToBytes()
@@ -110,7 +119,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 
                 int idx = index;
 
-                progress = BitConverter.ToSingle(value, idx);
+                progress = BitConverter.ToInt32(value, idx);
                 idx += 4;
 
                 ing = BitConverter.ToBoolean(value, idx);
@@ -241,13 +250,13 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 
         public class Pack_Data : IPack
         {
-            public int[] data;
+            public List<int> data;
 
             public byte[] ToBytes()
             {
                 List<byte> buff = new List<byte>();
-                buff.AddRange(BitConverter.GetBytes(data.Length));
-                for (int i = 0; i < data.Length; i++)
+                buff.AddRange(BitConverter.GetBytes(data.Count));
+                for (int i = 0; i < data.Count; i++)
                     buff.AddRange(BitConverter.GetBytes(data[i]));
 
                 return buff.ToArray();
@@ -268,10 +277,10 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
                 if (len < 0 || len > (value.Length - idx) / 4)
                     return false;
 
-                data = new int[len];
+                data = new List<int>();
                 for (int i = 0; i < len; i++)
                 {
-                    data[i] = BitConverter.ToInt32(value, idx);
+                    data.Add(BitConverter.ToInt32(value, idx));
                     idx += 4;
                 }
 

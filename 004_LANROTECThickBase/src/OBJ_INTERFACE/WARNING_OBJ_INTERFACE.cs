@@ -25,6 +25,10 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         public const ushort PUSH_REASONLIST = 1;
         public const ushort PUSH_CURR = 2;
 
+        // The clients' names for the same member and call numbers.
+        public enum MEMBER : ushort { PARAM = GET_PARAMS, REASONLIST = GET_REASONLIST, CURR = GET_CURR }
+        public enum FUNCS : ushort { RESET = DO_RESET, ADD = DO_ADD, QUIET = DO_QUIET }
+
         public class Pack_Params : IPack
         {
             public int outIdxOfWarning;
@@ -158,7 +162,9 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
                 for (int i = 0; i < len; i++)
                 {
                     list[i] = new LanrotecData_WarningHistory();
-                    list[i].TryParse(value, idx, out idx);
+                    int s;
+                    if (!list[i].TryParse(value, idx, out s)) return false;
+                    idx += s;
                 }
                 return true;
             }

@@ -14,7 +14,7 @@ namespace LANROTEC.Thick.Base.Server {
   /// LastBoltNo, BoltWidth, BoltInterval, PosBegin and PosEnd are derived by apply2 and are not
   /// saved.
   /// </summary>
-  public class BoltMapImg : ITDParam, IBoltMapService, INotifyPropertyChanged, ISaveToXml,IBoltMapBase {
+  public class BoltMapImg : IBoltMapService, INotifyPropertyChanged, ISaveToXml,IBoltMapBase {
     #region "properties"
     private int _firstBoltNo;
     /// <summary>

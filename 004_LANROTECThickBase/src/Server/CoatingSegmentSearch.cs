@@ -9,7 +9,6 @@ using LANROTEC.Thick.Base.Common;
 using BriveNia;
 using FObjBase;
 using LANROTEC.Thick.RemoteHistory;
-using LANROTEC.Thick.Base.LocServer.Common;
 using System.Xml.Serialization;
 
 namespace LANROTEC.Thick.Base.Server
@@ -813,7 +812,7 @@ namespace LANROTEC.Thick.Base.Server
 
             // Relative paths resolve against the process's current directory. A product name
             // containing path characters changes the file path.
-            string filename = string.Format(@"CoatingSegment\{0}.xml", productname);
+            string filename = Path.Combine("CoatingSegment", productname + ".xml");
             if (File.Exists(filename))
                SaveToXmlHepler.Load(filename, this.Profile);
 

@@ -232,14 +232,14 @@ namespace LANROTEC.Thick.Base.Server
             if (ad < 0) return -1;
             if (ad == 0) ad = 1;
 
-            // idx is the first point whose AD is above ad, clamped to 1..Count-1. Outside the
-            // curve, the end segment is extrapolated.
+            // idx is the first point whose AD is at or below ad (AD falls as Value rises), clamped
+            // to 1..Count-1. Outside the curve, the end segment is extrapolated.
             int idx;
             if (flag == AD2ValueFlag.NoRevised)
             {
                 for (idx = 0; idx < Curves.Count; idx++)
                 {
-                    if (ad < Curves[idx].AD)
+                    if (ad >= Curves[idx].AD)
                         break;
                 }
             }
@@ -247,7 +247,7 @@ namespace LANROTEC.Thick.Base.Server
             {
                 for (idx = 0; idx < Curves.Count; idx++)
                 {
-                    if (ad < Curves[idx].RevisedAD)
+                    if (ad >= Curves[idx].RevisedAD)
                         break;
                 }
             }
@@ -296,7 +296,7 @@ namespace LANROTEC.Thick.Base.Server
                 {
                     for (idx = 0; idx < Curves.Count; idx++)
                     {
-                        if (ad < Curves[idx].AD)
+                        if (ad >= Curves[idx].AD)
                             break;
                     }
                 }
@@ -304,7 +304,7 @@ namespace LANROTEC.Thick.Base.Server
                 {
                     for (idx = 0; idx < Curves.Count; idx++)
                     {
-                        if (ad > Curves[idx].AD)
+                        if (ad <= Curves[idx].AD)
                             break;
                     }
                 }
@@ -329,7 +329,7 @@ namespace LANROTEC.Thick.Base.Server
                 {
                     for (idx = 0; idx < Curves.Count; idx++)
                     {
-                        if (ad < Curves[idx].RevisedAD)
+                        if (ad >= Curves[idx].RevisedAD)
                             break;
                     }
                 }
@@ -337,7 +337,7 @@ namespace LANROTEC.Thick.Base.Server
                 {
                     for (idx = 0; idx < Curves.Count; idx++)
                     {
-                        if (ad > Curves[idx].RevisedAD)
+                        if (ad <= Curves[idx].RevisedAD)
                             break;
                     }
                 }

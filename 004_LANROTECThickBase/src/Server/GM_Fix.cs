@@ -49,7 +49,7 @@ namespace LANROTEC.Thick.Base.Server
             AD2Thick = func_ad2thick;
         }
 
-        void quavivo_TimeGridEvent(object sender, TimeGridEventArgs e)
+        void quavivo_TimeGridEvent(object sender, BriveNia.TimeGridEventArgs e)
 
         {
             DateTime dt = e.Time;

@@ -106,9 +106,9 @@ namespace LANROTEC.Thick.Base.Server
             }
             m_scanCnt++;
             m_scanDir = direction;
-            FR_DATA_TYPE datatype = FR_DATA_TYPE.NO;
+            FR_DATA_TYPE datatype = FR_DATA_TYPE.INVALID;
             if (mDynArea.DataValid)
-                datatype = FR_DATA_TYPE.YES;
+                datatype = FR_DATA_TYPE.VALID;
             // The whole frame is written from bolt 0 and saved, then a fresh empty record is
             // appended for the next pass.
             mBulkData.Change(0, 0, m_boltmap_thick, datatype);
@@ -139,8 +139,8 @@ namespace LANROTEC.Thick.Base.Server
             {
                 mDynArea.Thick = thicks[0];
 
-                FR_DATA_TYPE datatype = FR_DATA_TYPE.NO;
-                if (mDynArea.DataValid) datatype = FR_DATA_TYPE.YES;
+                FR_DATA_TYPE datatype = FR_DATA_TYPE.INVALID;
+                if (mDynArea.DataValid) datatype = FR_DATA_TYPE.VALID;
                 // If the current record rejects the change, one empty record is appended and the
                 // change is retried once.
                 if (!mBulkData.Change(0, bolt_pos, thicks, datatype))

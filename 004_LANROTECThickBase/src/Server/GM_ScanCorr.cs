@@ -273,8 +273,8 @@ namespace LANROTEC.Thick.Base.Server
             // construction does not trigger UpdateAvg.
             PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ScanCorr_PropertyChanged);
 
-            DataPosEvent += new BriveNia.EndEventHandler(pollCorrect_DataPosEvent);
-            EndEvent += new BriveNia.EndEventHandler(pollCorrect_EndEvent);
+            DataPosEvent += new EndEventHandler(pollCorrect_DataPosEvent);
+            EndEvent += new EndEventHandler(pollCorrect_EndEvent);
             FinishEvent += new EventHandler(pollCorrect_FinishEvent);
         }
 

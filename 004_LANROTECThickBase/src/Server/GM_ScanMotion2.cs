@@ -3,6 +3,7 @@ using System;
 using QuaviVo = BriveNia.QuaviVo7;
 using LANROTEC.Thick.Base.Common;
 using BriveNia;
+using Misc;
 
 namespace LANROTEC.Thick.Base.Server
 {

@@ -258,7 +258,7 @@ namespace LANROTEC.Thick.Base.Server
 
         public void Del(string productname)
         {
-            string filepath = @"profile\" + productname + ".xml";
+            string filepath = Path.Combine("profile", productname + ".xml");
             if (File.Exists(filepath))
                 File.Delete(filepath);
         }

@@ -8,7 +8,7 @@ namespace LANROTEC.Thick.Base.Server
 {
     public class SysParam : INotifyPropertyChanged,ISaveToXml
     {
-        IPEndPoint m_IPEP_server = StringConverter.ToIPEndPoint("127.0.0.1:20006");
+        IPEndPoint m_IPEP_server = Misc.StringConverter.ToIPEndPoint("127.0.0.1:20006");
         public IPEndPoint LocalEP
         {
             get { return m_IPEP_server; }
@@ -21,7 +21,7 @@ namespace LANROTEC.Thick.Base.Server
 
 
 
-        IPEndPoint m_IPEP_quavivo7_device = StringConverter.ToIPEndPoint("192.168.250.10:20006");
+        IPEndPoint m_IPEP_quavivo7_device = Misc.StringConverter.ToIPEndPoint("192.168.250.10:20006");
         public IPEndPoint QUAVIVO7EP
         {
             get

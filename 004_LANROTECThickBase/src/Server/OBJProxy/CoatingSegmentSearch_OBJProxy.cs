@@ -29,7 +29,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
 
             mCoatingSegmentService = coatingSegmentService;
             // The history proxy lives on the same object system and serves the service's mHistory.
-            mRemoteHistoryOBJProxy = new RemoteHistory_OBJProxy(objsys_idx, RemoteHistory.REMOTEHISTORY_OBJ_INTERFACE.BASE_MODULE_COATINGSEGMENT_REMOTEHISTORY, mCoatingSegmentService.mHistory);
+            mRemoteHistoryOBJProxy = new RemoteHistory_OBJProxy(objsys_idx, OBJ_INTERFACE_ID.CS_HISTORY_ID, mCoatingSegmentService.mHistory);
             mCoatingSegmentService.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(mCoatingSegmentService_PropertyChanged);
             mCoatingSegmentService.Profile.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Profile_PropertyChanged);
 

@@ -1,7 +1,7 @@
 using FObjBase;
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Base.Common;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.FIX_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.FIX_OBJ_INTERFACE;
 
 
 namespace LANROTEC.Thick.Base.Server.OBJProxy

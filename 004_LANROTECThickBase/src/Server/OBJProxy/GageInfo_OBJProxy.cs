@@ -3,7 +3,7 @@ using System.Linq;
 using FObjBase;
 using System.ComponentModel;
 using LANROTEC.Thick.Base.IService;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE;
 using LANROTEC.Thick.Base.Common;
 
 namespace LANROTEC.Thick.Base.Server.OBJProxy

@@ -4,7 +4,7 @@ using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Base.OBJ_INTERFACE;
 using System.Linq;
 using LANROTEC.Thick.Base.Common;
-using MISC;
+using Misc;
 
 namespace LANROTEC.Thick.Base.Server.OBJProxy
 {

@@ -5,12 +5,12 @@ using FObjBase;
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Base.Common;
 using System.Data;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.CURVE_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.CURVE_OBJ_INTERFACE;
 using BriveNia;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE;
 using System.ComponentModel;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.FIX_OBJ_INTERFACE;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.DYNAREA_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.FIX_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.DYNAREA_OBJ_INTERFACE;
 
 
 namespace LANROTEC.Thick.Base.Server.OBJProxy

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using FObjBase;
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Base.OBJ_INTERFACE;
-using MISC;
+using Misc;
 using System.Collections.Generic;
 using LANROTEC.Thick.Base.Common;
 

@@ -1,7 +1,7 @@
 using LANROTEC.Thick.Base.OBJ_INTERFACE;
 using LANROTEC.Thick.Base.IService;
 using FObjBase;
-using FObjBase.PollModule;
+using static FObjBase.PollModule;
 using System.Linq;
 using System.ComponentModel;
 

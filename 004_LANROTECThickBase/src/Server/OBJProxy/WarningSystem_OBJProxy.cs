@@ -1,7 +1,7 @@
 using LANROTEC.Thick.Base.OBJ_INTERFACE;
 using LANROTEC.Thick.Base.Common;
 using FObjBase;
-using FObjBase.PollModule;
+using static FObjBase.PollModule;
 using System;
 using System.Linq;
 using System.ComponentModel;
