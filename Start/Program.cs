@@ -21,6 +21,12 @@ namespace LANROTEC.Start
             object gage, proxy = null;
             switch (name)
             {
+                case "winder":
+                    gage = new LANROTEC.Winder.Server.TDGage("Gage1");
+                    break;
+                case "ibc":
+                    gage = new LANROTEC.IBC.Server.TDGage("Gage1");
+                    break;
                 default:
                     Console.Error.WriteLine("usage: LANROTEC.Start blowing|blowingscan|feedback|ibc|winder");
                     return;

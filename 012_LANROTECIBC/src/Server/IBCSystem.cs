@@ -137,7 +137,7 @@ namespace LANROTEC.IBC.Server
             PollModule.Current.Poll_JustOnce(() =>
             {
                 Save();
-            }, id: this, markno: MARKNO_SAVE);
+            }, this, MARKNO_SAVE);
         }
         /// <summary>
         /// The first call only starts the stopwatch, so the first sample comes one interval later.
