@@ -12,6 +12,9 @@ namespace LANROTEC.Thick.BulkDataModule
     {
         INVALID = 0,
         VALID = 1,
+        Valid = VALID, MODEL = VALID, FRT_SCAN = VALID,
+        // a blowing gauge's frame of either turning direction is valid data (016 L/R, 007 FORWARD/BACKWARD)
+        L = VALID, R = VALID, FORWARD = VALID, BACKWARD = VALID,
     }
 
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using LANROTEC.Thick.Base.IClient;
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Base.Common;
 using LANROTEC.Thick.Base.Client;

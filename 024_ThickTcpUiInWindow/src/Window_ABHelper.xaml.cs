@@ -38,6 +38,8 @@ namespace ThickTcpUiInWindow
         /// </summary>
         private void button_apply_Click(object sender, RoutedEventArgs e)
         {
+            A = mABHelper.A;
+            B = mABHelper.B;
             this.DialogResult = true;
         }
     }

@@ -34,6 +34,7 @@ namespace ThickTcpUiInWindow
         /// </summary>
         private void button_apply_Click(object sender, RoutedEventArgs e)
         {
+            A = mABHelper.A;
             this.DialogResult = true;
         }
     }

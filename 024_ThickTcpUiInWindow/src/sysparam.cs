@@ -14,7 +14,7 @@ namespace ThickTcpUiInWindow
         /// <summary>
         /// Default server endpoint used when the file gives none.
         /// </summary>
-        IPEndPoint serverep = StringConverter.ToIPEndPoint("127.0.0.1:20006");
+        IPEndPoint serverep = Misc.StringConverter.ToIPEndPoint("127.0.0.1:20006");
         public IPEndPoint ServerIPEP
         {
             get { return serverep; }

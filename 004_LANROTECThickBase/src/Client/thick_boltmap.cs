@@ -32,6 +32,7 @@ namespace LANROTEC.Thick.Base.Client
         public enum CreateAutoMapReturn
         {
             OK,
+            正常 = OK,
             Error_Length,
             Error_Width,
             Error_Interval,

@@ -1,3 +1,4 @@
+using LANROTEC.UI.Module;
 using LANROTEC.ControlLibrary;
 using System;
 using System.Collections.Generic;
@@ -370,19 +371,19 @@ namespace ThickTcpUiInWindow.MainEdit
             }
             for (int i = 0; i < item.Components.Count(); i++)
             {
-                GraphComponent c = item.Components[i];
+                GraphComponent component = item.Components[i];
                 try
                 {
                     // As in the side area, a component whose TypeID matches no toolbox type is
                     // skipped and gets no button.
-                    GraphComponentType t = ToolboxItems.First(_ct => { if (_ct.ID == c.TypeID)return true; return false; });
-                    c.Type = t;
+                    GraphComponentType t = ToolboxItems.First(_ct => { if (_ct.ID == component.TypeID)return true; return false; });
+                    component.Type = t;
                 }
                 catch
                 {
                     continue;
                 }
-                ButtonComponentAdd(grid, c);
+                ButtonComponentAdd(grid, component);
             }
         }
 

@@ -87,6 +87,11 @@ namespace ThickTcpUiInWindow.UIModule
 
         public List<GraphTabItem> Items { get; } = new List<GraphTabItem>();
 
+        /// <summary>
+        /// The menu column is shown in place of the dyn-area column; not saved.
+        /// </summary>
+        public bool IsInMenuSelect { get; set; }
+
         public string Path = null;
 
 

@@ -5,7 +5,7 @@ namespace ThickTcpUiInWindow.UIModule
     using System.Windows.Controls;
     using System.Windows.Forms.DataVisualization.Charting;
     using LANROTEC.ControlLibrary;
-    using LANROTEC.Thick.BulkDataModule.BulkDataServiceClientAdv;
+    using static LANROTEC.Thick.BulkDataModule.BulkDataServiceClientAdv;
     using System.Windows.Data;
     using LANROTEC.Thick.BulkDataModule;
     using Misc;
