@@ -68,11 +68,13 @@ static class Loop
         return false;
     }
 
-    static int port = 21000 + Process.GetCurrentProcess().Id % 2000 * 10;
-
-    /// <summary>A fresh 127.0.0.1 endpoint for a test's server.</summary>
+    /// <summary>A free 127.0.0.1 endpoint for a test's server, chosen by the system.</summary>
     public static System.Net.IPEndPoint NewEP()
     {
-        return new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, Interlocked.Increment(ref port));
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        var ep = (System.Net.IPEndPoint)l.LocalEndpoint;
+        l.Stop();
+        return ep;
     }
 }
