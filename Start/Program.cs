@@ -27,6 +27,16 @@ namespace LANROTEC.Start
                 case "ibc":
                     gage = new LANROTEC.IBC.Server.TDGage("Gage1");
                     break;
+                case "blowing":
+                    var blowing = new LANROTEC.Thick.Blowing.Server.TDGage("Gage1");
+                    proxy = new LANROTEC.Thick.Blowing.Server.OBJProxy.OBJProxy(0, blowing);
+                    gage = blowing;
+                    break;
+                case "blowingscan":
+                    var scan = new LANROTEC.Thick.BlowingScan.Server.TDGage("Gage1");
+                    proxy = new LANROTEC.Thick.BlowingScan.Server.OBJProxy.OBJProxys(0, scan);
+                    gage = scan;
+                    break;
                 default:
                     Console.Error.WriteLine("usage: LANROTEC.Start blowing|blowingscan|feedback|ibc|winder");
                     return;

@@ -15,8 +15,7 @@ public class QuaviVo7Tests
 {
     static readonly QuaviVo7 qv = Loop.Invoke(() =>
     {
-        IPEndPoint ep = Loop.NewEP();
-        new BoardStub.Board(ep);
+        IPEndPoint ep = SharedBoard.EP;
         var q = new QuaviVo7();
         q.Connect(ep);
         return q;

@@ -31,7 +31,7 @@ namespace LANROTEC.Thick.Blowing.Client
             }
             // Setters are protected where only the server supplies the value. Public setters
             // change only this local copy until Apply is called.
-            protected set
+            set
             {
                 if (rangle != value)
                 {
@@ -150,7 +150,7 @@ namespace LANROTEC.Thick.Blowing.Client
 
                 return filmlength;
             }
-            protected set
+            set
             {
                 if (filmlength != value)
                 {
@@ -167,7 +167,7 @@ namespace LANROTEC.Thick.Blowing.Client
             {
                 return rollperimeter;
             }
-            protected set
+            set
             {
                 if (rollperimeter != value)
                 {

@@ -6,11 +6,13 @@ using System.Diagnostics;
 
 namespace LANROTEC.Thick.Blowing.Common
 {
+#if STALE_COPY // an older MeasureMode; MeasureMode.cs holds the one GM_BlowingFix uses (Normal, Bag)
     public enum MeasureMode
     { 
         Edge = 0,
         Interface = 1
     }
+#endif
     /// <summary>
     /// Profile settings for the fixed-frame gauge. Every setter returns early on an equal value, so
     /// PropertyChanged fires only on a real change.

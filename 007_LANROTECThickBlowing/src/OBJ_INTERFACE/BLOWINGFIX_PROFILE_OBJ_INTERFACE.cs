@@ -8,6 +8,9 @@ namespace LANROTEC.Thick.Blowing.OBJ_INTERFACE
     /// </summary>
     public class BLOWINGFIX_PROFILE_OBJ_INTERFACE
     {
+        // the names the client uses for the ids below
+        public enum OBJ_ID { PARAM = GET_PARAMS }
+        public enum FUNC_LIST { GETLIST = CALL_GETLIST, DEL = CALL_DEL, READ = CALL_READ }
         /// <summary>
         /// 获取参数。获取参数包(Pack_Params)[out]
         /// </summary>

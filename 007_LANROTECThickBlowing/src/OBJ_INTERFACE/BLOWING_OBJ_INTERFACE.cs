@@ -10,6 +10,9 @@ namespace LANROTEC.Thick.Blowing.OBJ_INTERFACE
 {
     public class BLOWING_OBJ_INTERFACE
     {
+        // the names the clients use for the ids below
+        public enum OBJ_ID { BLOWINGPARAM = GET_PARAMS, BOLTMAP = GET_MAP }
+        public enum INFO { DATAEVT = PUSH_DATA }
         /// <summary>
         /// 获取参数。获取参数包(Pack_Params)[out]
         /// </summary>

@@ -15,6 +15,9 @@ namespace LANROTEC.Thick.Blowing.OBJ_INTERFACE
     /// </summary>
     public class BLOWINGFIX_OBJ_INTERFACE : BLOWING_OBJ_INTERFACE
     {
+        // the names the clients use for the ids below
+        public new enum OBJ_ID { FLRANGE = GET_PARAMSEXT, RELEVENCY = GET_R, EPC = GET_EPC, EPCSTATE = GET_EPCSTATE }
+        public enum FUNC_ID { CAL = CALL_CALR, EPC_START = CALL_EPCSTART, EPC_STOP = CALL_EPCSTOP }
         #region IOINFO_ID
         /// <summary>
         /// 读取膜片参数

@@ -7,7 +7,6 @@ using FObjBase;
 using LANROTEC.Thick.Blowing.IService;
 using Misc;
 using BriveNia;
-using LANROTEC.Thick.BulkDataModule.IService;
 
 namespace LANROTEC.Thick.Blowing.Server
 {

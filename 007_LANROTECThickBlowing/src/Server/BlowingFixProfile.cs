@@ -36,7 +36,7 @@ namespace LANROTEC.Thick.Blowing.Server
             // skip the product file instead of building a bad path.
             if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
                 return null;
-            return "profile\\" + name + ".xml";
+            return Path.Combine("profile", name + ".xml");
         }
 
         private bool Save()

@@ -18,6 +18,8 @@ namespace LANROTEC.Thick.Blowing.Server
         const int MARKNO_CALFRAME = 2;
 
         public BlowingDetect mPDetect;
+        // the detect's film velocity, bound into DynArea by Init (TDGage binds mPDetect's changes)
+        public double FilmVelocity { get { return mPDetect.FilmVelocity; } }
         CalFilmLen mCalFilmLen;
 
         #region 保存到XML的属性

@@ -117,11 +117,11 @@ namespace LANROTEC.Thick.Blowing.Server
             BackupFile.Add("blowingdetect.xml", BackupFile.xml_isFileOK);
             // Checks the registered backup files before any of the objects below load them.
             BackupFile.CheckResult r = BackupFile.Check();
-            mSysParam = new SysParam();
-            mProfile = new BlowingFixProfile();
-            mCurve = new CurveCollection();
-            mWarning = new WarningSystem();
-            mPassword = new Password();
+            mSysParam = new SysParam(null);
+            mProfile = new BlowingFixProfile(null);
+            mCurve = new CurveCollection(null);
+            mWarning = new WarningSystem(null);
+            mPassword = new Password(null);
             mHistory = new History<LanrotecData_ScanHistory>("history");
             mDynArea = new DynArea();
             mDynArea.Version = Version;
@@ -342,7 +342,7 @@ namespace LANROTEC.Thick.Blowing.Server
             int thick = Misc.MyBase.NULL_VALUE;
             if (Misc.MyBase.ISVALIDATA(ad))
             {
-                thick = this.mCurve.AD2Value(ad);
+                thick = this.mCurve.AD2Value(ad, AD2ValueFlag.Revised);
                 thick = (int)(thick * mProfile.Param.Comp);
             }
             return thick;
@@ -353,14 +353,19 @@ namespace LANROTEC.Thick.Blowing.Server
 
         }
         public void StartP1()
-        { }
+        {
+            mGMRenZiJiaFix.Start();
+        }
         public void StartP2(STARTP2_MODE mode)
-        { }
+        {
+            StartP2(mode, 0);
+        }
         public void StartP2(STARTP2_MODE mode, int targetpos)
         {
             switch (mode)
             {
                 case STARTP2_MODE.MEASURING:
+                    mGMRenZiJiaFix.Start();
                     break;
                 case STARTP2_MODE.MASKINGLEFT:
                     break;

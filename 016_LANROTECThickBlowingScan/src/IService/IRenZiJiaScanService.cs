@@ -6,6 +6,7 @@ using System.Text;
 
 namespace LANROTEC.Thick.BlowingScan.IService
 {
+#if STALE_COPY // an older IBlowingScanService; IBlowingScanService.cs and BlowingScanService.cs hold the current ones
     public delegate void RenZiJiaDataEventHandler(object sender, RenZiJiaDataEventArgs e);
 
     /// <summary>
@@ -29,6 +30,7 @@ namespace LANROTEC.Thick.BlowingScan.IService
         GetBufListReponse GetBufList();
         void Apply();
     }
+#endif
     /// <summary>
     /// One rotation's thickness frame. Layout: 8+8+4+8+4 for the header, a 4-byte frame count, then
     /// 4 bytes for each value. A 100-value frame takes 36+400 = 436 bytes.

@@ -35,6 +35,8 @@ namespace LANROTEC.Thick.BlowingScan.Server
         }
         private int freebm = -1;
         public BlowingDetect mPDetect;
+        // the detect's film velocity, whose changes this mode raises as its own (bound by TDGage and Init)
+        public double FilmVelocity { get { return mPDetect.FilmVelocity; } }
         BorderSearch mBorderSearch;
         AD2ThickHandler AD2Thick;
         IBulkDataServiceAdd mBulkData;
@@ -344,8 +346,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
         #region 私有成员
         void RenZiJiaScan_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The name compared here is "NBolt", while the properties raise "NBolts".
-            if (e.PropertyName == "NBolt")
+            if (e.PropertyName == "NBolts")
             {
                 mScanInfoList.Clear();
             }

@@ -483,7 +483,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
         class ErrNoForCheckItem
         {
             int timer = -1;
-            public ERRNO errno;
+            public Common.ERRNO errno;
             public Func<bool> conditional;
             public int cnt;
             public IService.IWarningServiceSimple mWarning;
@@ -706,7 +706,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
         {
             get
             {
-                System.Reflection.Assembly asm = System.Reflection.Assembly.GetEntryAssembly();
+                System.Reflection.Assembly asm = System.Reflection.Assembly.GetEntryAssembly() ?? typeof(TDGage).Assembly; // no entry assembly in a test host
 
                 FileInfo fi = new FileInfo(asm.Location);
                 FileVersionInfo vi = FileVersionInfo.GetVersionInfo(asm.Location);

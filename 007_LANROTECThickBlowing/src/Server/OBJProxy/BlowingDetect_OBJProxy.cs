@@ -28,7 +28,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                 e.PropertyName == "DefaultRPeriod" ||
                 e.PropertyName == "RollPerimeter" ||
                 e.PropertyName == "FilmLength" ||
-                e.PropertyName == "SolveCnt" ||
+                e.PropertyName == "IsLackSignMode" ||
                 e.PropertyName == "AccDecTime" ||
                 e.PropertyName == "LimitSignTime" ||
                 e.PropertyName == "IsSign0Double" ||
@@ -50,7 +50,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                 e.PropertyName == "LastLimitNo" ||
                 e.PropertyName == "PastTime" ||
                 e.PropertyName == "FilmVelocity" ||
-                e.PropertyName == "RenZiJiaPeriod")
+                e.PropertyName == "RenZiJiaPeriod" || e.PropertyName == "SwapCoolTime")
             {
                 FObjBase.PollModule.Current.Poll_JustOnce(() =>
                 {

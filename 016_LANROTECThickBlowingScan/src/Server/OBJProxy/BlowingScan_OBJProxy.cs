@@ -39,9 +39,8 @@ namespace LANROTEC.Thick.BlowingScan.Server.OBJProxy
 
         void mBlowing_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Smooth is not in this list, so changing it alone pushes no settings.
             if (e.PropertyName == "ChannelCnt" || e.PropertyName == "BPC" || e.PropertyName == "OrgBoltNo"
-                || e.PropertyName == "SolveCnt" || e.PropertyName == "SensorWidth")
+                || e.PropertyName == "SolveCnt" || e.PropertyName == "SensorWidth" || e.PropertyName == "Smooth")
             {
                 FObjBase.PollModule.Current.Poll_JustOnce(() =>
                     {

@@ -27,6 +27,7 @@ namespace LANROTEC.Thick.BlowingScan.Server.OBJProxy
         LANROTEC.Thick.Base.Server.OBJProxy.Fix_OBJProxy mFixOBJProxy;
         LANROTEC.Thick.Base.Server.OBJProxy.Profile_OBJProxy mProfileOBJProxy;
         LANROTEC.Thick.Base.Server.OBJProxy.WarningSystem_OBJProxy mWarningOBJProxy;
+        LANROTEC.Thick.Base.Server.OBJProxy.ScanWarning_OBJProxy mScanWarningOBJProxy;
         LANROTEC.Thick.Base.Server.OBJProxy.Password_OBJProxy mPasswordOBJProxy;
         LANROTEC.Thick.Base.Server.OBJProxy.TDGage_OBJProxy mTDGageOBJProxy;
         BlowingScan_OBJProxy mBlowingOBJProxy;
@@ -50,6 +51,7 @@ namespace LANROTEC.Thick.BlowingScan.Server.OBJProxy
             mGageInfoOBJProxy = new LANROTEC.Thick.Base.Server.OBJProxy.GageInfo_OBJProxy(objsys_idx, g.mGMGageInfo);
             mFixOBJProxy = new LANROTEC.Thick.Base.Server.OBJProxy.Fix_OBJProxy(objsys_idx, g.mGMFix);
             mWarningOBJProxy = new LANROTEC.Thick.Base.Server.OBJProxy.WarningSystem_OBJProxy(objsys_idx, g.mWarning);
+            mScanWarningOBJProxy = new LANROTEC.Thick.Base.Server.OBJProxy.ScanWarning_OBJProxy(objsys_idx, g.mScanWarning);
             mPasswordOBJProxy = new Password_OBJProxy(objsys_idx, g.mPassword);
             mTDGageOBJProxy = new TDGage_OBJProxy(objsys_idx, g);
             mBlowingOBJProxy = new BlowingScan_OBJProxy(objsys_idx, g.mGMRenZiJiaScan);
