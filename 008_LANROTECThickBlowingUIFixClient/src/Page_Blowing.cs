@@ -198,7 +198,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 				message = "查找范围";
 				return false;
 			}
-			if (this.mRenZiJiaService.EPCType == RenZiJiaFixEPCType.ThermalExpansion)
+			if (this.mRenZiJiaService.EPCType == RenZiJiaFixEPCType.EPCA10)
 			{
 				if (this.mRenZiJiaService.SampleConsume.TotalSeconds < 1.0 || this.mRenZiJiaService.SampleConsume.TotalSeconds > 30.0)
 				{

@@ -12,11 +12,10 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 	using System.Threading;
 	using System.Windows;
 	using System.Windows.Controls;
+	using LANROTEC.UI.Module;
 	using ThickTcpUiInWindow;
-	using ThickTcpUiInWindow.ADNodeActions;
 	using ThickTcpUiInWindow.MainEdit;
 	using ThickTcpUiInWindow.UIModule;
-	using ThickTcpUiInWindow.UserNodeActions;
 
 	public partial class Page_Main : Page, INotifyPropertyChanged
 	{
@@ -192,6 +191,13 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 			Page_ProfileBlowing page_ProfileBlowing = new Page_ProfileBlowing();
 			page_ProfileBlowing.Init(this.gage.mSysParam.ServerIPEP);
 			base.NavigationService.Navigate(page_ProfileBlowing);
+		}
+
+		private void button_custom_click(object sender, RoutedEventArgs e)
+		{
+			Page_Custom page_Custom = new Page_Custom();
+			page_Custom.Init(this.gage);
+			base.NavigationService.Navigate(page_Custom);
 		}
 
 		private void Border_AD_Click(object sender, RoutedEventArgs e)

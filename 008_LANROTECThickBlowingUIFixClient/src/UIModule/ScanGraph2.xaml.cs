@@ -1,6 +1,6 @@
 using LANROTEC.ControlLibrary;
 using LANROTEC.Thick.BulkDataModule;
-using LANROTEC.Thick.BulkDataModule.BulkDataServiceClientAdv;
+using static LANROTEC.Thick.BulkDataModule.BulkDataServiceClientAdv;
 using ThickTcpUiInWindow.Converter;
 using ThickTcpUiInWindow.UIModule;
 using LANROTEC.UI.Module;

@@ -1,5 +1,5 @@
 using LANROTEC.ControlLibrary;
-using LANROTEC.Thick.BulkDataModule.BulkDataServiceClientAdv;
+using static LANROTEC.Thick.BulkDataModule.BulkDataServiceClientAdv;
 using LANROTEC.UI.Module;
 
 using Misc;
