@@ -2,7 +2,6 @@ using System.Windows.Automation.Peers;
 using LANROTEC.AppHelper;
 using LANROTEC.Weight.Server;
 using FObjBase;
-using LANROTEC.OBJComponents.Modbus.RTU;
 
 namespace LANROTEC.Weight.UI.Server
 {

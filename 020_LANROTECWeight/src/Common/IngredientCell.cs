@@ -43,21 +43,23 @@ namespace LANROTEC.Weight.Common {
         }
 
         /// <summary>
-        /// The Mix values below have getters only and nothing in this class assigns them, so they
-        /// read 0 and never raise PropertyChanged.
+        /// The Mix values below are written by WeighterC's bin bindings (MixPSet_n etc.).
         /// </summary>
         private float mixPSet = 0;
         public float MixPSet {
             get { return mixPSet; }
+            set { if (mixPSet != value) { mixPSet = value; NotifyPropertyChanged("MixPSet"); } }
         }
 
         private float mixPDisp = 0;
         public float MixPDisp {
             get { return mixPDisp; }
+            set { if (mixPDisp != value) { mixPDisp = value; NotifyPropertyChanged("MixPDisp"); } }
         }
         private float mixCumPercent = 0;
         public float MixCumPercent {
             get { return mixCumPercent; }
+            set { if (mixCumPercent != value) { mixCumPercent = value; NotifyPropertyChanged("MixCumPercent"); } }
         }
 
         private float mixset;
@@ -65,6 +67,7 @@ namespace LANROTEC.Weight.Common {
             get {
                 return mixset;
             }
+            set { if (mixset != value) { mixset = value; NotifyPropertyChanged("MixSet"); } }
         }
 
         private float mixdisp;
@@ -72,6 +75,7 @@ namespace LANROTEC.Weight.Common {
             get {
                 return mixdisp;
             }
+            set { if (mixdisp != value) { mixdisp = value; NotifyPropertyChanged("MixDisp"); } }
         }
 
         private float mixcum;
@@ -79,6 +83,7 @@ namespace LANROTEC.Weight.Common {
             get {
                 return mixcum;
             }
+            set { if (mixcum != value) { mixcum = value; NotifyPropertyChanged("MixCum"); } }
         }
         #region INotifyPropertyChanged
 

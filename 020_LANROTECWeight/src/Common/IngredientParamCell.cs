@@ -3,8 +3,7 @@ using System.ComponentModel;
 
 namespace LANROTEC.Weight.Common {
     /// <summary>
-    /// Notifying view model for one ingredient's feed parameters. Only Number can be set and
-    /// notify.
+    /// Notifying view model for one ingredient's feed parameters.
     /// </summary>
     public class IngredientParamCell : INotifyPropertyChanged {
 
@@ -19,12 +18,12 @@ namespace LANROTEC.Weight.Common {
         }
 
         /// <summary>
-        /// The feed values below have no setter and are not assigned in this class, so they stay at
-        /// 0.
+        /// The feed values below are written by WeighterC's bin bindings (FeedSet_n etc.).
         /// </summary>
         private float feedingDeviation = 0;
         public float FeedingDeviation {
             get { return feedingDeviation; }
+            set { if (feedingDeviation != value) { feedingDeviation = value; NotifyPropertyChanged("FeedingDeviation"); } }
         }
 
         private float feedSet = 0;
@@ -32,6 +31,7 @@ namespace LANROTEC.Weight.Common {
             get {
                 return feedSet;
             }
+            set { if (feedSet != value) { feedSet = value; NotifyPropertyChanged("FeedSet"); } }
         }
 
         private float initTime = 0;
@@ -39,6 +39,7 @@ namespace LANROTEC.Weight.Common {
             get {
                 return initTime;
             }
+            set { if (initTime != value) { initTime = value; NotifyPropertyChanged("InitTime"); } }
         }
 
         private float minTime = 0;
@@ -46,6 +47,7 @@ namespace LANROTEC.Weight.Common {
             get {
                 return minTime;
             }
+            set { if (minTime != value) { minTime = value; NotifyPropertyChanged("MinTime"); } }
         }
 
         private float stableTime = 0;
@@ -53,6 +55,7 @@ namespace LANROTEC.Weight.Common {
             get {
                 return stableTime;
             }
+            set { if (stableTime != value) { stableTime = value; NotifyPropertyChanged("StableTime"); } }
         }
 
         private float binAlarmSet = 0;
@@ -60,6 +63,7 @@ namespace LANROTEC.Weight.Common {
             get {
                 return binAlarmSet;
             }
+            set { if (binAlarmSet != value) { binAlarmSet = value; NotifyPropertyChanged("BinAlarmSet"); } }
         }
         #region INotifyPropertyChanged
 
