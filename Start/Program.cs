@@ -37,6 +37,11 @@ namespace LANROTEC.Start
                     proxy = new LANROTEC.Thick.BlowingScan.Server.OBJProxy.OBJProxys(0, scan);
                     gage = scan;
                     break;
+                case "feedback":
+                    var feedback = new LANROTEC.FeedbackRenZiJia.Server.TDGage("Gage1");
+                    proxy = new LANROTEC.FeedbackRenZiJia.Server.OBJProxy.OBJProxy(0, feedback);
+                    gage = feedback;
+                    break;
                 default:
                     Console.Error.WriteLine("usage: LANROTEC.Start blowing|blowingscan|feedback|ibc|winder");
                     return;

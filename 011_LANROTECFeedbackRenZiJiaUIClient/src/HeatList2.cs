@@ -5,7 +5,7 @@ using LANROTEC.FeedbackRenZiJia.Common;
 using FObjBase;
 using Misc;
 using LANROTEC.FeedbackRenZiJia.Client;
-using LANROTEC.FeedbackRenZiJia.Common.IService;
+using LANROTEC.FeedbackRenZiJia.IService;
 using LANROTEC.FeedbackRenZiJia.Server;
 
 namespace LANROTEC.FeedbackRenZiJia.UI.Client
@@ -95,7 +95,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
         {
             mFeedback = TDGage.Current.mFeedback;
             mHeatBuf = TDGage.Current.mHeatBuf;
-            mHeatBuf.PropertyChanged += (s, e) =>
+            mFeedback.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == "ChannelCnt" || e.PropertyName == "NBolts")
                 {

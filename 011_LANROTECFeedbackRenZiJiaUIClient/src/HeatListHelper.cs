@@ -5,7 +5,7 @@ using FObjBase;
 using LANROTEC.FeedbackRenZiJia.Client;
 using LANROTEC.FeedbackRenZiJia.Common;
 using LANROTEC.FeedbackRenZiJia.Server;
-using LANROTEC.FeedbackRenZiJia.Common.IService;
+using LANROTEC.FeedbackRenZiJia.IService;
 
 namespace LANROTEC.FeedbackRenZiJia.UI.Client
 {
@@ -84,7 +84,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
 
             // Binds the heat cell's Kp to Factor, so Auto() writes its result to Kp through this
             // binding.
-            Misc.BindingOperations.SetBinding(mHeatCell, "Kp", this, "Factor");
+            Misc.BindingOperations.SetBinding(mHeatCell, "Kp", this, "Factor", Misc.BindingOperations.BindingMode.TwoWay);
 
             snaps.PropertyChanged += this.Snaps_PropertyChanged;
         }

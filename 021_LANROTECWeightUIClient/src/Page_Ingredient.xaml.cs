@@ -66,7 +66,7 @@ namespace LANROTEC.Weight.UI.Client
 					names.Add("BinAlarmSet_" + n);
 				}
 				setPlan_items.Add(new SetPLCUpdatePlan(mWeighterCsService.PLCos, mWeighterCsService.Items[i],
-					names));
+					names.ToArray()));
 			}
 		}
 

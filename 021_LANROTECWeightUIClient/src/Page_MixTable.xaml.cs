@@ -8,7 +8,6 @@ using LANROTEC.OBJComponents.Common;
 using LANROTEC.OBJComponents.IService;
 using System.Windows.Navigation;
 using LANROTEC.Weight.Common;
-using LANROTEC.OBJComponents.DS;
 using LANROTEC.Weight.Client;
 using LANROTEC.ControlLibrary;
 using LANROTEC.Weight.OBJ_INTERFACE;

@@ -128,7 +128,7 @@ namespace LANROTEC.Weight.UI.Client
         /// </summary>
         public SysParam()
         {
-            ServerEP = StringConverter.ToIPEndPoint("127.0.0.1:20005");
+            ServerEP = Misc.StringConverter.ToIPEndPoint("127.0.0.1:20005");
             if (!Load())
                 Save();
             // The handler is attached after Load, so loading values does not save the file again.

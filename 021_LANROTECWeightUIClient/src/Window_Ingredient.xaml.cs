@@ -52,7 +52,7 @@ namespace LANROTEC.Weight.UI.Client
                 items.Add("MixCum_" + bin);
             }
 
-            this.setPlan = new SetPLCUpdatePlan(mWeighterCsService.PLCos, weight, items);
+            this.setPlan = new SetPLCUpdatePlan(mWeighterCsService.PLCos, weight, items.ToArray());
         }
 
         private void button_clear_Click(object sender, RoutedEventArgs e)

@@ -110,6 +110,6 @@ public class IBCUiTests : IClassFixture<IBCUiTests.Gage>
         Assert.True(Loop.WaitFor(() => g.View.AutoKeepNewestTimeRemaining < 10, 3000));
 
         Loop.Invoke(() => g.View.Newest());
-        Assert.True(Loop.WaitFor(() => g.View.bufferWindow.IsKeepNewest && g.View.Values.Last().FilmWidth == 249f));
+        Assert.True(Loop.WaitFor(() => g.View.bufferWindow.IsKeepNewest && g.View.Values.Count > 0 && g.View.Values.Last().FilmWidth == 249f));
     }
 }

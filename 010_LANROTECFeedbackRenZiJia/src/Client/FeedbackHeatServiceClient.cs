@@ -5,7 +5,7 @@ using FObjBase;
 using System;
 using LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE;
 using System.ComponentModel;
-using FEEDBACK_OBJ_INTERFACE = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.FEEDBACK_OBJ_INTERFACE;
+using FEEDBACK_OBJ_INTERFACE = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.FEEDBACK_ID_NAMES;
 
 #endregion
 

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using LANROTEC.FeedbackRenZiJia.Common;
 using LANROTEC.FeedbackRenZiJia.IService;
 using LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE;
-using HEATBUF_OBJ_INTERFACE = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.HEATBUF_OBJ_INTERFACE;
+using HEATBUF_OBJ_INTERFACE = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.HEATBUF_ID_NAMES;
 
 
 #endregion

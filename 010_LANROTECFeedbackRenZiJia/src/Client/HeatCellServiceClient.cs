@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using LANROTEC.FeedbackRenZiJia.IService;
-using LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.HEATCELL_OBJ_INTERFACE;
+using static LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.HEATCELL_OBJ_INTERFACE;
 using FObjBase;
 
 namespace LANROTEC.FeedbackRenZiJia.Client

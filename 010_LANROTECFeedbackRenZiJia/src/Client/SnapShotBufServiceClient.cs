@@ -1,7 +1,7 @@
 using System.Linq;
 using LANROTEC.FeedbackRenZiJia.Common;
 using LANROTEC.FeedbackRenZiJia.IService;
-using LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.SNAPSHOT_OBJ_INTERFACE;
+using static LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.SNAPSHOT_OBJ_INTERFACE;
 using FObjBase;
 
 namespace LANROTEC.FeedbackRenZiJia.Client

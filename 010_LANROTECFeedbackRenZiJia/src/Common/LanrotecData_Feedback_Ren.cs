@@ -8,11 +8,7 @@ using System.IO;
 using LANROTEC.Thick.Base;
 using System.Text.RegularExpressions;
 using LANROTEC.OBJComponents;
-using LANROTEC.OBJComponents.CollectingTimerComponents;
-using LANROTEC.OBJComponents.MapArray;
-using LANROTEC.OBJComponents.CrossMachine;
 using LANROTEC.FeedbackRenZiJia;
-using LANROTEC.OBJComponents.TimeSegment;
 using Misc;
 
 

@@ -11,6 +11,8 @@ namespace LANROTEC.FeedbackRenZiJia.IService
         Err_MaxMin = 2,
         Err_MaxR = 3,
         Err_Break =4,
+        // The names of the client screens (011).
+        Succ = OK, Error = Err_Break, ErrConfidence1 = Err_MaxMin, ErrConfidence2 = Err_MaxR,
     }
 
     /// <summary>

@@ -49,6 +49,15 @@ namespace LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE
         public const UInt16 PUSH_OFFSETS = 6; // 其他的加热偏移量
         public const UInt16 PUSH_PREHEATS = 7; // 启动的预加热数据
         #endregion
+        /// <summary>
+        /// The names HeatCellServiceClient uses for these codes.
+        /// </summary>
+        public enum head : ushort
+        {
+            HeatApplyMemIdx = GET_PARAMS, AutoONoStatusMemIdx = GET_STATE, ThickPercentMemIdx = GET_THICKS, HeatMemIdx = GET_HEATS,
+            OffsetMemIdx = GET_OFFSETS, PreHeatMemIdx = GET_PREHEATS, CalAndApplyMemIdx = CALL_CAL, ModifyOffsetMemIdx = CALL_MODIFYHEATOFFSET,
+            ModifyBaseMemIdx = CALL_MODIFYBASE, ClearOffsetMemIdx = CALL_CLEARHEATOFFSETS, ClearPreHeatMemIdx = CALL_CLEARHEATS, CallSmoothMemIdx = CALL_SMOOTH
+        }
 
 
 

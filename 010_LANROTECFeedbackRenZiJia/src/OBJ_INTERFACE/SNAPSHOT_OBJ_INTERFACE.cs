@@ -11,6 +11,13 @@ namespace LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE
         public const UInt16 CALL_SET_SNAPSHOT = 15;
         public const UInt16 CALL_DEL_SNAPSHOT = 16;
         public const UInt16 CALL_GET_SNAPSHOT_LIST = 17;
+        /// <summary>
+        /// The names SnapShotBufServiceClient uses for these codes.
+        /// </summary>
+        public enum head : ushort
+        {
+            GetMemIdx = CALL_GET_SNAPSHOT, SetMemIdx = CALL_SET_SNAPSHOT, DelMemIdx = CALL_DEL_SNAPSHOT, GetListMemIdx = CALL_GET_SNAPSHOT_LIST
+        }
 
 
 

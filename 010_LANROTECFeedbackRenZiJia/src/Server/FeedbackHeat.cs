@@ -13,6 +13,9 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using LanrotecData_FeedbackHeat = LANROTEC.FeedbackRenZiJia.Common.LanrotecData_FeedbackHeat;
+using ERRNO = LANROTEC.OBJComponents.Common.ERRNO;
+using ERR_STATE = LANROTEC.OBJComponents.Common.ERR_STATE;
+using ERRNOs = LANROTEC.FeedbackRenZiJia.Common.ERRNOs;
 
 namespace LANROTEC.FeedbackRenZiJia.Server
 {
@@ -290,10 +293,10 @@ namespace LANROTEC.FeedbackRenZiJia.Server
       public HeatBuf mHeatBuf = new HeatBuf();
       HeatCheck mHeatCheck = new HeatCheck();
       public SnapShotBuf mSnapShotBuf = new SnapShotBuf();
-      public FeedbackHeat()
+      public FeedbackHeat(ushort hmiPort)
       {
 
-         hmi = new HMI();
+         hmi = new HMI(hmiPort);
          hmi.PropertyChanged += new PropertyChangedEventHandler(hmi_PropertyChanged);
          BindingOperations.SetBinding(hmi, "HasElectricity", this, "HasElectricity");
          BindingOperations.SetBinding(hmi, "HasFan", this, "HasFan");
@@ -823,14 +826,14 @@ namespace LANROTEC.FeedbackRenZiJia.Server
 
       private void SaveHeatsLast()
       {
-         string last_file_path = "feedbackheats\\" + "最后记录.xml";
+         string last_file_path = System.IO.Path.Combine("feedbackheats", "最后记录.xml");
          var fbheat = new FeedbackHeatsMark();
          fbheat.heats = mHeatCell.Heats.ToArray();
          fbheat.Save(last_file_path);
       }
       private void LoadHeatsLast()
       {
-         string last_file_path = "feedbackheats\\" + "最后记录.xml";
+         string last_file_path = System.IO.Path.Combine("feedbackheats", "最后记录.xml");
          var fbheat = FeedbackHeatsMark.Load(last_file_path);
          if (fbheat != null && fbheat.heats != null)
          {
@@ -840,7 +843,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server
 
       public void SaveHeats(string productname)
       {
-         var file_path = "feedbackheats\\" + productname + ".xml";
+         var file_path = System.IO.Path.Combine("feedbackheats", productname + ".xml");
 
          this.HeatsProductName = productname;
          var fbheat = new FeedbackHeatsMark();
@@ -871,14 +874,14 @@ namespace LANROTEC.FeedbackRenZiJia.Server
 
       public void DelHeatsFile(string productname)
       {
-         var file_path = "feedbackheats\\" + productname + ".xml";
+         var file_path = System.IO.Path.Combine("feedbackheats", productname + ".xml");
          if (System.IO.File.Exists(file_path))
             System.IO.File.Delete(file_path);
       }
 
       public void LoadHeatsFile(string productname)
       {
-         var file_path = "feedbackheats\\" + productname + ".xml";
+         var file_path = System.IO.Path.Combine("feedbackheats", productname + ".xml");
 
          this.HeatsProductName = productname;
          var fbheat = FeedbackHeatsMark.Load(file_path);

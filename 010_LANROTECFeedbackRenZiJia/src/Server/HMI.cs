@@ -50,12 +50,12 @@ namespace LANROTEC.FeedbackRenZiJia.Server
 
         int errno = -1;
 
-        public HMI()
+        public HMI(ushort port)
         {
             mPLCRegs = new PLCRegister(3, 600);
             mPLCRegs.RegChanged += mPLCRegs_RegChanged;
             RegToPropertyNameInit();
-            modbusserver = new ServerTCP(mPLCRegs);
+            modbusserver = new ServerTCP(mPLCRegs, port);
 
             PollModule.Current.Poll_Config(PollModule.POLL_CONFIG.ADD, this.OnPoll);
         }

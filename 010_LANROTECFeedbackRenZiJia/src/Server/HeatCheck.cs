@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using FObjBase;
-using LANROTEC.FeedbackRenZiJia.BusinessData;
 using LANROTEC.FeedbackRenZiJia.Common;
-using LANROTEC.FeedbackRenZiJia.Common.CommonFunc;
 using LANROTEC.FeedbackRenZiJia.IService;
 
 namespace LANROTEC.FeedbackRenZiJia.Server

@@ -26,6 +26,8 @@ namespace LANROTEC.FeedbackRenZiJia.Server
 
         public int OBJ_Port { get; set; } = 20007;
         public IPEndPoint ServerIPEP { get; set; }
+        // The heater panel's Modbus TCP port (HMI); below 1024 only root may listen on Linux.
+        public ushort HMI_Port { get; set; } = 502;
         public TDGage(string nam)
         {
             mName = nam;
@@ -58,7 +60,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server
             mRenZiJia = new BlowingServiceClient();
             mBDetect = new BlowingDetectServiceClient();
             // The feedback loop needs the data service and both clients constructed before Init.
-            mfeedback = new FeedbackHeat();
+            mfeedback = new FeedbackHeat(HMI_Port);
             mfeedback.Init(mDynAreaService.mDynArea,mRenZiJia,mBDetect);
             mServer = new OBJ_FileBus.Server("");
             Init2();
@@ -86,8 +88,8 @@ namespace LANROTEC.FeedbackRenZiJia.Server
         }
         public string[] GetSavePropertyNames()
         {
-            // Only these two properties are persisted in system.xml.
-            return new string[] { "OBJ_Port", "ServerIPEP" };
+            // Only these properties are persisted in system.xml.
+            return new string[] { "OBJ_Port", "ServerIPEP", "HMI_Port" };
         }
     }
 }

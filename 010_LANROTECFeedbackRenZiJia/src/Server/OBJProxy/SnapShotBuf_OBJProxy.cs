@@ -1,6 +1,6 @@
 namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
 {
-    using FeedbackRenZiJia.OBJ_INTERFACE.SNAPSHOT_OBJ_INTERFACE;
+    using static FeedbackRenZiJia.OBJ_INTERFACE.SNAPSHOT_OBJ_INTERFACE;
     using LANROTEC.FeedbackRenZiJia.Common;
     using LANROTEC.FeedbackRenZiJia.IService;
     using FObjBase;
