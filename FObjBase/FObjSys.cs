@@ -245,6 +245,9 @@ namespace FObjBase
         /// </summary>
         public void PushObjInfoEx(FObj obj, ushort infoid, byte[] infodata)
         {
+            // A removed object no longer pushes, though a later object may serve its id.
+            if (!objs.Contains(obj))
+                return;
             foreach (Sense s in senses.ToArray())
             {
                 if (s.ObjID == obj.ID && infoid < 32 && (s.Mask & (1u << infoid)) != 0)

@@ -101,7 +101,9 @@ namespace TCPManager
 			{
 				try
 				{
-					send = sock.Send(out_buffer.ToArray());
+					// One send per call: Mono's Send(byte[]) keeps trying until all is sent, even on a
+					// non-blocking socket, and so hangs the poll loop when the other end is slow.
+					send = sock.Send(new List<ArraySegment<byte>>() { new ArraySegment<byte>(out_buffer.ToArray()) });
 				}
 				catch (SocketException err)
 				{

@@ -122,6 +122,24 @@ public class FObjBaseTests
 
         // Calls on a missing link are ignored.
         Loop.Invoke(() => FObjSys.Current.GetValueEx(null, server.ID, client.ID, 1));
+
+        // A removed object pushes no more, though a new object serves its id to the same subscriber.
+        var next = Loop.Invoke(() =>
+        {
+            server.Dispose();
+            var n = new EchoServer(server.ID) { Text = "next" };
+            FObjSys.Current.SenseConfigEx(client.Conn, server.ID, client.ID, Misc.MyBase.BIT(1), SENSE_CONFIG.ADD);
+            FObjSys.Current.GetValueEx(client.Conn, server.ID, client.ID, 1);
+            return n;
+        });
+        Assert.True(Loop.WaitFor(() => client.Got.Contains("next")));
+        Loop.Invoke(() =>
+        {
+            server.SetValue(null, 0, 1, Encoding.UTF8.GetBytes("old"));
+            next.SetValue(null, 0, 1, Encoding.UTF8.GetBytes("new"));
+        });
+        Assert.True(Loop.WaitFor(() => client.Pushed.Contains("new")));
+        Assert.DoesNotContain("old", Loop.Invoke(() => client.Pushed.ToArray()));
     }
 
     [Fact]

@@ -40,12 +40,16 @@ static class Loop
         return result;
     }
 
-    /// <summary>Runs action on the loop and waits for it (Mono's Dispatcher.Invoke hangs when called from another thread).</summary>
+    /// <summary>
+    /// Runs action on the loop and waits for it (Mono's Dispatcher.Invoke hangs when called from
+    /// another thread). It is posted at the priority of PollModule's timer: Mono's Dispatcher can
+    /// lose a post when two threads post at different priorities at once.
+    /// </summary>
     public static void Invoke(Action action)
     {
         Exception error = null;
         var done = new ManualResetEvent(false);
-        dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+        dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
         {
             try { action(); } catch (Exception e) { error = e; }
             done.Set();

@@ -58,8 +58,9 @@ public class ModbusTests
             bank.SetInt32(70, -70000);
             bank.SetBool(12, true);
         });
-        Assert.True(Loop.WaitFor(() => (float)m.GetNameData(owner, "Flow") == 150f
-            && (float)m.GetNameData(owner, "Total") == -700f && (bool)m.GetNameData(owner, "Alarm")));
+        // A value not yet read from the PLC is null.
+        Assert.True(Loop.WaitFor(() => Equals(m.GetNameData(owner, "Flow"), 150f)
+            && Equals(m.GetNameData(owner, "Total"), -700f) && Equals(m.GetNameData(owner, "Alarm"), true)));
         Assert.Equal(12.5f, (float)m.GetNameData(owner, "Weight"));
     }
 
