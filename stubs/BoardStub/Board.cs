@@ -4,7 +4,7 @@
 // DORRETEC packets. It answers the parameter and state reads, keeps what is written, pushes a
 // time grid of 100 AD samples every 128 ms (AD computed from the position), runs the moves it is
 // told at the velocity it was told (status, position and grid pushes, then the end status) and
-// sets the outputs it is told (IO push). Runs until killed: mono BoardStub.exe 20007
+// sets the outputs it is told (IO push). Runs until killed: mono BoardStub.exe 20010
 using System;
 using System.Diagnostics;
 using System.Linq;
