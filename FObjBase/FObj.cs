@@ -65,7 +65,7 @@ namespace FObjBase
     /// </summary>
     public enum SENSE_CONFIG
     {
-        ADD = 0, None = 0, DEFAULT = 0, OnChange = 0, SENSE_CONFIG_NONE = 0, SENSE = 0, EMIT = 0, ALLWAYS = 0,
+        None = 0, DEFAULT = 0, OnChange = 0, SENSE_CONFIG_NONE = 0, SENSE = 0, EMIT = 0, ALLWAYS = 0,
         AUTOMATIC_SENSING = 0, SC_AUTO = 0, SC_SENSE_MODE = 0, SC_SET_GETSET_INFO = 0, SEND_TO_ROOM = 0, NOT_NOTIFY_THAN_SECOND = 0,
         DEL = 1, SENSE_CONFIG_CLOSE = 1, SC_CANCEL_MODE = 1, SC_DELETE_GETSET_INFO = 1
     }

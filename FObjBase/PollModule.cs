@@ -83,8 +83,8 @@ namespace FObjBase
 
         /// <summary>
         /// Adds func to run every delay, or removes it. With periodic, func instead runs once after
-        /// delay, and a new call with the same (id, markno) replaces the pending one: its delay
-        /// starts again, unless keepDue keeps the time of the pending one.
+        /// delay, and a new call with the same (id, markno) replaces the pending one, keeping its
+        /// time (every caller passes keepDue).
         /// </summary>
         public void Poll_Config(POLL_CONFIG cfg, PollHandler func, TimeSpan delay, bool periodic = false, bool once_per_loop = false, object id = null, int markno = 0, bool keepDue = false)
         {
@@ -97,7 +97,7 @@ namespace FObjBase
             {
                 Entry old = delays.Find(e => e.Owner == id && e.MarkNo == markno);
                 delays.Remove(old);
-                DateTime due = (keepDue && old != null) ? old.Time : DateTime.Now + delay;
+                DateTime due = old != null ? old.Time : DateTime.Now + delay;
                 delays.Add(new Entry() { Owner = id, MarkNo = markno, Func = func, Time = due });
                 return;
             }

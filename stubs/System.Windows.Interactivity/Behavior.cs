@@ -1,23 +1,10 @@
 // Stand-in for System.Windows.Interactivity.Behavior<T> of the Blend SDK (not part of the product;
-// the package is not served here): the members KeyboardBehavior uses, and Attach/Detach, by which a
-// behavior is put on an element.
+// the package is not served here): the members KeyboardBehavior uses.
 namespace System.Windows.Interactivity
 {
     public abstract class Behavior<T> where T : DependencyObject
     {
         protected T AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            AssociatedObject = (T)dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
 
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }

@@ -53,7 +53,7 @@ public class FObjBaseTests
             Notified.Add(from.IsConnected);
             if (from.IsConnected)
             {
-                CurrObjSys.SenseConfigEx(Conn, ServerID, ID, Misc.MyBase.BIT(1), SENSE_CONFIG.ADD);
+                CurrObjSys.SenseConfigEx(Conn, ServerID, ID, Misc.MyBase.BIT(1), SENSE_CONFIG.None);
                 CurrObjSys.GetValueEx(Conn, ServerID, ID, 1);
             }
         }
@@ -128,7 +128,7 @@ public class FObjBaseTests
         {
             server.Dispose();
             var n = new EchoServer(server.ID) { Text = "next" };
-            FObjSys.Current.SenseConfigEx(client.Conn, server.ID, client.ID, Misc.MyBase.BIT(1), SENSE_CONFIG.ADD);
+            FObjSys.Current.SenseConfigEx(client.Conn, server.ID, client.ID, Misc.MyBase.BIT(1), SENSE_CONFIG.None);
             FObjSys.Current.GetValueEx(client.Conn, server.ID, client.ID, 1);
             return n;
         });

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using FObjBase;
 using LANROTEC.FeedbackRenZiJia.Client;
@@ -84,29 +83,28 @@ public class FeedbackTests : IClassFixture<FeedbackTests.Server>
         public HeaterPanelStub.Panel Panel;
         public FeedbackHeatServiceClient Feedback;
         public HeatCellServiceClient Cell;
-        readonly IPEndPoint ep = Loop.NewEP();
+        public readonly IPEndPoint EP = Loop.NewEP();
         List<FObj> served;
 
         public Server()
         {
             IPEndPoint gauge = Loop.NewEP(), hmi = Loop.NewEP();
-            string root = Path.Combine(Path.GetTempPath(), "Feedback" + ep.Port);
+            string root = Path.Combine(Path.GetTempPath(), "Feedback" + EP.Port);
             Dir = Path.Combine(root, "Gage1");
             if (Directory.Exists(root))
                 Directory.Delete(root, true);
             Directory.CreateDirectory(Dir);
-            File.WriteAllText(Path.Combine(Dir, "system.xml"), "<TDGage><OBJ_Port>" + ep.Port + "</OBJ_Port><ServerIPEP>" + gauge
+            File.WriteAllText(Path.Combine(Dir, "system.xml"), "<TDGage><OBJ_Port>" + EP.Port + "</OBJ_Port><ServerIPEP>" + gauge
                 + "</ServerIPEP><HMI_Port>" + hmi.Port + "</HMI_Port></TDGage>");
             Gauge = new GaugeFrames(gauge);
             Loop.Invoke(() =>
             {
                 LineServer.DropServerObjects();   // the warning id is the winder's and IBC's
-                var objs = (List<FObj>)typeof(FObjSys).GetField("objs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FObjSys.Current);
-                var before = objs.ToList();
+                var before = LineServer.Objs();
                 Environment.CurrentDirectory = root;
                 Gage = new LANROTEC.FeedbackRenZiJia.Server.TDGage("Gage1");
                 new LANROTEC.FeedbackRenZiJia.Server.OBJProxy.OBJProxy(0, Gage);
-                served = objs.Except(before).Where(o => o.ID < 0x80000000).ToList();
+                served = LineServer.Objs().Except(before).Where(o => o.ID < 0x80000000).ToList();
                 Panel = new HeaterPanelStub.Panel(hmi);
             });
             Feedback = Connect(() => new FeedbackHeatServiceClient());
@@ -121,7 +119,7 @@ public class FeedbackTests : IClassFixture<FeedbackTests.Server>
             {
                 Environment.CurrentDirectory = Dir;
                 T c = create();
-                FObjSys.Current.Connect_to_Another_OBJSys(ep, c.ID);
+                FObjSys.Current.Connect_to_Another_OBJSys(EP, c.ID);
                 return c;
             });
         }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Xml.Linq;
 using LANROTEC.FeedbackRenZiJia.UI.Client;
 using LANROTEC.Thick.Blowing.IService;
 using Xunit;
@@ -32,14 +31,13 @@ public class FeedbackUiTests : IClassFixture<FeedbackTests.Server>
     public void HeatChangeBetweenScans_IsDiffedFittedAndSetAsKp()
     {
         var fb = s.Gage.mfeedback;
-        int port = int.Parse(XDocument.Load(Path.Combine(s.Dir, "system.xml")).Root.Element("OBJ_Port").Value);
         HeatList2 h2 = null;
         SnapShotList snaps = null;
         HeatListHelper helper = null;
         var c = Loop.Invoke(() =>
         {
             Environment.CurrentDirectory = s.Dir;   // SysParam keeps feedbackrenzijiaparam.xml here
-            SysParam.Current.ServerEP = new IPEndPoint(IPAddress.Loopback, port);
+            SysParam.Current.ServerEP = s.EP;
             SysParam.Current.ThickEP = Loop.NewEP();
             return TDGage.Current;
         });

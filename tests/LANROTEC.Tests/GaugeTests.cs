@@ -76,7 +76,7 @@ static class Gauge
         string dir = Dir, ep = EP.ToString();   // the lambda runs on the loop while this type initialises
         var started = Loop.Invoke(() =>
         {
-            File.WriteAllText(Path.Combine(dir, "sysparam.xml"), sys.Replace("127.0.0.1:20010", SharedBoard.GaugeEP.ToString()).Replace("127.0.0.1:20006", ep));
+            File.WriteAllText(Path.Combine(dir, "sysparam.xml"), sys.Replace("127.0.0.1:20010", SharedBoard.GaugeEP.ToString()).Replace("</SysParam>", "<LocalEP>" + ep + "</LocalEP></SysParam>"));
             Environment.CurrentDirectory = Path.GetDirectoryName(dir);
             var g = new ScanGage("Gage1");
             return Tuple.Create(g, new LANROTEC.Thick.BlowingScan.Server.OBJProxy.OBJProxys(0, g));

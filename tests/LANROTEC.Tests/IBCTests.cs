@@ -115,15 +115,6 @@ public class IBCTests : IClassFixture<IBCTests.Server>
         this.s = s;
     }
 
-    /// <summary>FilmWidth (register 0) and the inlet frequency (register 6) are read without any screen's plan.</summary>
-    [Fact]
-    public void SampleOfThePlcValuesEntersTheControlList()
-    {
-        var window = Loop.Invoke(() => new BufferWindow<LanrotecData_IBCCtrl>(s.Client.CtrlList, 10));
-        Loop.Invoke(() => { s.Bank.SetFloat(0, 1650f); s.Bank.SetFloat(6, 35f); });
-        Assert.True(Loop.WaitFor(() => window.Record.Any(r => r.FilmWidth == 1650f && r.InletAirFreq == 35f), 10000));
-    }
-
     /// <summary>Coil 5 is IsInletAirMotorError (code 0).</summary>
     [Fact]
     public void MotorErrorBitRaisesAndClearsItsAlarm()

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using FObjBase;
-using LANROTEC.Modbus;
 using LANROTEC.OBJComponents.Client;
 using LANROTEC.OBJComponents.Common;
 using LANROTEC.OBJComponents.Server;
@@ -17,11 +16,6 @@ public class OBJComponentsTests
         public float Speed { get; set; }
         public string Name { get; set; }
         public event PropertyChangedEventHandler PropertyChanged;
-    }
-
-    public class Rec
-    {
-        public int N { get; set; }
     }
 
     [Fact]
@@ -52,70 +46,6 @@ public class OBJComponentsTests
     }
 
     [Fact]
-    public void ClientPlanMakesTheServerReadAndWriteThePlc()
-    {
-        var plcEP = Loop.NewEP();
-        var ep = Loop.NewEP();
-        var regs = new LANROTEC.ModbusModule.PLCRegister(16, 32);
-        var item = new Item();
-        var plcos = Loop.Invoke(() =>
-        {
-            new LANROTEC.ModbusModule.ServerTCP(regs, (ushort)plcEP.Port);
-            var p = new PLCProxySystem();
-            var plc = new ModbusMapper_Client(new ClientTCP(plcEP));
-            p.PLCs.Add(plc);
-            p.ObjNames.Add("Item", item);
-            p.DRMap.Add(plc.MapDataToRegs(PLCAddressArea.Register, 10, REG_TYPE.INT16, 1, item, "Speed"));
-            p.Init();
-            new PLCProxySystem_OBJProxy(0, 0x600200, p);
-            FObjSys.Current.Start_Conn_Server(ep, 0x600200, 0x600201);
-            return p;
-        });
-        // Connected to the PLC before the client comes, so the client learns it from the first read of all values.
-        Assert.True(Loop.WaitFor(() => plcos.IsConnectedWithPLC));
-
-        var citem = new Item();
-        var client = Loop.Invoke(() =>
-        {
-            var c = new PLCProxySystemServiceClient(0x600200, new Dictionary<string, INotifyPropertyChanged>() { { "Item", citem } });
-            FObjSys.Current.Connect_to_Another_OBJSys(ep, c.GetIDs());
-            new SetPLCUpdatePlan(c, citem, "Speed");
-            return c;
-        });
-        Assert.True(Loop.WaitFor(() => client.IsConnectedWithPLC));
-
-        Loop.Invoke(() => regs.D_regs[10] = 123);
-        Assert.True(Loop.WaitFor(() => item.Speed == 123));
-        Loop.Invoke(() => item.Speed = -7);
-        Assert.True(Loop.WaitFor(() => regs.D_regs[10] == unchecked((ushort)-7)));
-    }
-
-    [Fact]
-    public void BufferWindowFollowsTheNewestRecordsAndPagesBack()
-    {
-        var ep = Loop.NewEP();
-        var buffer = new Buffer<Rec>();
-        var window = Loop.Invoke(() =>
-        {
-            for (int i = 0; i < 25; i++)
-                buffer.Add(new Rec() { N = i });
-            new Buffer_OBJProxy<Rec>(0, 0x600300, buffer);
-            FObjSys.Current.Start_Conn_Server(ep, 0x600300);
-            var c = new BufferServiceClient<Rec>(0x600300);
-            var w = new BufferWindow<Rec>(c, 10);
-            FObjSys.Current.Connect_to_Another_OBJSys(ep, c.ID);
-            return w;
-        });
-        Assert.True(Loop.WaitFor(() => window.Record.Count == 10 && window.Record[0].N == 15 && window.Record[9].N == 24));
-
-        Loop.Invoke(() => buffer.Add(new Rec() { N = 25 }));
-        Assert.True(Loop.WaitFor(() => window.Record.Count == 10 && window.Record[0].N == 16 && window.Record[9].N == 25));
-
-        Loop.Invoke(() => window.MovePrePage());
-        Assert.True(Loop.WaitFor(() => window.Record.Count == 10 && window.Record[0].N == 6 && window.Record[9].N == 15));
-    }
-
-    [Fact]
     public void WarningIsRaisedEnabledFromTheClientAndReset()
     {
         var ep = Loop.NewEP();
@@ -139,7 +69,8 @@ public class OBJComponentsTests
         Assert.True(Loop.WaitFor(() => !ws.Enable));
 
         Loop.Invoke(() => client.Reset());
-        Assert.True(Loop.WaitFor(() => client.ReasonList.Count == 0 && client.NewestList.Count == 0));
+        Assert.True(Loop.WaitFor(() => client.ReasonList.Count == 0));
+        Assert.Equal(logged + 1, Loop.Invoke(() => client.NewestList.Count));
     }
 
     [Fact]

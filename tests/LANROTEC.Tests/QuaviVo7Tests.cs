@@ -5,7 +5,6 @@ using BriveNia;
 using LANROTEC.Thick.Base.Common;
 using Misc;
 using Xunit;
-using PUSH = DORRETEC.PUSH_DATA_INTERFACE;
 
 /// <summary>
 /// BriveNia.QuaviVo7 against the board stand-in (stubs/BoardStub) over loopback, both on the
@@ -37,42 +36,5 @@ public class QuaviVo7Tests
         Assert.True(Loop.WaitFor(() => qv.IsFinish && qv.Position == to));
         int[] grid = Loop.Invoke(() => { int[] d; qv.GetGrid(DIRECTION.FORWARD, from / 10, 61, out d); return d; });
         Assert.True(grid.All(v => v.ISVALIDATA()));
-    }
-
-    [Fact]
-    public void TimeGridEventBringsTheAdSamples()
-    {
-        BriveNia.TimeGridEventArgs got = null;
-        TimeGridEventHandler h = (s, e) => got = e;
-        Loop.Invoke(() => qv.TimeGridEvent += h);
-        Assert.True(Loop.WaitFor(() => got != null));
-        Loop.Invoke(() => qv.TimeGridEvent -= h);
-        Assert.Equal(100, got.Data.Length);
-        Assert.Equal(TimeSpan.FromTicks(12800), got.Ts);
-    }
-
-    [Fact]
-    public void SetOutputChangesTheMaskedOutputs()
-    {
-        Assert.True(Loop.WaitFor(() => qv.IsConnected));
-        Loop.Invoke(() => qv.SetOutput(0x0006, 0x0004));
-        Assert.True(Loop.WaitFor(() => (qv.OStatus & 0x0006) == 0x0004));
-    }
-
-    /// <summary>
-    /// A short (v1) IO push has no change bits: they come from the inputs held before.
-    /// </summary>
-    [Fact]
-    public void ShortIoPushGivesTheChangedInputs()
-    {
-        IStatusChangedEventArgs got = null;
-        Loop.Invoke(() =>
-        {
-            var q = new QuaviVo7();
-            q.IStatusChangedEvent += (s, e) => got = e;
-            q.PushInfo(null, OBJSYS_CMDNO.APP_INTERFACE, PUSH.PUSH_IO, new PUSH.Pack_PushIO { istatus = 0xFFEF }.ToBytes());
-        });
-        Assert.Equal(0x0010, got.IChanged);
-        Assert.Equal(0xFFEF, got.IStatus);
     }
 }

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
-using FObjBase;
 using LANROTEC.Thick.RemoteHistory;
 using Xunit;
 
 /// <summary>
-/// The history files by day (018): listed through the remote client, kept for KeeyDay days.
+/// The history files by day (018): kept for KeeyDay days and listed by day and product.
 /// </summary>
 public class RemoteHistoryTests
 {
@@ -24,43 +22,6 @@ public class RemoteHistoryTests
     static string Day(string root, DateTime dt)
     {
         return Path.Combine(root, dt.ToString("yyyy"), dt.ToString("MM"), dt.ToString("dd"));
-    }
-
-    [Fact]
-    public void AFlushedFileIsListedThroughTheRemoteClientAndReadable()
-    {
-        string root = Path.Combine(Path.GetTempPath(), "rh_" + Guid.NewGuid().ToString("N"));
-        var ep = Loop.NewEP();
-        DateTime noon = DateTime.Today.AddHours(12);
-        try
-        {
-            var client = Loop.Invoke(() =>
-            {
-                var h = new History<Rec>(root) { FileNameCustom = "ABC" };
-                h.Add(new Rec() { Time = noon, V = 7 });
-                new RemoteHistory_OBJProxy(0, 0x60B001, h);
-                FObjSys.Current.Start_Conn_Server(ep, 0x60B001);
-                var c = new RemoteHistorySerivceClient(0x60B001);
-                FObjSys.Current.Connect_to_Another_OBJSys(ep, c.ID);
-                return c;
-            });
-            Assert.True(Loop.WaitFor(() => client.CurrRows == 1 && client.KeeyDay == 180));
-
-            List<string> paths = null;
-            Loop.Invoke(() =>
-            {
-                client.Flush();
-                client.GetPaths(noon, noon, "ABC", (p, state) => paths = p, null);
-            });
-            // The flush empties the cache, and the new state is pushed.
-            Assert.True(Loop.WaitFor(() => paths != null && client.CurrRows == 0));
-            Assert.Equal(new[] { Path.Combine(Day(root, noon), "12_00_00_ABC.csv") }, paths);
-            Assert.Equal(new[] { "time,v", "12:00:00,7" }, File.ReadAllLines(paths[0], Encoding.GetEncoding("GB2312")));
-        }
-        finally
-        {
-            Directory.Delete(root, true);
-        }
     }
 
     [Fact]

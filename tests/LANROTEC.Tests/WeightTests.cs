@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using FObjBase;
 using LANROTEC.ModbusModule;
 using LANROTEC.OBJComponents.Client;
@@ -31,11 +30,6 @@ public class WeightTests : IClassFixture<WeightTests.Server>
         BlowingDetect_OBJProxy detectProxy;
         List<FObj> aside;
 
-        static List<FObj> Objs()
-        {
-            return new List<FObj>((List<FObj>)typeof(FObjSys).GetField("objs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FObjSys.Current));
-        }
-
         public Server()
         {
             IPEndPoint plc = Loop.NewEP(), blowing = Loop.NewEP(), ep = EP;
@@ -44,7 +38,7 @@ public class WeightTests : IClassFixture<WeightTests.Server>
                 new ServerTCP(Bank, (ushort)plc.Port);
                 // The scanning gauge of GaugeTests serves the same id for the whole run (and pushes
                 // to its subscribers by id): its objects step aside under id 0 while this class runs.
-                aside = Objs().Where(o => o.ID == BlowingDetectID).ToList();
+                aside = LineServer.Objs().Where(o => o.ID == BlowingDetectID).ToList();
                 aside.ForEach(o => o.ID = 0);
                 Detect = new BlowingDetect();
                 detectProxy = new BlowingDetect_OBJProxy(0, Detect);
@@ -71,7 +65,7 @@ public class WeightTests : IClassFixture<WeightTests.Server>
             Loop.Invoke(() =>
             {
                 // The weigher's objects: 0x200-0x2FF, its warnings 0x300-0x302.
-                foreach (var o in Objs().Where(o => o.ID >= 0x200 && o.ID < 0x400))
+                foreach (var o in LineServer.Objs().Where(o => o.ID >= 0x200 && o.ID < 0x400))
                     o.Dispose();
                 detectProxy.Dispose();
                 aside.ForEach(o => o.ID = BlowingDetectID);

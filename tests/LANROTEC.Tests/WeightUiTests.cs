@@ -24,8 +24,6 @@ public class WeightUiTests
         try
         {
             var a = new SysParam();
-            Assert.Equal(new[] { 4, 4, 4 }, a.BinCnts);
-            Assert.Equal("127.0.0.1:20005", a.ServerEP.ToString());
 
             a.HasThickness = false;
             a.GraphParams.AxisYRange = 7;

@@ -43,10 +43,15 @@ static class LineServer
     /// </summary>
     public static void DropServerObjects()
     {
-        var objs = (System.Collections.Generic.List<FObj>)typeof(FObjSys)
-            .GetField("objs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FObjSys.Current);
-        foreach (FObj o in objs.Where(o => o.ID >= 0x1F0200 && o.ID < 0x1F0400).ToList())
+        foreach (FObj o in Objs().Where(o => o.ID >= 0x1F0200 && o.ID < 0x1F0400))
             o.Dispose();
+    }
+
+    /// <summary>A copy of the objects of the object system.</summary>
+    public static System.Collections.Generic.List<FObj> Objs()
+    {
+        return new System.Collections.Generic.List<FObj>((System.Collections.Generic.List<FObj>)typeof(FObjSys)
+            .GetField("objs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FObjSys.Current));
     }
 }
 

@@ -387,7 +387,10 @@ namespace LANROTEC.Thick.Base.Server
         {
             bool re = SaveToXmlHepler.Load(param_path, this);
             RevisingCurves.Clear();
-            Curves.OrderBy(c => c.Value);
+            // The AD searches rely on the points sorted by Value.
+            var sorted = Curves.OrderBy(c => c.Value).ToList();
+            Curves.Clear();
+            sorted.ForEach(Curves.Add);
             return re;
         }
         public void Save()

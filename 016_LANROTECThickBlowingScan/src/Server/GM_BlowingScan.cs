@@ -35,7 +35,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
         }
         private int freebm = -1;
         public BlowingDetect mPDetect;
-        // the detect's film velocity, whose changes this mode raises as its own (bound by TDGage and Init)
+        // the detect's film velocity, whose changes this mode raises as its own (bound by TDGage)
         public double FilmVelocity { get { return mPDetect.FilmVelocity; } }
         BorderSearch mBorderSearch;
         AD2ThickHandler AD2Thick;

@@ -39,14 +39,12 @@ namespace LANROTEC.OBJComponents.Server
 
         public void Reset()
         {
-            // Raises ResetEvent where the owner set one; otherwise clears both lists.
+            // Raises ResetEvent where the owner set one; otherwise clears the active alarms (the
+            // log stays: its screens clear it themselves).
             if (this.ResetEvent != null)
                 this.ResetEvent();
             else
-            {
                 ReasonList.Reset();
-                NewestList.Reset();
-            }
         }
 
         public void Add(byte errcode, string description, ERR_STATE state)
