@@ -280,12 +280,14 @@ public class GaugeTests : IClassFixture<GaugeTests.Server>
 
     /// <summary>
     /// The damaged curve.xml restored at the start is a warning (code 10) that drives the alarm
-    /// output (bit OutIdxOfWarning - 1 clear); a client's reset silences it.
+    /// output (bit OutIdxOfWarning - 1 clear); a client's reset silences it. The client gets the
+    /// server's settings (Duration 600 of warningsystem.xml) with both lists empty.
     /// </summary>
     [Fact]
     public void RestoredFileWarningRingsUntilAClientResetsIt()
     {
         var warn = Gauge.Connect(() => new WarningService());
+        Assert.True(Loop.WaitFor(() => warn.Duration == 600 && warn.BlackList.Count == 0));
         Assert.True(Loop.WaitFor(() => warn.ReasonList.Any(r => r.ErrCode == 10)));
         Assert.True(Loop.WaitFor(() => (Gauge.Gage.mQuaviVo.OStatus & 0x0008) == 0));
         Loop.Invoke(() => warn.Reset());

@@ -75,7 +75,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 
             public bool TryParse(byte[] value)
             {
-                if (value.Length < 22)
+                if (value.Length < 18)
                     return false;
 
                 int idx = 0;
