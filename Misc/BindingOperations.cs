@@ -67,10 +67,13 @@ namespace Misc
         }
 
         /// <summary>
-        /// An equal value is not set again, so a TwoWay pair does not echo back and forth.
+        /// An equal value is not set again, so a TwoWay pair does not echo back and forth. A property
+        /// that one side does not have is passed over, as WPF's bindings do.
         /// </summary>
         static void Copy(object from, string fromPropName, object to, string toPropName)
         {
+            if (from.GetType().GetProperty(fromPropName) == null || to.GetType().GetProperty(toPropName) == null)
+                return;
             object v = PropertiesManager.GetValue(from, fromPropName);
             if (!Equals(v, PropertiesManager.GetValue(to, toPropName)))
                 PropertiesManager.SetValue(to, toPropName, v);

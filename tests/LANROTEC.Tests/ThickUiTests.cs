@@ -43,6 +43,21 @@ namespace LANROTEC.Tests
             Assert.Null(d.Result);
         }
 
+        /// <summary>
+        /// TrendGraph binds BM, Mix and Len of its parameters to a BulkDataGraphTrend, which has no
+        /// BM: the binding passes over BM and carries the others.
+        /// </summary>
+        [Fact]
+        public void TrendGraphParamsBindToTheTrendClient_PassingOverBMThatItLacks()
+        {
+            var param = new TrendGraphItemParam { BM = 2, Mix = 3 };
+            var trend = new LANROTEC.Thick.BulkDataModule.BulkDataServiceClientAdv.BulkDataGraphTrend();
+            foreach (string name in new[] { "BM", "Mix", "Len" })
+                Misc.BindingOperations.SetBinding(param, name, trend, name);
+            param.Len = 80;
+            Assert.Equal(new[] { 3, 80 }, new[] { trend.Mix, trend.Len });
+        }
+
         [Fact]
         public void GraphParams_MatchParamKeepsTheLayoutsComponents_AndSavesThem()
         {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Navigation;
 using ThickTcpUiInWindow.UIModule;
 
 namespace LANROTEC.UI.Module
@@ -85,7 +86,8 @@ namespace LANROTEC.UI.Module
         }
 
         /// <summary>
-        /// Null when the component's module is not loaded.
+        /// Null when the component's module is not loaded. A Page stands only in a Window or a
+        /// Frame, so a Page component is hosted in a Frame with no navigation bar.
         /// </summary>
         FrameworkElement Build(LANROTECComponent c)
         {
@@ -93,7 +95,8 @@ namespace LANROTEC.UI.Module
             if (c.Module == null || !lmodule.UIModules.TryGetValue(c.Module, out info))
                 return null;
             info.BuildCnt++;
-            return info.UIModule.GetComponent(c.ID);
+            FrameworkElement e = info.UIModule.GetComponent(c.ID);
+            return e is Page ? new Frame { Content = e, NavigationUIVisibility = NavigationUIVisibility.Hidden } : e;
         }
 
         /// <summary>
