@@ -5,6 +5,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 	using LANROTEC.Thick.Base.Common;
 	using LANROTEC.Thick.Blowing.Client;
 	using LANROTEC.Thick.BulkDataModule;
+	using LANROTEC.UI.OSK;
 	using System.Net;
 	using ThickTcpUiInWindow;
 
@@ -23,6 +24,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 		{
 			this.mSysParam = new SysParam();
 			this.mSysParam.Load();
+			this.ApplyOSK();
 			this.mBulkDataService = new BulkDataServiceClient();
 			this.mBulkDataClient = new BulkDataServiceClientAdv(this.mBulkDataService);
 			this.mFixService = new FixService();
@@ -52,12 +54,24 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 		}
 
 		/// <summary>
-		/// Applies the saved SysParam: the services move to the server ServerIPEP now names.
+		/// Applies the saved SysParam: the services move to the server ServerIPEP now names, and the
+		/// keyboard follows its settings.
 		/// </summary>
 		public void Init2()
 		{
 			FObjSys.Current.Disconnect_to_Another_OBJSys(this.mConnectedEP, this.IDs);
 			this.Connect();
+			this.ApplyOSK();
+		}
+
+		/// <summary>
+		/// The on-screen keyboard opens on touch when HaveOSK is set, and on a click too when
+		/// HaveOSK_mouse is set.
+		/// </summary>
+		private void ApplyOSK()
+		{
+			KeyboardBehavior.Enable = this.mSysParam.HaveOSK;
+			KeyboardBehavior.EnableMouseDown = this.mSysParam.HaveOSK_mouse;
 		}
 	}
 }
