@@ -204,6 +204,25 @@ public class GaugeTests : IClassFixture<GaugeTests.Server>
         }
     }
 
+    /// <summary>
+    /// A scan correction on a fresh gauge shows Ing at the client at once, scans the board and
+    /// ends at Progress 100 with the group's average AD of the board (about 30000). Its velocity,
+    /// VAccuracy, is raised first so that the passes are short.
+    /// </summary>
+    [Fact]
+    public void ScanCorrectionShowsItsStateAtOnceAndEndsWithTheBoardsAverage()
+    {
+        var corr = Gauge.Connect(() => new ScanCorrService());
+        var init = Gauge.Connect(() => new InitParamService { ReStartDelay = -1 });
+        Assert.True(Loop.WaitFor(() => corr.PosLen > 0 && init.ReStartDelay >= 0));
+        Loop.Invoke(() => { init.VAccuracy = 12000; init.Apply(); });
+        Assert.True(Loop.WaitFor(() => Gauge.Gage.mGMScanCorr.Velocity == 12000));
+        Loop.Invoke(() => { corr.ScanTimer = 1; corr.Start(0); });
+        Assert.True(Loop.WaitFor(() => corr.Ing, 2000));
+        Assert.True(Loop.WaitFor(() => corr.Progress == 100 && !corr.Ing, 60000));
+        Assert.True(Loop.WaitFor(() => Math.Abs(corr.Group0.AvgAD - 30000) < 3000));
+    }
+
     [Fact]
     public void ProductProfileIsSavedListedReadAndDeleted()
     {
