@@ -3,8 +3,9 @@
 // their fixed ids (SYS_DATA, DRIVE_MAN, FLYADC, FLYIO, PUSH_DATA = APP_INTERFACE), speaking the
 // DORRETEC packets. It answers the parameter and state reads, keeps what is written, pushes a
 // time grid of 100 AD samples every 128 ms (AD computed from the position), runs the moves it is
-// told at the velocity it was told (status, position and grid pushes, then the end status) and
-// sets the outputs it is told (IO push). Runs until killed: mono BoardStub.exe 20010
+// told at the velocity it was told, within its travel (status, position and grid pushes, then the
+// end status: LIMIT where an end of the travel stops the move) and sets the outputs it is told
+// (IO push). Runs until killed: mono BoardStub.exe 20010
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -39,7 +40,7 @@ namespace BoardStub
         }
 
         /// <summary>
-        /// The travel of the frame: FORWORD runs to it, BACKWORD to 0.
+        /// The travel of the frame: FORWORD runs to it, BACKWORD to 0; a run-to stops at either end.
         /// </summary>
         const int PosMax = 8900;
 
@@ -140,7 +141,11 @@ namespace BoardStub
                 if (!DRIVE_MAN_INTERFACE.Pack_OrderBase.TryParse(data, out p)) return;
                 switch (p.order)
                 {
-                    case DRIVE_MAN_ORDER.RUNTO: Drive(p.order, ((DRIVE_MAN_INTERFACE.Pack_CallRunto)p).to, DRIVE_MAN_STATUS.STOP); break;
+                    case DRIVE_MAN_ORDER.RUNTO:
+                        // A target past an end of the travel stops at that end's limit switch.
+                        int to = ((DRIVE_MAN_INTERFACE.Pack_CallRunto)p).to;
+                        Drive(p.order, Math.Max(0, Math.Min(PosMax, to)), to < 0 || to > PosMax ? DRIVE_MAN_STATUS.LIMIT : DRIVE_MAN_STATUS.STOP);
+                        break;
                     case DRIVE_MAN_ORDER.ORIGIN: Drive(p.order, 0, DRIVE_MAN_STATUS.STOP); break;
                     case DRIVE_MAN_ORDER.FORWORD: Drive(p.order, PosMax, DRIVE_MAN_STATUS.LIMIT); break;
                     case DRIVE_MAN_ORDER.BACKWORD: Drive(p.order, 0, DRIVE_MAN_STATUS.LIMIT); break;

@@ -69,7 +69,9 @@ static class Gauge
         if (Directory.Exists(Path.GetDirectoryName(Dir)))
             Directory.Delete(Path.GetDirectoryName(Dir), true);
         Directory.CreateDirectory(Dir);
-        string sys = File.ReadAllText(Path.Combine(Path.GetDirectoryName(src), "..", "..", "016_LANROTECThickBlowingScan", "Gage1", "sysparam.xml"));
+        string shipped = Path.Combine(Path.GetDirectoryName(src), "..", "..", "016_LANROTECThickBlowingScan", "Gage1");
+        string sys = File.ReadAllText(Path.Combine(shipped, "sysparam.xml"));
+        File.Copy(Path.Combine(shipped, "gsample.xml"), Path.Combine(Dir, "gsample.xml"));
         File.WriteAllText(Path.Combine(Dir, "curve.xml"), "<CurveCollection>");
         File.WriteAllText(Path.Combine(Dir, "curve.xml.bak"), "<CurveCollection />");
         File.WriteAllText(Path.Combine(Dir, "warningsystem.xml"), "<WarningSystem><Duration>600</Duration></WarningSystem>");
@@ -176,7 +178,8 @@ public class GaugeTests : IClassFixture<GaugeTests.Server>
     }
 
     /// <summary>
-    /// A scan started by a client goes to the sample position first and reads the sample's AD there.
+    /// A scan started by a client with the shipped sample settings (gsample.xml) goes to the sample
+    /// position first, reads the sample's AD there, then scans on beyond the sample window.
     /// </summary>
     [Fact]
     public void ScanTakesTheSampleAtItsPosition()
@@ -184,18 +187,11 @@ public class GaugeTests : IClassFixture<GaugeTests.Server>
         var sample = Gauge.Connect(() => new GetSampleService());
         var gage = Gauge.Connect(() => new TDGageService());
         Assert.True(Loop.WaitFor(() => sample.Interval > 0));
-        Loop.Invoke(() =>
-        {
-            sample.Enable = true;
-            sample.Samples[0].Enable = true;
-            sample.Samples[0].Position = 500;
-            sample.Apply();
-        });
-        Assert.True(Loop.WaitFor(() => Gauge.Gage.mGetSample.Samples[0].Position == 500));
         Loop.Invoke(() => gage.StartP1());
         try
         {
             Assert.True(Loop.WaitFor(() => sample.Samples[0].AD > 20000, 30000));
+            Assert.True(Loop.WaitFor(() => Gauge.Gage.mQuaviVo.Position > 2000, 30000));
         }
         finally
         {
