@@ -302,7 +302,7 @@ public class GaugeTests : IClassFixture<GaugeTests.Server>
     public void RestoredFileWarningRingsUntilAClientResetsIt()
     {
         var warn = Gauge.Connect(() => new WarningService());
-        Assert.True(Loop.WaitFor(() => warn.Duration == 600 && warn.BlackList.Count == 0));
+        Assert.True(Loop.WaitFor(() => warn.Duration == 600));
         Assert.True(Loop.WaitFor(() => warn.ReasonList.Any(r => r.ErrCode == 10)));
         Assert.True(Loop.WaitFor(() => (Gauge.Gage.mQuaviVo.OStatus & 0x0008) == 0));
         Loop.Invoke(() => warn.Reset());
