@@ -29,6 +29,7 @@ namespace LANROTEC.ControlLibrary
             Graphics g = chart1.CreateGraphics();
             SizeF size = g.MeasureString("目标值", charea.AxisY.LabelStyle.Font);
             float width = 100f * (chart1.Width - size.Width-10f) / chart1.Width;
+            if (!(width > 0f)) width = 0f;
 
             chart1.ChartAreas[0].Position.Width = (float)((int)width);
             chart1.ChartAreas[0].Position.Height = 100;
@@ -260,7 +261,7 @@ namespace LANROTEC.ControlLibrary
             double multi = Multi;
             double target;
             double alarm;
-            if (IsPercent)
+            if (IsPercent && Target != 0)
             {
                 target = 100d * Alarm / Target;
                 alarm = target * YRangePercent;
@@ -377,7 +378,7 @@ namespace LANROTEC.ControlLibrary
                     c = Color.Violet;
                 else if (sigma2 > alarm)
                     c = Color.Red;
-                else if (sigma2 > target)
+                else if (HasCtrlLine && sigma2 > target)
                     c = Color.Orange;
                 else
                     c = Color.Green;
@@ -421,6 +422,7 @@ namespace LANROTEC.ControlLibrary
             else
             {
                 dp.IsEmpty = false;
+                dp2.IsEmpty = false;
                 double target;
                 double alarm;
                 double yrange;
@@ -453,11 +455,11 @@ namespace LANROTEC.ControlLibrary
                 }
                 else
                 {
-                    if (avgdata + sigma2 > target + dbctrlline || avgdata + sigma2 < target - dbctrlline)
+                    if (HasCtrlLine && (avgdata + sigma2 > target + dbctrlline || avgdata + sigma2 < target - dbctrlline))
                     {
                         newcolor = Color.Orange;
                     }
-                    else if (avgdata - sigma2 > target + dbctrlline || avgdata - sigma2 < target - dbctrlline)
+                    else if (HasCtrlLine && (avgdata - sigma2 > target + dbctrlline || avgdata - sigma2 < target - dbctrlline))
                     {
                         newcolor = Color.Orange;
                     }
