@@ -208,7 +208,8 @@ namespace LANROTEC.ControlLibrary
                 if (_datasource != null)
                     _datasource.CollectionChanged -= dataSource_CollectionChanged;
                 _datasource = value;
-                _datasource.CollectionChanged += dataSource_CollectionChanged;
+                if (_datasource != null)
+                    _datasource.CollectionChanged += dataSource_CollectionChanged;
                 v.UpdateData = true;
             }
         }
@@ -959,7 +960,8 @@ namespace LANROTEC.ControlLibrary
         /// <summary>
         /// Gathers redraw requests into one pass on the dispatcher thread. Each Update* flag starts
         /// the timer. The tick runs every raised flag once, in a fixed order, and then stops the
-        /// timer. Many requests within the 0.1 s interval therefore cause a single redraw.
+        /// timer unless a flag was raised again during the tick. Many requests within the 0.1 s
+        /// interval therefore cause a single redraw.
         /// </summary>
         protected class Refresh
         {
@@ -997,7 +999,8 @@ namespace LANROTEC.ControlLibrary
                                          graph.UpdateCalState();
                                      }
 
-                                     timer.Stop();
+                                     if (!UpdateData && !UpdateY && !UpdateX && !UpdateCalX)
+                                         timer.Stop();
                                  });
 
                 timer.Interval = REFRESH_RATE;
