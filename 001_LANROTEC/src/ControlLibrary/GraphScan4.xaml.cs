@@ -719,13 +719,13 @@ namespace LANROTEC.ControlLibrary
             double multi = Multi;
             if (DataSource != null)
             {
-                // Statistics are taken over both band edges of every section whose Avg is not
-                // empty, in raw units.
+                // Statistics are taken over both band edges of every section whose Avg and Sigma
+                // are not empty, in raw units.
                 var v1 = from data in DataSource
-                         where data.Avg != empty
+                         where data.Avg != empty && data.Sigma != empty
                          select data.Avg + data.Sigma * 2;
                 var v2 = from data in DataSource
-                         where data.Avg != empty
+                         where data.Avg != empty && data.Sigma != empty
                          select data.Avg - data.Sigma * 2;
                 // Two sections with Avg 3000 σ10 and Avg 3100 σ20 give edges 3020, 3140, 2980 and
                 // 3060, which yield Avg 30.5, Max 31.4 and Min 29.8.
