@@ -38,7 +38,7 @@ namespace LANROTEC.UI.OSK
             TextBox tb = dobj as TextBox;
             // Only single-line fields get the Return handler; multi-line fields keep Return for
             // new lines.
-            if (!tb.AcceptsReturn)
+            if (tb != null && !tb.AcceptsReturn)
             {
                 tb.KeyDown += AssociatedObject_KeyDown;
             }
@@ -69,7 +69,8 @@ namespace LANROTEC.UI.OSK
                 dobj = VisualTreeHelper.GetParent(dobj) as DependencyObject;
             TextBox tb = dobj as TextBox;
 
-            tb.KeyDown -= AssociatedObject_KeyDown;
+            if (tb != null)
+                tb.KeyDown -= AssociatedObject_KeyDown;
             AssociatedObject.TouchUp -= new EventHandler<TouchEventArgs>(AssociatedObject_TouchDown);
             AssociatedObject.MouseDown -= new MouseButtonEventHandler(AssociatedObject_MouseDown);
             base.OnDetaching();
