@@ -110,6 +110,9 @@ namespace TCPManager
                     }
                     else if (sock.Poll(0, SelectMode.SelectError))
                     {
+                        sock.Close();
+                        sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        sock.Blocking = false;
                         state = STATE.Not_Connect;
                     }
                     break;
