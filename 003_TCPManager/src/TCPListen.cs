@@ -65,6 +65,9 @@ namespace TCPManager
         private void StopListen()
         {
             sock.Close();
+
+            sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            sock.Blocking = false;
         }
 
         private void OnPoll()
