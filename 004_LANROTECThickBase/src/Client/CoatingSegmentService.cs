@@ -170,7 +170,9 @@ namespace LANROTEC.Thick.Base.Client
                             // record makes no duplicate.
                             if (Last.Time > Recent.Last().Time)
                             {
-                                ToSaveList(Last);
+                                LanrotecData_CoatingSegmentHistory copy = new LanrotecData_CoatingSegmentHistory();
+                                copy.TryParse(infodata, 0, out idx);
+                                ToSaveList(copy);
                             }
                         }
                         break;
