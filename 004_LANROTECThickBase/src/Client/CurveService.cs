@@ -51,11 +51,11 @@ namespace LANROTEC.Thick.Base.Client
 
         /// <summary>
         /// Log interpolation: value = qe*ln(ad) + wc through the two chosen points. Returns -1 with
-        /// no points or a negative ad; ad 0 is raised to 1 because ln(0) is undefined.
+        /// fewer than two points or a negative ad; ad 0 is raised to 1 because ln(0) is undefined.
         /// </summary>
         private int AD2Value_E(int ad, AD2ValueFlag flag)
         {
-            if (Curves.Count < 1)
+            if (Curves.Count < 2)
             {
                 return -1;
             }
@@ -90,8 +90,8 @@ namespace LANROTEC.Thick.Base.Client
                 }
             }
             // Clamps to the last segment past the end and to the first segment at index 0, so
-            // readings outside the table are extrapolated from the end segment. With a single
-            // point, be becomes 1 and Curves[1] is out of range.
+            // readings outside the table are extrapolated from the end segment. At least two
+            // points are present here, so be - 1 and be are both in range.
             if (be >= Curves.Count)
                 be = Curves.Count - 1;
             if (0 == be)
