@@ -153,7 +153,8 @@ namespace LANROTEC.Thick.Base.Client
                 return CreateAutoMapReturn.Error_Width;
             if (interval <= 0)
                 return CreateAutoMapReturn.Error_Interval;
-            // Bolt count includes both ends: length 1000 with interval 100 gives 11 centres.
+            // Bolt count includes both ends: length 1000 with interval 100 gives at most 11 centres;
+            // a centre whose range would begin at or past the length is skipped, except the first.
             int boltcnt = (int)Math.Floor((double)length / (double)interval) + 1;//计算螺栓数
             // Unlike the even-width build, the count is computed before the small-width fallback,
             // which matters only for width, not for count.
@@ -165,6 +166,8 @@ namespace LANROTEC.Thick.Base.Client
             for (int i = 0; i < boltcnt; i++)
             {
                 int center = pre + interval;
+                if (i > 0 && center - width / 2 >= length)
+                    break;
                 centers.Add(center);
                 pre = center;
             }
@@ -261,7 +264,7 @@ namespace LANROTEC.Thick.Base.Client
             int position = bolts.First().Position - interval_begin;
             // Prepends bolts, decreasing the number, while the centre stays more than half a width
             // from 0.
-            while (position > width / 2)
+            while (interval_begin > 0 && position > width / 2)
             {
                 bolts.Insert(0, new CustomBolt() { No = no, Position = position });
                 no--;
@@ -283,7 +286,7 @@ namespace LANROTEC.Thick.Base.Client
             position = bolts.Last().Position + interval_end;
             // Appends bolts while the centre stays more than half a width below length, using the
             // last spacing.
-            while (position < length - width / 2)
+            while (interval_end > 0 && position < length - width / 2)
             {
                 bolts.Add(new CustomBolt() { No = no, Position = position });
                 no++;
