@@ -556,6 +556,7 @@ namespace LANROTEC.Thick.Base.Common
                 {
                     this._firstBoltNo = value;
                     this.NotifyPropertyChanged("FirstBoltNo");
+                    this.NotifyPropertyChanged("BoltNo");
                 }
             }
         }
