@@ -140,13 +140,13 @@ namespace LANROTEC.Thick.Base.Common
             if (double.TryParse(datas[4], out d)) this.Comp = d;
             else return false;
             //平移补偿
-            if (double.TryParse(datas[5], out d)) this.Shift = (int)(d * 100);
+            if (double.TryParse(datas[5], out d)) this.Shift = (int)Math.Round(d * 100);
             else return false;
             //目标
-            if (double.TryParse(datas[6], out d)) this.Target = (int)(d * 100);
+            if (double.TryParse(datas[6], out d)) this.Target = (int)Math.Round(d * 100);
             else return false;
             //公差
-            if (double.TryParse(datas[7], out d)) this.Alarm = (int)(d * 100);
+            if (double.TryParse(datas[7], out d)) this.Alarm = (int)Math.Round(d * 100);
             else return false;
 
             bool b;
@@ -164,9 +164,9 @@ namespace LANROTEC.Thick.Base.Common
                 }
                 else
                 {
-                    // Converted back to hundredths with truncation toward zero, as for Shift,
-                    // Target and Alarm: "12.349" gives 1234.
-                    if (double.TryParse(value, out d)) this.Data[j] = (int)(d * 100);
+                    // Converted back to hundredths by rounding to the nearest hundredth, as for Shift,
+                    // Target and Alarm: "12.34" gives 1234.
+                    if (double.TryParse(value, out d)) this.Data[j] = (int)Math.Round(d * 100);
                     else return false;
                 }
             }
@@ -180,7 +180,7 @@ namespace LANROTEC.Thick.Base.Common
             {
                 // Avg is read here, but ToString recomputes the average from Data rather than
                 // writing this field.
-                if (double.TryParse(value, out d)) this.Avg = (int)(d * 100);
+                if (double.TryParse(value, out d)) this.Avg = (int)Math.Round(d * 100);
                 else return false;
             }
 
