@@ -503,8 +503,9 @@ namespace LANROTEC.Thick.Base.Server
             //去除无效值
             int[] datafilter = new int[dat.Length];
             // Only the stretches outside the film, from 0 to begin and from end to the last
-            // sample, are smoothed; the entries between stay 0.
-            for (int i = 0; i <= borderbegin_grid; i++)
+            // sample, each reaching half a window into the film, are smoothed; the entries
+            // between stay 0.
+            for (int i = 0; i <= borderbegin_grid + half && i < dat.Length; i++)
             {
                 int begin = i - half;
                 int end = i + half;
@@ -520,7 +521,7 @@ namespace LANROTEC.Thick.Base.Server
                 }
                 datafilter[i] = Misc.MyMath.Avg(dat, begin, end);
             }
-            for (int i = borderend_grid; i < dat.Length; i++)
+            for (int i = Math.Max(borderend_grid - half, 0); i < dat.Length; i++)
             {
                 int begin = i - half;
                 int end = i + half;
