@@ -634,6 +634,7 @@ namespace LANROTEC.Thick.Base.Server
             {
                 h.CoatingPart.Add(new CoatingSegmentPart());
             }
+            mCurrCoatingPart_Idx = 0;
 
             h.CoatingPart.Add(coatingpart);
             h.Errno = (int)mCurrCoatingPartErrno;
