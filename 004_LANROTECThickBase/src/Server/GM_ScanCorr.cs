@@ -267,6 +267,8 @@ namespace LANROTEC.Thick.Base.Server
             // Run after Load so that curves read from a file of another length are trimmed or
             // padded to the current grid count.
             MakeValid();
+            // The averages are not stored in the CSV, so they are calculated from the loaded curves.
+            UpdateAvg();
             CurrGroupIndex = 0;
 
             // Attached only after MakeValid, so clamping ValidBegin or ValidEnd during
@@ -596,9 +598,11 @@ namespace LANROTEC.Thick.Base.Server
                 return ad;
             }
             int count = 0;
-            // The length of group 0 decides the clamp whenever group 0 has a curve. The curves of
+            // When both groups have a curve, the shorter length decides the clamp. The curves of
             // group 1 are indexed by the same grid.
-            if (Groups[0].ForwDatas.Count() > 0)
+            if (Groups[0].ForwDatas.Count() > 0 && Groups[1].ForwDatas.Count() > 0)
+                count = Math.Min(Groups[0].ForwDatas.Count(), Groups[1].ForwDatas.Count());
+            else if (Groups[0].ForwDatas.Count() > 0)
                 count = Groups[0].ForwDatas.Count();
             else
                 count = Groups[1].ForwDatas.Count();
