@@ -394,7 +394,8 @@ namespace LANROTEC.Thick.Base.Server
 
             return new string[] { "PosLength", "AutoOrgInterval", "VScan", "VJOG", "VAccuracy", "SVelocity", "ATime", 
                 "DTime", "HVelocity1", "HVelocity2", "Encoder1_mmpp", "FilmVSrc", "FilmVThreshold", "Encoder2_mmpp", "Encoder2_comp",
-            "MmOfR","DataValidSrc","AutoF1F3","ReStartDelay","HasProfileSample","HasHold"
+            "MmOfR","DataValidSrc","AutoF1F3","ReStartDelay","HasProfileSample","HasHold",
+            "ADLag"
             };
             
         }
