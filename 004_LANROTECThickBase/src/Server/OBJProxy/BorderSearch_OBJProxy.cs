@@ -31,7 +31,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
 
         void mBorderSearch_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // The list names "IsDetectBreak" while the pack reads IsBreakDetect; only names listed
+            // The list names "IsBreakDetect", as the pack reads it; only names listed
             // here start a push.
             if (e.PropertyName == "Enable"
                 || e.PropertyName == "Valid"
@@ -42,7 +42,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 || e.PropertyName == "N"
                 || e.PropertyName == "N2"
                 || e.PropertyName == "N3"
-                || e.PropertyName == "IsDetectBreak")
+                || e.PropertyName == "IsBreakDetect")
             {
                 PollModule.Current.Poll_JustOnce(
                     () =>
