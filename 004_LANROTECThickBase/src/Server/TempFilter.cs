@@ -93,6 +93,7 @@ namespace LANROTEC.Thick.Base.Server
                     else
                     {
                         preValue = ad;
+                        tempBIndex = -1;
                         sampleFailure = -1;
                         swfilter.Clear(-1);
                         swfilter.PushData(preValue);
