@@ -357,7 +357,7 @@ namespace LANROTEC.OBJComponents.Client
             rl += move;
             wl += move;
 
-            var TotalPages1 = ((int)Math.Ceiling(1.0 * wl / Size));
+            var TotalPages1 = ((int)Math.Ceiling(1.0 * (wl + 1) / Size));
             this.TotalPages = (TotalPages1 + ((int)Math.Ceiling(1.0 * (rl - wl) / Size)));
             this.CurrentPage = TotalPages1;
 
