@@ -86,7 +86,7 @@ namespace LANROTEC.OBJComponents.Server
                 // When over capacity, the oldest tenth is dropped in one step. With capacity 1000,
                 // the 1001st add leaves 901 items. Surviving records keep their IDs because IDs
                 // are counted from NewestID.
-                list.RemoveRange(0, this.Capacity / 10);
+                list.RemoveRange(0, Math.Max(this.Capacity / 10, list.Count() - this.Capacity));
             }
             // The first record in an empty list takes the current NewestID (0 after Reset) instead
             // of advancing it.
@@ -107,7 +107,7 @@ namespace LANROTEC.OBJComponents.Server
             list.AddRange(array);
             if (list.Count() > this.Capacity)
             {
-                list.RemoveRange(0, this.Capacity / 10);
+                list.RemoveRange(0, Math.Max(this.Capacity / 10, list.Count() - this.Capacity));
             }
             if (list.Count() != 1)
                 NewestID += array.Count();
