@@ -1090,7 +1090,7 @@ namespace LANROTEC.Thick.Blowing.Server
         {
             timeOfFilmLength = DateTime.MinValue;
             int idx = RotationCntToLimitIndex(rotationcnt);
-            if (idx == -1)
+            if (idx < 0)
             {
                 return GetLimitTimeResult.NOEXIST;
             }
@@ -1695,6 +1695,7 @@ namespace LANROTEC.Thick.Blowing.Server
             o.FilmLength = this.FilmLength;
             o.RotationCnt = this.RotationCnt;
             o.DefaultRPeriod = this.DefaultRPeriod;
+            o.RenZiJiaPeriod = this.RenZiJiaPeriod;
             o.IsSign0Double = this.IsSign0Double;
             o.IsSign1Double = this.IsSign1Double;
             o.SignType = this.SignType;
