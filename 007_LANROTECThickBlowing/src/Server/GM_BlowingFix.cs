@@ -1383,12 +1383,14 @@ namespace LANROTEC.Thick.Blowing.Server
 
             BlowingDetect.FilmInfo fi_another;
             double posH_another = this.BagFold0 + this.FilmPosH;
-            // This result is not checked. A failed lookup leaves fi_another unusable.
+            // A failed lookup leaves fi_another null, so the cell is retried like the first lookup.
             mPDetect.GetFilmInfo(
                     out  fi_another,
                     mADList[idx].dt,
                     FilmWidth,
                     posH_another);
+
+            if (fi_another == null) return false;
 
             ADCell adcell = mADList[idx];
 
@@ -1645,8 +1647,17 @@ namespace LANROTEC.Thick.Blowing.Server
                         // runs only when a new frame record is created, so the sampling cycle is
                         // driven once per frame.
                         mBulkData.Save();
+                        int[] frame = fi.frame;
+                        if (IsUsedMap)
+                        {
+                            Dictionary<int, int> map = new Dictionary<int, int>();
+                            for (int j = 0; j < Map.Count(); j++)
+                                map.Add(Map[j].OldNo - 1, Map[j].NewNo - 1);
+
+                            frame = fi.frame.Map(map);
+                        }
                         /* 新增加一个 */
-                        fi.bookmark = mBulkData.Add(fi.frame, Direction2FR_DATA_TYPE(fi.direction), fi.StartTime);
+                        fi.bookmark = mBulkData.Add(frame, Direction2FR_DATA_TYPE(fi.direction), fi.StartTime);
 
                         if (EPCType == RenZiJiaFixEPCType.EPCA10)
                             mEPCA10.CheckToSample();
@@ -1848,7 +1859,11 @@ namespace LANROTEC.Thick.Blowing.Server
                 if (e.PropertyName == "Enable")
                 {
                     if (Enable == false)
-                        Stop();
+                    {
+                        State = STATE.STOP;
+                        ClearRunning();
+                        GoBack();
+                    }
                 }
             }
 
