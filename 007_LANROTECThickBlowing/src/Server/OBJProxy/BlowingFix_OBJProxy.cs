@@ -14,10 +14,10 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
     public class BlowingFix_OBJProxy : Blowing_OBJProxy
     {
         /// <summary>
-        /// Shares value 2 with the base map mark and with MARKNO_PUSH_STATUS; if the mark is scoped
-        /// per object, a film-range push and a map push queued together can merge into one job.
+        /// Kept apart from the base map mark so a film-range push and a map push queued together
+        /// stay separate jobs.
         /// </summary>
-        const int MARKNO_PUSH_PARAMSEXT = 2;
+        const int MARKNO_PUSH_PARAMSEXT = 6;
         const int MARKNO_PUSH_STATUS = 2;
         const int MARKNO_PUSH_R = 3;
         const int MARKNO_PUSH_EPC = 4;
