@@ -16,7 +16,7 @@ namespace BriveNia
         class CreateGridAdv
         {
             /// <summary>
-            /// The pools are kept in rising time order. AddPos and AddIStatus clear them when time
+            /// The pools are kept in rising time order. AddAD, AddPos and AddIStatus clear them when time
             /// goes backwards.
             /// </summary>
             RList<DataTimeUnit> ADPool = new RList<DataTimeUnit>(60000);
@@ -40,7 +40,14 @@ namespace BriveNia
                 DateTime adDtLast = DateTime.MinValue;
                 if (ADPool.Count > 0)
                 {
-                    adDtLast = ADPool.Last().dt;
+                    if (last_dt < ADPool.Last().dt)
+                    {
+                        ADPool.Clear();
+                    }
+                    else
+                    {
+                        adDtLast = ADPool.Last().dt;
+                    }
                 }
                 for (int i = 0; i < ads.Count(); i++)
                 {
