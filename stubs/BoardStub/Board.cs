@@ -136,7 +136,7 @@ namespace BoardStub
             }
             else if (id == DRIVE_MAN_INTERFACE.ID && funcid == DRIVE_MAN_INTERFACE.CALL_PXX)
             {
-                // Sync orders are accepted and not run (SyncClear does not even parse).
+                // Sync orders are accepted and not run.
                 DRIVE_MAN_INTERFACE.Pack_OrderBase p;
                 if (!DRIVE_MAN_INTERFACE.Pack_OrderBase.TryParse(data, out p)) return;
                 switch (p.order)

@@ -354,6 +354,7 @@ namespace DORRETEC
                 packtype.Add(Pack_SyncBeginWithPos2.GetNum(), typeof(Pack_SyncBeginWithPos2));
                 packtype.Add(Pack_SyncBegin.GetNum(), typeof(Pack_SyncBegin));
                 packtype.Add(Pack_SyncEnd.GetNum(), typeof(Pack_SyncEnd));
+                packtype.Add(Pack_SyncClear.GetNum(), typeof(Pack_SyncClear));
                 packtype.Add(Pack_SyncPos2Clear.GetNum(), typeof(Pack_SyncPos2Clear));
                 packtype.Add(Pack_SyncRunAtLC.GetNum(), typeof(Pack_SyncRunAtLC));
                 packtype.Add(Pack_SyncOrigin.GetNum(), typeof(Pack_SyncOrigin));
