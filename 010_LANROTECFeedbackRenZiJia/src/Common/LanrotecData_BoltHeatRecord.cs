@@ -46,8 +46,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
             int size = BitConverter.ToInt32(value, i);
             i = i + 4;
 
-            // A count of zero or less skips reading and leaves the list field as it was, possibly
-            // null.
+            // A count of zero or less skips reading and sets the list field to an empty array.
             if (size > 0)
             {
                 // The long cast keeps size * 20 from overflowing int before the bounds check.
@@ -65,6 +64,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
                     i = i + 20;
                 }
             }
+            else StableList = new BoltHeatRecord[0];
 
             // The unstable count is checked only after the stable block, because its offset
             // depends on the stable size.
@@ -89,6 +89,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
                     i = i + 20;
                 }
             }
+            else UnstableList = new BoltHeatRecord[0];
 
             return true;
         }
