@@ -251,9 +251,8 @@ namespace LANROTEC.FeedbackRenZiJia.Common
 				{
 					double d;
                     // Thickness is written divided by 100, so it is multiplied back here; 12.34
-                    // becomes 1234. The cast truncates, so a value written with more than two
-                    // decimals loses them.
-                    if (Double.TryParse(temp, out d)) Thicks[i] = (int)(d * 100); else return false;
+                    // becomes 1234. The product is rounded to the nearest whole unit.
+                    if (Double.TryParse(temp, out d)) Thicks[i] = (int)Math.Round(d * 100); else return false;
 				}
 				index++;
 			}
@@ -321,8 +320,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
             for (int i = 0; i < Heats.Count(); i++)
                 result.AddRange(BitConverter.GetBytes(this.Heats[i]));
 
-            // Stability is written last but TryParse does not read it back, so it keeps its
-            // previous value after parsing.
+            // Stability is written last and TryParse reads it back.
             result.AddRange(BitConverter.GetBytes((int)Stability));
 
             return result.ToArray();
@@ -336,7 +334,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
         {
             // cnt grows step by step to the number of bytes needed so far, and each check against
             // value.Length comes before the read that depends on it. On success it holds the bytes
-            // consumed, excluding the trailing stability int.
+            // consumed, including the trailing stability int.
             cnt = sizeof(Int64) * 2;//2个时间
 
             cnt += sizeof(int);//方向
@@ -454,6 +452,13 @@ namespace LANROTEC.FeedbackRenZiJia.Common
                 Heats[i] = BitConverter.ToInt32(value, index_1);
                 index_1 += sizeof(int);
             }
+            cnt += sizeof(int);
+            if (value.Length < index + cnt)
+            {
+                return false;
+            }
+            Stability = (STABILITY)BitConverter.ToInt32(value, index_1);
+            index_1 += sizeof(int);
 
 
             return true;
@@ -751,10 +756,8 @@ namespace LANROTEC.FeedbackRenZiJia.Common
             {
                 int[] data2_temp = Move(data2, i);
                 double r = Misc.MyMath.Correl(data1, data2_temp);
-                // temp_move_1 equal to -1 marks that no result is stored yet. A real best shift of
-                // -1 is also caught by this test, so a later r can replace it even when that r is
-                // lower.
-                if (temp_move_1 == -1)
+                // The first shift tried stores the initial result.
+                if (i == -move_value)
                 {//第一次初始值
                     max_r_value = r;
                     temp_move_1 = i;
@@ -946,6 +949,8 @@ namespace LANROTEC.FeedbackRenZiJia.Common
             }
             if (ran.IsValid)
                 cell.Add(ran, update_type);//最后一段
+            if (cell.Count() == 0)
+                return 0;
             //需要测试 第一段 与 最后一段是否合并
             Range first = cell.Keys.First();
             bool first_vle = cell[first];
