@@ -347,7 +347,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
             thickCount = BitConverter.ToInt32(value, i);
             i += 4;
             if (thickCount < 0 || value.Length < index + cnt + 4 + (long)thickCount * 4) return false;
-            cnt += thickCount * 4;
+            cnt += 4 + thickCount * 4;
 
 
             Heats = new int[thickCount];
