@@ -649,11 +649,15 @@ namespace LANROTEC.FeedbackRenZiJia.Server
             else
             {
                 // When nothing exceeds 100, a minimum of 0 or more is also subtracted, which
-                // lowers the lowest channel to 0.
+                // lowers the lowest channel toward 0 without taking the average below 50.
                 tmpbase = min;
                 if (tmpbase < 0)
                 {
                     if (tmpbase < avg - 50) tmpbase = avg - 50;
+                }
+                else if (tmpbase > avg - 50)
+                {
+                    tmpbase = Math.Max(avg - 50, 0);
                 }
 
 
