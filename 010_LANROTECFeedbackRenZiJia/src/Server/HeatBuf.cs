@@ -599,7 +599,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server
                     {
                         if (index == mData.Count() - 1)
                             break;
-                        mData.Insert(index, d);
+                        mData.Insert(index + 1, d);
                         return false;
                     }
                 }
