@@ -86,10 +86,11 @@ namespace LANROTEC.FeedbackRenZiJia.Server
             try
             {
                 var path = snapshot_path;
-                // With an empty list nothing is written, so deleting the last snapshot leaves the
-                // old file on disk and it is loaded again on the next start.
+                // With an empty list there is no header to write, so the file is removed and the
+                // next start loads an empty list.
                 if (mList.Count() == 0)
                 {
+                    File.Delete(path);
                     return;
                 }
                 using (StreamWriter writer = new StreamWriter(path,false,Encoding.GetEncoding("GB2312")))
