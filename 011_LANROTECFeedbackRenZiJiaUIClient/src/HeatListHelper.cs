@@ -212,6 +212,8 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
         /// </summary>
         public void Auto()
         {
+            // Nothing to search until a snapshot has arrived.
+            if (Org_ThickPercentDiff == null) return;
             double maxhtr = -1;
             int oldOrgBoltNo = OrgBoltNo;
             for (int i = 0; i < NBolts; i++)
