@@ -202,6 +202,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
         /// </summary>
         public void SetSnapShot()
         {
+            if (CurrData == null) return;
             if (CurrData.Bookmark == 0)
             {
                 int bookmark;
