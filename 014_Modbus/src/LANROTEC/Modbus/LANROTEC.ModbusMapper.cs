@@ -570,6 +570,7 @@ namespace LANROTEC.Modbus
             mclient = clienttcp;
             PollModule.Current.Poll_Config(new PollModule.PollHandler(OnPoll_update));
             mclient.PropertyChanged += new PropertyChangedEventHandler(Mclient_PropertyChanged);
+            mclient.ErrorEvent += new Action<Pack_Proto>(Mclient_ErrorEvent);
 
         }
 
@@ -598,6 +599,16 @@ namespace LANROTEC.Modbus
                     mStopwatch.Stop();
                 }
             }
+        }
+
+        /// <summary>
+        /// An exception reply drops the transaction without its callback, so the exchange is ended
+        /// here and the next poll tick continues the cycle.
+        /// </summary>
+        void Mclient_ErrorEvent(Pack_Proto p)
+        {
+            if (p_doing != null) p_doing.isDoing = false;
+            isInCommunication = false;
         }
 
         int curr_area_idx = 0;
@@ -637,6 +648,7 @@ namespace LANROTEC.Modbus
             // call NextPlan again, so a cycle advances on replies and not only on poll ticks.
             if (isInCommunication) return;
             if (rws.Count() > 0) UpdateWriteData();
+            if (isInCommunication) return;
             if (isUpdating)
             {
                 p_doing = mAreaManager[curr_area_idx].GetNextPlan();
