@@ -397,7 +397,7 @@ namespace LANROTEC.ModbusModule
                             if (se == rd.regs[i].EndAddr)
                             {
                                 //当前寄存器转换 是重组成完整数据
-                                if (rd.regs[i].changed)
+                                if (rd.regs[i].changed || rd.regs[i].dr.value == null)
                                 {
                                     rd.regs[i].changed = false;
                                     DataToRegs dr = rd.regs[i].dr;
@@ -436,7 +436,7 @@ namespace LANROTEC.ModbusModule
                             int sa = cd.coils[i].addr;
                             int setindex = sa - addr;
                             // Events fire only for a bit that differs from the cached state.
-                            if (cd.coils[i].value != setdata[setindex])
+                            if (cd.coils[i].value != setdata[setindex] || cd.coils[i].dr.value == null)
                             {
                                 cd.coils[i].value = setdata[setindex];
                                 cd.coils[i].changed = false;
