@@ -349,8 +349,8 @@ namespace LANROTEC.ModbusModule
             rindex += 2;
 
             // The data length is checked before unpacking, e.g. num = 10 needs 4 + 1 + 2 = 7 bytes
-            // in buf. The count is limited here to the same 125 used for registers.
-            if (num < 0x0001 || num > 0x7D || p.buf.Length < rindex + 1 + (num + 7) / 8)
+            // in buf. The count is limited here to 0x7B0 (1968) coils.
+            if (num < 0x0001 || num > 0x7B0 || p.buf.Length < rindex + 1 + (num + 7) / 8)
             {
                 Do_Exception(conn, p, 3);
             }
