@@ -1,6 +1,7 @@
 using LANROTEC.Thick.RemoteHistory;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -60,7 +61,7 @@ namespace LANROTEC.Thick.BlowingScan.Common
             // RotatePeriod becomes 2 and reads back as 2 s.
             str += "," + (int)LimitSignTime.TotalMilliseconds;
             str += "," + (int)RotatePeriod.TotalSeconds;
-            str += "," + Velocity.ToString("F1");
+            str += "," + Velocity.ToString("F1", CultureInfo.InvariantCulture);
             str += "," + FilmRange.Begin;
             str += "," + FilmRange.End;
             str += "," + PosOfGrid;
@@ -69,7 +70,7 @@ namespace LANROTEC.Thick.BlowingScan.Common
                 // Invalid thicknesses become empty cells, and TryParse reads an empty cell back as
                 // NULL_VALUE.
                 if (Misc.MyBase.ISVALIDATA(Thicks[i]))
-                    str +="," + (Thicks[i] / 100.0).ToString();
+                    str +="," + (Thicks[i] / 100.0).ToString(CultureInfo.InvariantCulture);
                 else
                     str += ",";
             }
@@ -172,9 +173,8 @@ namespace LANROTEC.Thick.BlowingScan.Common
             sindex += 1;
 
             double dret;
-            // double.TryParse uses the current culture, so "F1" text written under a comma-decimal
-            // culture can fail to read back under another culture.
-            if(!double.TryParse(hs[sindex],out dret))
+            // double.TryParse uses the invariant culture, matching the "F1" text written by ToString.
+            if(!double.TryParse(hs[sindex], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dret))
                 return false;
             Velocity = dret;
             sindex ++;
@@ -205,8 +205,8 @@ namespace LANROTEC.Thick.BlowingScan.Common
                 else
                 {
                     double dt;
-                    if (double.TryParse(sh, out dt))
-                        Thicks[i] = (int)(dt * 100);
+                    if (double.TryParse(sh, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dt))
+                        Thicks[i] = (int)Math.Round(dt * 100);
                     else
                         return false;
                 }
