@@ -378,8 +378,8 @@ namespace LANROTEC.Thick.BlowingScan.Server
         /// <summary>
         /// Only the last mLimitList.Count rotations are held in the ring list. Rotation n maps to
         /// index n-1-(RotationCnt-Count). For example, with RotationCnt 25 and 20 cells, rotation
-        /// 10 gives -6, which is outside the list, and rotation 25 gives 19. The caller's -1 check
-        /// catches only the RotationCnt==0 case.
+        /// 10 gives -6, which is outside the list, and rotation 25 gives 19. The caller treats any
+        /// negative index as not held.
         /// </summary>
         int RotationCntToLimitIndex(int rotationcnt)
         {
@@ -694,7 +694,6 @@ namespace LANROTEC.Thick.BlowingScan.Server
                 LimitCell l = mLimitList.Last();
                 if (l.dt_end != DateTime.MinValue)
                     LimitSignTime = l.dt_end - l.dt_begin;
-                else
                 {
                     if (dt == l.dt_begin)
                     {
@@ -1135,13 +1134,13 @@ namespace LANROTEC.Thick.BlowingScan.Server
         }
         /// <summary>
         /// Gives the time when the film at the switch edge for the given rotation has moved
-        /// filmlength metres on. NOEXIST means RotationCnt is 0.
+        /// filmlength metres on. NOEXIST means the rotation is not held in the list.
         /// </summary>
         public GetLimitTimeResult GetLimitTime(int rotationcnt, double filmlength, out DateTime timeOfFilmLength)
         {
             timeOfFilmLength = DateTime.MinValue;
             int listidx = RotationCntToLimitIndex(rotationcnt);
-            if (listidx == -1) return GetLimitTimeResult.NOEXIST;
+            if (listidx < 0) return GetLimitTimeResult.NOEXIST;
             if (listidx >= mLimitList.Count) return GetLimitTimeResult.ISFURTURE;
             DateTime dt = mLimitList[listidx].dt_begin;
             int ret = GetFuture(dt, filmlength, out timeOfFilmLength);
@@ -1733,6 +1732,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
             bd.RotationCnt = this.RotationCnt;
 
             bd.DefaultRPeriod = this.DefaultRPeriod;
+            bd.RenZiJiaPeriod = this.RenZiJiaPeriod;
 
             bd.IsSign0Double = IsSign0Double;
             bd.IsSign1Double = IsSign1Double;
