@@ -612,8 +612,11 @@ namespace LANROTEC.Thick.BulkDataModule
         ret.result = result;
         // The oldest mixed scan is looked up by its absolute bookmark to report when the mixed
         // window really starts.
-        var act_startData = GetBulkFrame(act_startBookmark);
-        ret.act_startDt = act_startData.timemark;
+        if (act_startBookmark > 0)
+        {
+          var act_startData = GetBulkFrame(act_startBookmark);
+          ret.act_startDt = act_startData.timemark;
+        }
       }
       AsyncDelegate(AsyncState, ret);
     }
@@ -726,6 +729,16 @@ namespace LANROTEC.Thick.BulkDataModule
         else
           return false;
       }
+      else if (dr.Param is Pack_CallGetFrameDataMixRequest)
+      {
+        var param = dr.Param as Pack_CallGetFrameDataMixRequest;
+        int _bm_relative = BM2Relative(param.bm);
+        if (_bm_relative - param.mix < bm_relative
+            && _bm_relative >= bm_relative)
+          return true;
+        else
+          return false;
+      }
       else if (dr.Param is BULKDATA_OBJ_INTERFACE.Pack_CallGetTrendDataParam)
       {
         var param = dr.Param as BULKDATA_OBJ_INTERFACE.Pack_CallGetTrendDataParam;
@@ -814,7 +827,7 @@ namespace LANROTEC.Thick.BulkDataModule
             else
               rel2 = sBolt - (param.toBoltNo - BoltNo1st);
             if (rel2 > 0)
-              return;
+              continue;
 
             TrendDataCell[] result;
             // len is set to mix, so only the points built from the changed window are sent again,
