@@ -88,7 +88,7 @@ namespace LANROTEC.Thick.BulkDataModule
                 if (!(obj is DataRequest)) return false;
                 DataRequest dest = obj as DataRequest;
 
-                if (!this.AsyncState.Equals(dest.AsyncState)) return false;
+                if (!object.Equals(this.AsyncState, dest.AsyncState)) return false;
 
                 if (!IsSameParam(this.Param, dest.Param)) return false;
 
