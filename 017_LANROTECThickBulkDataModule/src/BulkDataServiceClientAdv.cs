@@ -293,6 +293,7 @@ namespace LANROTEC.Thick.BulkDataModule
             // Removal from the list happens whether or not the service is ready. Without it the
             // next reply would still find the graph and update it.
             mGraphs.Remove(graph);
+            graph.RegistEvent -= new Action<BulkDataGraph>(graph_RegistEvent);
         }
 
         /// <summary>
@@ -567,9 +568,10 @@ namespace LANROTEC.Thick.BulkDataModule
                 BulkDataGraphFrameMix t = g as BulkDataGraphFrameMix;
                 t.BookMark = this.BookMark;
                 t.TimeMark = this.TimeMark;
-                // The StartDT assignment raises RegistEvent on the target even when the value is
-                // the same.
-                t.StartDT = this.StartDT;
+                // The StartDT setter raises RegistEvent on the target even when the value is the
+                // same, so it is assigned only when it differs.
+                if (t.StartDT != this.StartDT)
+                    t.StartDT = this.StartDT;
                 t.ActStartDT = this.ActStartDT;
                 t.Type = this.Type;
                 t.Frame.Clear();
