@@ -61,10 +61,11 @@ namespace LANROTEC.Weight.Common
             idx++;
             if (!float.TryParse(strs[idx], out var total)) return false; Total = total;
             idx++;
-            // Exactly four pairs are read, so Items must already hold at least four entries.
+            // Exactly four pairs are read; Items is extended to four entries when it holds fewer.
             // Fields already assigned stay set if a later one fails to parse.
             for (int i = 0; i < 4; i++)
             {
+                if (Items.Count <= i) Items.Add(new LanrotecData_MixItem());
                 if (!float.TryParse(strs[idx], out var f)) return false; Items[i].Disp = f;
                 idx++;
                 if (!float.TryParse(strs[idx], out f)) return false; Items[i].PDisp = f;
