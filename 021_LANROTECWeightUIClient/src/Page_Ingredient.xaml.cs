@@ -22,6 +22,15 @@ namespace LANROTEC.Weight.UI.Client
 		{
 			InitializeComponent();
 			Init();
+			Loaded += OnPageLoaded;
+		}
+
+		private void OnPageLoaded(object sender, RoutedEventArgs e)
+		{
+			mWeighterCsService.ResetItemsEvent -= MWeighterCsService_ResetItemsEvent;
+			mWeighterCsService.ResetItemsEvent += MWeighterCsService_ResetItemsEvent;
+			if (setPlan_items.Count == 0)
+				RebuildPlans();
 		}
 
 		/// <summary>
@@ -32,8 +41,7 @@ namespace LANROTEC.Weight.UI.Client
 			mWeighterCsService = TDGage.Current.mWeighterCsService;
 			root_grid.DataContext = mWeighterCsService;
 			RebuildPlans();
-			// The handler is never removed here, so the service keeps this page alive after it
-			// unloads.
+			// The handler is removed on unload and added again when the page is loaded.
 			mWeighterCsService.ResetItemsEvent += MWeighterCsService_ResetItemsEvent;
 		}
 
@@ -80,15 +88,16 @@ namespace LANROTEC.Weight.UI.Client
 		}
 
 		/// <summary>
-		/// Plans are disposed on unload but the list is kept, so a later ResetItemsEvent disposes
-		/// them a second time.
+		/// Plans are disposed on unload and the list is cleared; the page stops listening for resets.
 		/// </summary>
 		private void Page_Unloaded(object sender, RoutedEventArgs e)
 		{
+			mWeighterCsService.ResetItemsEvent -= MWeighterCsService_ResetItemsEvent;
 			foreach (var item in setPlan_items)
 			{
 				item.Dispose();
 			}
+			setPlan_items.Clear();
 		}
 	}
 }
