@@ -32,9 +32,18 @@ namespace LANROTEC.Weight.UI.Client
 			mWeighterCsService = TDGage.Current.mWeighterCsService;
 			root_grid.DataContext = mWeighterCsService;
 			RebuildPlans();
-			// The handler is never removed here, so the service keeps this page alive after it
-			// unloads.
+			// The handler is removed on unload and added again on load, so the service does not
+			// keep this page alive after it unloads.
 			mWeighterCsService.ResetItemsEvent += MWeighterCsService_ResetItemsEvent;
+			Loaded += Page_Loaded;
+		}
+
+		private void Page_Loaded(object sender, RoutedEventArgs e)
+		{
+			mWeighterCsService.ResetItemsEvent -= MWeighterCsService_ResetItemsEvent;
+			mWeighterCsService.ResetItemsEvent += MWeighterCsService_ResetItemsEvent;
+			if (setPlan_items.Count == 0)
+				RebuildPlans();
 		}
 
 		private void MWeighterCsService_ResetItemsEvent()
@@ -65,15 +74,16 @@ namespace LANROTEC.Weight.UI.Client
 		}
 
 		/// <summary>
-		/// Plans are disposed on unload but the list is kept, so a later ResetItemsEvent disposes
-		/// them a second time.
+		/// Plans are disposed and the list cleared on unload, and the reset handler is removed.
 		/// </summary>
 		private void Page_Unloaded(object sender, RoutedEventArgs e)
 		{
+			mWeighterCsService.ResetItemsEvent -= MWeighterCsService_ResetItemsEvent;
 			foreach (var item in setPlan_items)
 			{
 				item.Dispose();
 			}
+			setPlan_items.Clear();
 		}
 	}
 }
