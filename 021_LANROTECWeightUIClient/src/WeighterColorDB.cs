@@ -50,12 +50,12 @@ namespace LANROTEC.Weight.UI.Client
        
 
         /// <summary>
-        /// Returns null for a number outside A to E. Otherwise it returns the first entry of Items.
+        /// Returns null for a number outside A to E. Otherwise it returns the weigher's own colour in Self.
         /// </summary>
         public static Brush GetSelf(String Number)
         {
             if (!mWeighters.ContainsKey(Number)) return null;
-            return mWeighters[Number].Items[0];
+            return mWeighters[Number].Self;
         }
 
         public static Brush GetItem(String Number, int index)
