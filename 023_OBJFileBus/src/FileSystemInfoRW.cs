@@ -24,6 +24,7 @@ namespace OBJ_FileBus {
                 if (!Directory.Exists(TempDir))
                     Directory.CreateDirectory(TempDir);
                 fi.CopyTo("filebus\\tmp\\" + GUID);
+                File.SetAttributes(Temp, FileAttributes.Normal);
             }
             public TempFileRW(string path, byte[] buf) {
                 GUID = Guid.NewGuid().ToString();
@@ -185,7 +186,7 @@ namespace OBJ_FileBus {
             filesize = 0;
             buf = null;
             string _path = path;
-            FileStream fs = new FileStream(_path, FileMode.Open);
+            FileStream fs = new FileStream(_path, FileMode.Open, FileAccess.Read);
             filesize = (UInt32)fs.Length;
             uint readsize = package_size;
             if (readsize > filesize) readsize = filesize;
