@@ -59,11 +59,13 @@ namespace ThickTcpUiInWindow.MainEdit
                     }
                     break;
                 case NotifyCollectionChangedAction.Move:
-                    // This relies on the stack panel's children being in the same order as Items,
-                    // so the collection's indices can be used directly on the panel.
-                    System.Windows.Controls.Button t = stackpanel_dynArea.Children[e.OldStartingIndex] as System.Windows.Controls.Button;
-                    stackpanel_dynArea.Children.RemoveAt(e.OldStartingIndex);
-                    stackpanel_dynArea.Children.Insert(e.NewStartingIndex, t);
+                    // Skipped components have no button, so the panel position is counted from the
+                    // buttons of the items that now precede the moved one.
+                    System.Windows.Controls.Button t = (e.NewItems[0] as DynAreaComponent).mButton;
+                    if (t == null || !stackpanel_dynArea.Children.Contains(t)) break;
+                    stackpanel_dynArea.Children.Remove(t);
+                    int panelIndex = Items.Take(e.NewStartingIndex).Count(x => x.mButton != null && stackpanel_dynArea.Children.Contains(x.mButton));
+                    stackpanel_dynArea.Children.Insert(panelIndex, t);
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     foreach (DynAreaComponent c in e.OldItems)
@@ -283,6 +285,7 @@ namespace ThickTcpUiInWindow.MainEdit
                     // The tab control holds one TabItem per entry in Items, in the same order, so
                     // the collection's index addresses the tab directly.
                     tabcontrol.Items.RemoveAt(e.OldStartingIndex);
+                    UpdateComponentTypeCount();
                     break;
             }
         }
