@@ -148,8 +148,7 @@ namespace ThickTcpUiInWindow
                 xData1 = Math.Round(xData1, mostPrecison);
                 yData2 = Math.Round(yData2, mostPrecison);
 
-                // Points at or below 0.0001 are dropped, so xData and yData can end up empty and
-                // Min/Max below would throw.
+                // Points at or below 0.0001 are dropped, so xData and yData can end up empty.
                 if (yData2 > 0.0001)
                 {
                     xData.Add(xData1);
@@ -159,6 +158,10 @@ namespace ThickTcpUiInWindow
 
             //绑定数据
             series.Points.DataBindXY(xData, yData);
+            if (yData.Count == 0)
+            {
+                return;
+            }
 
             // Leaves 10% headroom above the curve's peak.
             double max_Y = Math.Round(yData.Max() * 1.1, mostPrecison);
