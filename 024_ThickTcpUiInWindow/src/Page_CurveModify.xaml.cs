@@ -238,8 +238,8 @@ namespace ThickTcpUiInWindow
         }
 
         /// <summary>
-        /// Starts from each cell's RevisedAD, but the step direction and the stopping test use the
-        /// original AD of the neighbouring cells.
+        /// Starts from each cell's RevisedAD, and the step direction and the stopping test use the
+        /// RevisedAD of the neighbouring cells.
         /// </summary>
         void DataBindAll_RevisedAD()
         {
@@ -255,20 +255,20 @@ namespace ThickTcpUiInWindow
                 //插值，步长100
                 int n = 100;
                 bool flag = true;
-                if (mCurveService.Curves[i].AD < mCurveService.Curves[i + 1].AD)
+                if (mCurveService.Curves[i].RevisedAD < mCurveService.Curves[i + 1].RevisedAD)
                     flag = false;
                 while (true)
                 {
                     if (flag)
                     {
                         y -= n;
-                        if (y <= mCurveService.Curves[i + 1].AD)
+                        if (y <= mCurveService.Curves[i + 1].RevisedAD)
                             break;
                     }
                     else
                     {
                         y += n;
-                        if (y >= mCurveService.Curves[i + 1].AD)
+                        if (y >= mCurveService.Curves[i + 1].RevisedAD)
                             break;
                     }
                     // The fill points for this curve are mapped through the revised table.
