@@ -373,11 +373,12 @@ namespace ThickTcpUiInWindow
         {
             // The reply arrives in the callback and replaces every point of the series at
             // SerieIndex.
+            Series target = chart1.Series[SerieIndex];
             quavivo.GetGrid(Direction, (object AsyncState, object retData) =>
             {
                 GridInfo grid=(GridInfo)retData;
                 
-                DataBindAll(chart1.Series[SerieIndex],grid.data,quavivo.PosOfGrid);
+                DataBindAll(target,grid.data,quavivo.PosOfGrid);
                 SetAxisYRange(chart1, grid.data);
             },null);
             
@@ -387,8 +388,8 @@ namespace ThickTcpUiInWindow
                 // With AutoChange each press moves to the next series, wrapping to 0, and flips
                 // the direction. Repeated scans therefore alternate direction across successive
                 // series.
-                this.SerieIndex++;
-                if (SerieIndex >= SeriesCnt) SerieIndex = 0;
+                if (SerieIndex + 1 >= SeriesCnt) SerieIndex = 0;
+                else this.SerieIndex++;
 
                 if (Direction == DIRECTION.FORW) Direction = DIRECTION.BACKW;
                 else Direction = DIRECTION.FORW;
