@@ -234,10 +234,10 @@ namespace ThickTcpUiInWindow
             }
 
             // Detached while writing, so the service does not echo these two assignments back into
-            // the page. The (int) cast truncates: 30.009 becomes 3000.
+            // the page. The value is rounded to the nearest hundredth: 30.009 becomes 3001.
             this.mProfile.PropertyChanged -= this.handler_profile;
-            this.mProfile.Target = (int)(this.Target * 100);
-            this.mProfile.Alarm = (int)(this.Alarm * 100);
+            this.mProfile.Target = (int)Math.Round(this.Target * 100);
+            this.mProfile.Alarm = (int)Math.Round(this.Alarm * 100);
             this.mProfile.PropertyChanged += this.handler_profile;
 
             this.mProfile.Apply();
@@ -269,7 +269,7 @@ namespace ThickTcpUiInWindow
 
         /// <summary>
         /// Shift is stored in hundredths, like Target and Alarm. The dialog works in units: 250 is
-        /// shown as 2.5 and written back truncated as (int)(B*100).
+        /// shown as 2.5 and written back rounded as (int)Math.Round(B*100).
         /// </summary>
         private void button_abhelper_Click(object sender, RoutedEventArgs e)
         {
@@ -284,7 +284,7 @@ namespace ThickTcpUiInWindow
             if (win.ShowDialog() == true)
             {
                 this.mProfile.Comp = win.A;
-                this.mProfile.Shift = (int)(win.B*100);
+                this.mProfile.Shift = (int)Math.Round(win.B*100);
                 
             }
         }
