@@ -107,7 +107,7 @@ namespace ThickTcpUiInWindow
             OrgThicks.BorderColor = Color.FromArgb(((int)(((byte)(180)))), ((int)(((byte)(26)))), ((int)(((byte)(59)))), ((int)(((byte)(105)))));
             OrgThicks.BorderWidth = 2;
             // Each series names the chart area it is drawn in.
-            OrgThicks.ChartArea = this.chart1.Name;
+            OrgThicks.ChartArea = chartArea1.Name;
             OrgThicks.ChartType = SeriesChartType.Line;
             OrgThicks.Color = Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(65)))), ((int)(((byte)(140)))), ((int)(((byte)(240)))));
             OrgThicks.Name = "OrgThicks";
@@ -121,7 +121,7 @@ namespace ThickTcpUiInWindow
             //
             CurrThicks.BorderColor = Color.Red;
             CurrThicks.BorderWidth = 2;
-            CurrThicks.ChartArea = this.chart1.Name;
+            CurrThicks.ChartArea = chartArea1.Name;
             CurrThicks.ChartType = SeriesChartType.Line;
             CurrThicks.Color = Color.HotPink;
             CurrThicks.Name = "CurrThicks";
@@ -135,7 +135,7 @@ namespace ThickTcpUiInWindow
             //
             Sigma.BorderColor = Color.DarkSeaGreen;
             Sigma.BorderWidth = 2;
-            Sigma.ChartArea = this.chart1.Name;
+            Sigma.ChartArea = chartArea1.Name;
             Sigma.ChartType = SeriesChartType.Line;
             Sigma.Color = Color.DarkSeaGreen;
             Sigma.Name = "Sigma";
