@@ -344,11 +344,13 @@ namespace ThickTcpUiInWindow.UIModule
                     stream.Close();
                 }
 
-                mAsyncDelegate.Invoke(mAsyncState, true);
+                if (mAsyncDelegate != null)
+                    mAsyncDelegate.Invoke(mAsyncState, true);
             }
             catch (Exception)
             {
-                mAsyncDelegate.Invoke(mAsyncState, false);
+                if (mAsyncDelegate != null)
+                    mAsyncDelegate.Invoke(mAsyncState, false);
             }
         }
 
