@@ -474,11 +474,14 @@ namespace ThickTcpUiInWindow
                     {
                         case OBJ_FileBus.ERRNO.NOERR:
                             var readfinishfile = mClient.Root.SelectSingleNode(realpath);
-                            // First throws if the path is no longer in ResultList, for example
+                            // The path may no longer be in ResultList, for example
                             // after a new search during the download.
-                            var progressfinish = ResultList.First(_fp => _fp.FilePath == realpath);
-                            progressfinish.DownloadSize = readfinishfile.DownloadSize;
-                            progressfinish.Size = readfinishfile.Size;
+                            var progressfinish = ResultList.FirstOrDefault(_fp => _fp.FilePath == realpath);
+                            if (null != progressfinish)
+                            {
+                                progressfinish.DownloadSize = readfinishfile.DownloadSize;
+                                progressfinish.Size = readfinishfile.Size;
+                            }
                             mReadService.Touch(realpath, ReadService.FILEREAD_STATE.OK, readfinishfile.DownloadSize, readfinishfile.Size);
                             // The next index is found by path, so duplicate paths in the selection
                             // would restart from the first occurrence.
@@ -491,9 +494,12 @@ namespace ThickTcpUiInWindow
                         // marked done, and the next file is not started.
                         case OBJ_FileBus.ERRNO.READING:
                             var readingfile = mClient.Root.SelectSingleNode(realpath);
-                            var progressreading = ResultList.First(_fp => _fp.FilePath == realpath);
-                            progressreading.DownloadSize = readingfile.DownloadSize;
-                            progressreading.Size = readingfile.Size;
+                            var progressreading = ResultList.FirstOrDefault(_fp => _fp.FilePath == realpath);
+                            if (null != progressreading)
+                            {
+                                progressreading.DownloadSize = readingfile.DownloadSize;
+                                progressreading.Size = readingfile.Size;
+                            }
                             mReadService.Touch(realpath, ReadService.FILEREAD_STATE.READING, readingfile.DownloadSize, readingfile.Size);
                             break;
                         // Any other errno marks the file ERR but still moves on. The batch then
