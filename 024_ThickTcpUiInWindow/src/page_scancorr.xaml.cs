@@ -197,9 +197,10 @@ namespace ThickTcpUiInWindow
             // else binds to the service.
             this.DataContext = mScanCorrService;
             grid_null.DataContext = mInitParamService;
-            // Equal to the initial field value, so this raises no change; group 0 is bound later
-            // only when its data changes.
+            // Equal to the initial field value, so the setter raises no change; the change is
+            // raised here so group 0 is bound now.
             GroupIndex = 0;
+            NotifyPropertyChanged("GroupIndex");
             validrange_update();
         }
 
