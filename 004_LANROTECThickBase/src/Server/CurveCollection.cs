@@ -223,12 +223,12 @@ namespace LANROTEC.Thick.Base.Server
             }
         }
         /// <summary>
-        /// Within a segment, thickness is linear in ln(AD). Returns -1 for an empty curve or a
+        /// Within a segment, thickness is linear in ln(AD). Returns -1 for fewer than two points or a
         /// negative ad. An ad of 0 is raised to 1 so the log stays finite.
         /// </summary>
         private int AD2Value_E(int ad, AD2ValueFlag flag)
         {
-            if (Curves.Count < 1) return -1;
+            if (Curves.Count < 2) return -1;
             if (ad < 0) return -1;
             if (ad == 0) ad = 1;
 
