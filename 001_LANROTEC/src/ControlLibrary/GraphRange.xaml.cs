@@ -682,7 +682,7 @@ namespace LANROTEC.ControlLibrary
             double sigma;
             double yrange;
             
-            if(IsPercent)
+            if(IsPercent && Target != 0)
             {
                 sigma = ((double)100 * Alarm / Target);
                 yrange = sigma * YRangePercent;

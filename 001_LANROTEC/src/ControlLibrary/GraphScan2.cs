@@ -19,7 +19,8 @@ namespace LANROTEC.ControlLibrary
                 if (_datasource2 != null)
                     _datasource2.CollectionChanged -= dataSource2_CollectionChanged;
                 _datasource2 = value;
-                _datasource2.CollectionChanged += dataSource2_CollectionChanged;
+                if (_datasource2 != null)
+                    _datasource2.CollectionChanged += dataSource2_CollectionChanged;
                 v.UpdateData = true;
             }
         }

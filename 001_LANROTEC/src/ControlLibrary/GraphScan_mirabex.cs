@@ -40,6 +40,7 @@ namespace LANROTEC.ControlLibrary
             // stays free for the line labels. On a 500-pixel chart with 40-pixel text, the width
             // is 100 * 450 / 500 = 90 percent.
             float newLeftPtWidthPercent = 100 * (chart1.Width - size.Width-10) / (float)chart1.Width;
+            if (!(newLeftPtWidthPercent > 0)) newLeftPtWidthPercent = 0;
             chart1.ChartAreas[0].Position.Width = (int)newLeftPtWidthPercent;
             chart1.ChartAreas[0].Position.Height = 100;
             chart1.ChartAreas[0].Position.Y = 0;
