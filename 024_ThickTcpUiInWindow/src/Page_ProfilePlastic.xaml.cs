@@ -201,11 +201,11 @@ namespace ThickTcpUiInWindow
         /// </summary>
         private void button_apply_Click(object sender, RoutedEventArgs e)
         {
-            // Detached so the two writes in hundredths are not echoed back into the page. The
-            // (int) cast truncates: 30.009 becomes 3000.
+            // Detached so the two writes in hundredths are not echoed back into the page. The value
+            // is rounded to the nearest hundredth: 30.009 becomes 3001.
             this.mProfile.PropertyChanged -= this.handler_profile;
-            this.mProfile.Target = (int)(this.Target * 100);
-            this.mProfile.Alarm = (int)(this.Alarm * 100);
+            this.mProfile.Target = (int)Math.Round(this.Target * 100);
+            this.mProfile.Alarm = (int)Math.Round(this.Alarm * 100);
             this.mProfile.PropertyChanged += this.handler_profile;
 
             // Shift is forced to 0 before every Apply, so a recipe loaded with a shift is saved
