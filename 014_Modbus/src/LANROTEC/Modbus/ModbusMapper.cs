@@ -223,7 +223,7 @@ namespace LANROTEC.Modbus
 						// second write.
 						if (m2 == dmgr.regs[i].EndAddr)
 						{
-							if (dmgr.regs[i].changed)
+							if (dmgr.regs[i].changed || dmgr.regs[i].dr.value == null)
 							{
 								dmgr.regs[i].changed = false;
 								var dr = dmgr.regs[i].dr;
@@ -249,7 +249,7 @@ namespace LANROTEC.Modbus
 						int key = dmgrd.regs[i].dr.addr;
 						int idx = key - addr;
 
-						if (dmgrd.regs[i].value != dd[idx])
+						if (dmgrd.regs[i].value != dd[idx] || dmgrd.regs[i].dr.value == null)
 						{
 							dmgrd.regs[i].value = dd[idx];
 							var dr = dmgrd.regs[i].dr;
