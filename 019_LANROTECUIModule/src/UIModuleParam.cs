@@ -25,7 +25,7 @@ namespace LANROTEC.UI.Module
             {
                 // FileMode.Open throws if the file does not exist, which the catch turns into
                 // null.
-                using (Stream s = new FileStream(path, FileMode.Open))
+                using (Stream s = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     XmlSerializer xs = new XmlSerializer(typeof(List<UIModuleParam>));
                     mplist = (List<UIModuleParam>)xs.Deserialize(s);

@@ -15,7 +15,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
         {
             try
             {
-                using (Stream stream = new FileStream(path, System.IO.FileMode.Open))
+                using (Stream stream = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     XmlSerializer s = new XmlSerializer(typeof(FeedbackHeatsMark));
                     FeedbackHeatsMark data = (FeedbackHeatsMark)s.Deserialize(stream);

@@ -489,7 +489,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
         {
             try
             {
-                using (Stream myFileStream = new FileStream(path, FileMode.Open))
+                using (Stream myFileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     XmlSerializer mySerializer = new XmlSerializer(typeof(HeatProfile));
                     HeatProfile result = (HeatProfile)mySerializer.Deserialize(myFileStream);
