@@ -52,6 +52,21 @@ namespace LANROTEC.ModbusModule
             FObjBase.PollModule.Current.Poll_Config(OnPoll_update);
             FObjBase.PollModule.Current.Poll_Config(FObjBase.PollModule.POLL_CONFIG.ADD,OnPoll_update_write, TimeSpan.FromMilliseconds(10));
             mclient.PropertyChanged += Mclient_PropertyChanged;
+            mclient.ErrorEvent += Mclient_ErrorEvent;
+        }
+
+        /// <summary>
+        /// An exception reply drops the transaction without its callback, so the plan is ended
+        /// here and the pass goes on to the next one.
+        /// </summary>
+        private void Mclient_ErrorEvent(Pack_Proto p)
+        {
+            if (p_doing != null && p_doing.isDoing)
+            {
+                p_doing.isDoing = false;
+                p_doing.isFinish = true;
+                NextPlan();
+            }
         }
         public override string ToString()
         {
