@@ -228,7 +228,7 @@ namespace LANROTEC.Thick.BulkDataModule
       // Requests are kept once per AsyncState and matching parameter. A repeat subscription does
       // not add a second callback.
       if (!dataRequestList.Exists(
-              dr => dr.AsyncState.Equals(AsyncState)
+              dr => object.Equals(dr.AsyncState, AsyncState)
                     && IsSameParam(dr.Param, param)))
       {
         dataRequestList.Add(
@@ -283,7 +283,7 @@ namespace LANROTEC.Thick.BulkDataModule
       if (param.NeedPush == true)
       {
         if (!dataRequestList.Exists(
-                dr => dr.AsyncState.Equals(AsyncState)
+                dr => object.Equals(dr.AsyncState, AsyncState)
                       && IsSameParam(dr.Param, param)))
         {
           dataRequestList.Add(
@@ -476,7 +476,7 @@ namespace LANROTEC.Thick.BulkDataModule
       if (param.NeedPush == true)
       {
         if (!dataRequestList.Exists(
-                dr => dr.AsyncState.Equals(AsyncState)
+                dr => object.Equals(dr.AsyncState, AsyncState)
                       && IsSameParam(dr.Param, param)))
         {
           dataRequestList.Add(
@@ -519,7 +519,7 @@ namespace LANROTEC.Thick.BulkDataModule
                     )
     {
       dataRequestList.RemoveAll(
-                                  dr => dr.AsyncState.Equals(AsyncState)
+                                  dr => object.Equals(dr.AsyncState, AsyncState)
                                     && IsSameParam(dr.Param, param)
                                 );
     }
@@ -529,7 +529,7 @@ namespace LANROTEC.Thick.BulkDataModule
               )
     {
       dataRequestList.RemoveAll(
-                                  dr => dr.AsyncState.Equals(AsyncState)
+                                  dr => object.Equals(dr.AsyncState, AsyncState)
                                     && IsSameParam(dr.Param, param)
                                 );
     }
@@ -539,7 +539,7 @@ namespace LANROTEC.Thick.BulkDataModule
                   )
     {
       dataRequestList.RemoveAll(
-                                  dr => dr.AsyncState.Equals(AsyncState)
+                                  dr => object.Equals(dr.AsyncState, AsyncState)
                                     && IsSameParam(dr.Param, param)
                                 );
     }
@@ -552,7 +552,7 @@ namespace LANROTEC.Thick.BulkDataModule
       if (param.NeedPush == true)
       {
         if (!dataRequestList.Exists(
-                dr => dr.AsyncState.Equals(AsyncState)
+                dr => object.Equals(dr.AsyncState, AsyncState)
                       && IsSameParam(dr.Param, param)))
         {
           dataRequestList.Add(
@@ -626,7 +626,7 @@ namespace LANROTEC.Thick.BulkDataModule
                       )
     {
       dataRequestList.RemoveAll(
-                                  dr => dr.AsyncState.Equals(AsyncState)
+                                  dr => object.Equals(dr.AsyncState, AsyncState)
                                     && IsSameParam(dr.Param, param)
                                 );
     }
