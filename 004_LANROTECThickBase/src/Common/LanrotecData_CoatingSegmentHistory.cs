@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -54,8 +55,8 @@ namespace LANROTEC.Thick.Base.Common
             {
                 if (i < this.CoatingPart.Count)
                 {
-                    str += "," + this.CoatingPart[i].Total.ToString("F1");
-                    str += "," + this.CoatingPart[i].Distance.ToString("F1");
+                    str += "," + this.CoatingPart[i].Total.ToString("F1", CultureInfo.InvariantCulture);
+                    str += "," + this.CoatingPart[i].Distance.ToString("F1", CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -135,7 +136,7 @@ namespace LANROTEC.Thick.Base.Common
                 }
                 CoatingSegmentPart part = new CoatingSegmentPart();
                 #region Total
-                if (!double.TryParse(datas[index], out d))
+                if (!double.TryParse(datas[index], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
                 {
                     return false;
                 }
@@ -146,7 +147,7 @@ namespace LANROTEC.Thick.Base.Common
 
                 #region Distance
 
-                if (!double.TryParse(datas[index], out d))
+                if (!double.TryParse(datas[index], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
                 {
                     return false;
                 }

@@ -1,5 +1,6 @@
 using LANROTEC.Thick.RemoteHistory;
 using System;
+using System.Globalization;
 using System.Linq;
 using Misc;
 namespace LANROTEC.Thick.Base.Common
@@ -73,12 +74,12 @@ namespace LANROTEC.Thick.Base.Common
 
             for (int i = 0; i < 3; i++) str += "," + this.SampleAD[i].ToString();
 
-            str += "," + this.Comp.ToString("F2");      //斜率补偿
+            str += "," + this.Comp.ToString("F2", CultureInfo.InvariantCulture);      //斜率补偿
             // Shift, Target, Alarm and bolt values are held as hundredths: 1234 is written as
             // "12.34".
-            str += "," + (this.Shift / 100.0).ToString("F2");      //平移补偿
-            str += "," + (this.Target / 100.0).ToString("F2");         //目标
-            str += "," + (this.Alarm / 100.0).ToString("F2");//公差
+            str += "," + (this.Shift / 100.0).ToString("F2", CultureInfo.InvariantCulture);      //平移补偿
+            str += "," + (this.Target / 100.0).ToString("F2", CultureInfo.InvariantCulture);         //目标
+            str += "," + (this.Alarm / 100.0).ToString("F2", CultureInfo.InvariantCulture);//公差
             str += "," + this.Valid.ToString();
 
             int count = 0;
@@ -93,7 +94,7 @@ namespace LANROTEC.Thick.Base.Common
                 // NULL_VALUE.
                 if (Misc.MyBase.ISVALIDATA(d))
                 {
-                    str += ((double)d / 100.0).ToString("F2");
+                    str += ((double)d / 100.0).ToString("F2", CultureInfo.InvariantCulture);
                     count += d;
                     total += 1;
                 }
@@ -103,7 +104,7 @@ namespace LANROTEC.Thick.Base.Common
             // The average covers valid bolts only and uses integer division before scaling. For
             // example, 1001 and 1002 give 2003 / 2 = 1001, written as "10.01". If no bolt is
             // valid, the cell stays empty.
-            if (total > 0) str += (count / total / 100.0).ToString("F2");
+            if (total > 0) str += (count / total / 100.0).ToString("F2", CultureInfo.InvariantCulture);
 
             return str;
         }
@@ -137,16 +138,16 @@ namespace LANROTEC.Thick.Base.Common
                 else return false;
             }
             //斜率补偿
-            if (double.TryParse(datas[4], out d)) this.Comp = d;
+            if (double.TryParse(datas[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) this.Comp = d;
             else return false;
             //平移补偿
-            if (double.TryParse(datas[5], out d)) this.Shift = (int)Math.Round(d * 100);
+            if (double.TryParse(datas[5], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) this.Shift = (int)Math.Round(d * 100);
             else return false;
             //目标
-            if (double.TryParse(datas[6], out d)) this.Target = (int)Math.Round(d * 100);
+            if (double.TryParse(datas[6], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) this.Target = (int)Math.Round(d * 100);
             else return false;
             //公差
-            if (double.TryParse(datas[7], out d)) this.Alarm = (int)Math.Round(d * 100);
+            if (double.TryParse(datas[7], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) this.Alarm = (int)Math.Round(d * 100);
             else return false;
 
             bool b;
@@ -166,7 +167,7 @@ namespace LANROTEC.Thick.Base.Common
                 {
                     // Converted back to hundredths by rounding to the nearest hundredth, as for Shift,
                     // Target and Alarm: "12.34" gives 1234.
-                    if (double.TryParse(value, out d)) this.Data[j] = (int)Math.Round(d * 100);
+                    if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) this.Data[j] = (int)Math.Round(d * 100);
                     else return false;
                 }
             }
@@ -180,7 +181,7 @@ namespace LANROTEC.Thick.Base.Common
             {
                 // Avg is read here, but ToString recomputes the average from Data rather than
                 // writing this field.
-                if (double.TryParse(value, out d)) this.Avg = (int)Math.Round(d * 100);
+                if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) this.Avg = (int)Math.Round(d * 100);
                 else return false;
             }
 

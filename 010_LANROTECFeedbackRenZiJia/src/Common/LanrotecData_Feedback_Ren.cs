@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -136,8 +137,8 @@ namespace LANROTEC.FeedbackRenZiJia.Common
 			s+=","+((int)RotatePeriod.TotalSeconds).ToString();//旋转时间s
 			s+=","+RotateCnt.ToString();//旋转次数
 			s+=","+(OrgBoltNo).ToString();//复位区号
-			s+=","+RAngle.ToString("F1");//旋转角度°
-			s+=","+FilmLength.ToString("F1");//膜距离m
+			s+=","+RAngle.ToString("F1", CultureInfo.InvariantCulture);//旋转角度°
+			s+=","+FilmLength.ToString("F1", CultureInfo.InvariantCulture);//膜距离m
 
 
 			for(int j=0;j<Thicks.Count();j++)
@@ -145,7 +146,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
 				// Invalid thicknesses are written as empty cells; valid ones are divided by 100,
 				// so 1234 is written as 12.34.
 				if(MyBase.ISVALIDATA(Thicks[j]))
-					s+=","+(((double)(Thicks[j]))/100.0).ToString();
+					s+=","+(((double)(Thicks[j]))/100.0).ToString(CultureInfo.InvariantCulture);
 				else
 					s+=",";
 			}
@@ -231,9 +232,9 @@ namespace LANROTEC.FeedbackRenZiJia.Common
 			index++;
 			if(!Int32.TryParse(strs[index], out OrgBoltNo))return false;
 			index++;
-			if(!Double.TryParse(strs[index], out RAngle))return false;
+			if(!Double.TryParse(strs[index], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out RAngle))return false;
 			index++;
-			if(!Double.TryParse(strs[index], out FilmLength))return false;
+			if(!Double.TryParse(strs[index], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out FilmLength))return false;
 			index++;
 			
 			Thicks = new int[thicks_cnt];
@@ -252,7 +253,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
 					double d;
                     // Thickness is written divided by 100, so it is multiplied back here; 12.34
                     // becomes 1234. The product is rounded to the nearest whole unit.
-                    if (Double.TryParse(temp, out d)) Thicks[i] = (int)Math.Round(d * 100); else return false;
+                    if (Double.TryParse(temp, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) Thicks[i] = (int)Math.Round(d * 100); else return false;
 				}
 				index++;
 			}

@@ -1,5 +1,6 @@
 using Misc;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -63,7 +64,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
             logstr = logstr + "," + this.BM2_EndTime.ToString();
             logstr = logstr + "," + this.BM2_Direction.ToString();
             logstr = logstr + "," + this.OrgBoltNo.ToString();
-            logstr = logstr + "," + this.RAngle.ToString("F1");
+            logstr = logstr + "," + this.RAngle.ToString("F1", CultureInfo.InvariantCulture);
             for (int i = 0; i < Thicks.Count(); i++)
             {
                 // Values that fail ISVALIDATA become empty cells, and TryParse turns empty cells
@@ -156,7 +157,7 @@ namespace LANROTEC.FeedbackRenZiJia.Common
 
             index++;
             double dbl;
-            if (!double.TryParse(s[index], out dbl)) return false;
+            if (!double.TryParse(s[index], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dbl)) return false;
             this.RAngle = dbl;
 
             index++;

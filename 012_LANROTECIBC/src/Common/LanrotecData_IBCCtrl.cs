@@ -1,5 +1,6 @@
 using LANROTEC.Thick.RemoteHistory;
 using System;
+using System.Globalization;
 using System.ComponentModel;
 using System.Diagnostics;
 
@@ -97,9 +98,9 @@ namespace LANROTEC.IBC.Common
             // Time is written in the current culture format, and TryParse reads it back with the
             // current culture too.
             string tmp = this.Time.ToString();
-            tmp += "," + this.FilmWidth.ToString("F1");
-            tmp += "," + this.InletAirFreq.ToString("F1");
-            tmp += "," + this.OutletAirFreq.ToString("F1");
+            tmp += "," + this.FilmWidth.ToString("F1", CultureInfo.InvariantCulture);
+            tmp += "," + this.InletAirFreq.ToString("F1", CultureInfo.InvariantCulture);
+            tmp += "," + this.OutletAirFreq.ToString("F1", CultureInfo.InvariantCulture);
             return tmp;
         }
         /// <summary>
@@ -124,17 +125,17 @@ namespace LANROTEC.IBC.Common
             idx++;
 
             float fil;
-            if (!float.TryParse(ss[idx], out fil))
+            if (!float.TryParse(ss[idx], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fil))
                 return false;
             this.FilmWidth = fil;
             idx++;
 
-            if (!float.TryParse(ss[idx], out fil))
+            if (!float.TryParse(ss[idx], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fil))
                 return false;
             this.InletAirFreq = fil;
             idx++;
 
-            if (!float.TryParse(ss[idx], out fil))
+            if (!float.TryParse(ss[idx], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fil))
                 return false;
             this.OutletAirFreq = fil;
             idx++;

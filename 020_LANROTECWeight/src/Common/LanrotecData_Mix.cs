@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using LANROTEC.Thick.RemoteHistory;
 
@@ -40,12 +41,12 @@ namespace LANROTEC.Weight.Common
         public override string ToString()
         {
             string s = Time.ToString();
-            s += "," + Total.ToString("F4");
+            s += "," + Total.ToString("F4", CultureInfo.InvariantCulture);
             for (int i = 0; i < Items.Count; i++)
             {
                 // Weights are written with four decimals and percentages with two.
-                s += "," + Items[i].Disp.ToString("F4");
-                s += "," + Items[i].PDisp.ToString("F2");
+                s += "," + Items[i].Disp.ToString("F4", CultureInfo.InvariantCulture);
+                s += "," + Items[i].PDisp.ToString("F2", CultureInfo.InvariantCulture);
             }
             return s;
         }
@@ -59,16 +60,16 @@ namespace LANROTEC.Weight.Common
             int idx = 0;
             if (!DateTime.TryParse(strs[idx], out var time)) return false; Time = time;
             idx++;
-            if (!float.TryParse(strs[idx], out var total)) return false; Total = total;
+            if (!float.TryParse(strs[idx], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var total)) return false; Total = total;
             idx++;
             // Exactly four pairs are read; Items is extended to four entries when it holds fewer.
             // Fields already assigned stay set if a later one fails to parse.
             for (int i = 0; i < 4; i++)
             {
                 if (Items.Count <= i) Items.Add(new LanrotecData_MixItem());
-                if (!float.TryParse(strs[idx], out var f)) return false; Items[i].Disp = f;
+                if (!float.TryParse(strs[idx], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var f)) return false; Items[i].Disp = f;
                 idx++;
-                if (!float.TryParse(strs[idx], out f)) return false; Items[i].PDisp = f;
+                if (!float.TryParse(strs[idx], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out f)) return false; Items[i].PDisp = f;
                 idx++;
             }
             return true;
