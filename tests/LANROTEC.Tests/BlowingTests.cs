@@ -34,4 +34,21 @@ public class BlowingTests
         }
         Assert.InRange(Loop.Invoke(() => detect.FilmVelocity), 33, 43);
     }
+
+    /// <summary>With one rotation counted, a rotation before the held ones does not exist.</summary>
+    [Fact]
+    public void ARotationBeforeTheHeldOnesDoesNotExist()
+    {
+        var board = Loop.Invoke(() => new QuaviVo7());
+        var detect = Loop.Invoke(() =>
+        {
+            var d = new BlowingDetect();
+            d.Init(board);
+            return d;
+        });
+        Loop.Invoke(() => board.PushInfo(null, OBJSYS_CMDNO.APP_INTERFACE, PUSH.PUSH_IO, new PUSH.Pack_PushIO { istatus = 0xFEFF }.ToBytes()));
+        Assert.Equal(1, Loop.Invoke(() => detect.RotationCnt));
+        System.DateTime t;
+        Assert.Equal(BlowingDetect.GetLimitTimeResult.NOEXIST, Loop.Invoke(() => detect.GetLimitTime(-1, 25, out t)));
+    }
 }

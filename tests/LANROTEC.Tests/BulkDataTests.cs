@@ -67,4 +67,16 @@ public class BulkDataTests
         Assert.Equal(2, pushed[0].bookmark);
         Assert.Equal(new[] { 4, 5, 6 }, pushed[0].result);
     }
+
+    [Fact]
+    public void AMixedFrameAskedWithMixZeroAnswers()
+    {
+        var service = new BulkDataService(3, 1, 100, NoFile());
+        service.Add(new[] { 1, 2, 3 }, FR_DATA_TYPE.VALID);
+        Pack_CallGetFrameDataMixReponse got = null;
+        service.GetFrameDataMix(new Pack_CallGetFrameDataMixRequest() { bm = 0, mix = 0 },
+            (state, ret) => got = (Pack_CallGetFrameDataMixReponse)ret, this);
+        Assert.Equal(1, got.bookmark);
+        Assert.Equal(DateTime.MinValue, got.act_startDt);
+    }
 }

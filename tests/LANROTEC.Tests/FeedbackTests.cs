@@ -213,4 +213,18 @@ public class FeedbackTests : IClassFixture<FeedbackTests.Server>
         Assert.Equal(shot.Heats, got.Heats);
         Assert.StartsWith("7,", File.ReadAllLines(Path.Combine(s.Dir, "snapshot.csv"))[1]);
     }
+
+    /// <summary>
+    /// Thicknesses written to heatbuf.csv as value/100 come back unchanged (0.29*100 is 28.99...),
+    /// and a flat profile, with no peak or valley, breaks up to 0.
+    /// </summary>
+    [Fact]
+    public void HeatRecordsReadBackAndAFlatProfileBreaksUpToZero()
+    {
+        var d = new LanrotecData_FeedbackHeat() { Thicks = new[] { 29, 1000 }, Heats = new[] { 0 } };
+        var back = new LanrotecData_FeedbackHeat();
+        Assert.True(back.TryParse(d.GetHeader(), d.ToString()));
+        Assert.Equal(d.Thicks, back.Thicks);
+        Assert.Equal(0.0, MyMath.BreakUp(new[] { 1000, 1000, 1000, 1000 }));
+    }
 }

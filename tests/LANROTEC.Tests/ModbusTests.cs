@@ -29,6 +29,7 @@ public class ModbusTests
         ws.Variables.Add(Var("3", 70, "int32", 0.01, "Total"));
         ws.Variables.Add(Var("0", 3, "bool", 1, "Run"));
         ws.Variables.Add(Var("1", 12, "bool", 1, "Alarm"));
+        ws.Variables.Add(Var("4", 30, "uint16", 1, "Idle"));
         string file = Path.Combine(Path.GetTempPath(), "WS" + ep.Port + ".xml");
         SaveToXmlHepler.Save(file, ws);
         var group = new PLCGroup();
@@ -58,10 +59,42 @@ public class ModbusTests
             bank.SetInt32(70, -70000);
             bank.SetBool(12, true);
         });
-        // A value not yet read from the PLC is null.
+        // A value not yet read from the PLC is null; a PLC value of 0 is read as 0.
         Assert.True(Loop.WaitFor(() => Equals(m.GetNameData(owner, "Flow"), 150f)
-            && Equals(m.GetNameData(owner, "Total"), -700f) && Equals(m.GetNameData(owner, "Alarm"), true)));
+            && Equals(m.GetNameData(owner, "Total"), -700f) && Equals(m.GetNameData(owner, "Alarm"), true)
+            && Equals(m.GetNameData(owner, "Idle"), 0f)));
         Assert.Equal(12.5f, (float)m.GetNameData(owner, "Weight"));
+    }
+
+    /// <summary>A PLC that serves no registers from address 100 on.</summary>
+    class ShortBank : LANROTEC.ModbusModule.IModbusRegister
+    {
+        public readonly PLCRegister Bank = new PLCRegister(200, 200);
+        public bool SetModbusData(LANROTEC.ModbusModule.Modbus_DataArea area, int addr, object val) { return Bank.SetModbusData(area, addr, val); }
+        public object GetModbusData(LANROTEC.ModbusModule.Modbus_DataArea area, int addr, int num) { return addr >= 100 ? null : Bank.GetModbusData(area, addr, num); }
+    }
+
+    /// <summary>A plan that the PLC refuses (an exception reply) does not stop the mapper's reads.</summary>
+    [Fact]
+    public void MapperGoesOnPastAPlanThePlcRefuses()
+    {
+        IPEndPoint ep = Loop.NewEP();
+        var plc = new ShortBank();
+        var bank = plc.Bank;
+        var owner = new object();
+        ModbusMapper_Client m = null;
+        Loop.Invoke(() =>
+        {
+            new ServerTCP(plc, (ushort)ep.Port);
+            m = new ModbusMapper_Client(new ClientTCP(ep));
+            m.PlanAdd(0, m.MapDataToRegs(PLCAddressArea.Register, 10, REG_TYPE.UINT16, 1, owner, "Flow"));
+            m.PlanAdd(0, m.MapDataToRegs(PLCAddressArea.Register, 150, REG_TYPE.UINT16, 1, owner, "Beyond"));
+            m.PlanMake();
+            bank.SetUInt16(10, 1);
+        });
+        Assert.True(Loop.WaitFor(() => Equals(m.GetNameData(owner, "Flow"), 1f)));
+        Loop.Invoke(() => bank.SetUInt16(10, 2));
+        Assert.True(Loop.WaitFor(() => Equals(m.GetNameData(owner, "Flow"), 2f)));
     }
 
     /// <summary>

@@ -39,6 +39,21 @@ public class ThickBaseTests
         curve.ReviseCurve();
         Assert.InRange(curve.AD2Value(30000, AD2ValueFlag.Revised), 87, 88);
         Assert.InRange(curve.AD2Value(7800, AD2ValueFlag.Revised), 351, 352);
+
+        // A curve of one point has no segment: it gives no value.
+        while (curve.Curves.Count > 1) curve.Curves.RemoveAt(1);
+        Assert.Equal(-1, curve.AD2Value(20000, AD2ValueFlag.NoRevised));
+    }
+
+    [Fact]
+    public void ScanHistoryRowReadsBackTheHundredthsItWrote()
+    {
+        var h = new LanrotecData_ScanHistory { Time = new System.DateTime(2020, 1, 1), Shift = 29, Target = 3500, Alarm = 57, BoltCnt = 2, BoltNo1st = 1, Data = new[] { 113, 115 } };
+        var back = new LanrotecData_ScanHistory();
+        Assert.True(back.TryParse(h.GetHeader(), h.ToString()));
+        Assert.Equal(new[] { 29, 3500, 57 }, new[] { back.Shift, back.Target, back.Alarm });
+        Assert.Equal(new[] { 113, 115 }, back.Data);
+        Assert.Equal(114, back.Avg);
     }
 
     [Fact]
@@ -108,5 +123,25 @@ public class ThickBaseTests
         dat = new[] { 800 };
         corr.CorrectADs(DIRECTION.BACKWARD, 550, dat);
         Assert.Equal(533, dat[0]);
+    }
+
+    [Fact]
+    public void ScanCorrectionKeepsItsAverageOnReloadAndBearsAShorterGroup()
+    {
+        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".csv");
+        GM_ScanCorr corr = Loop.Invoke(() => new GM_ScanCorr(new QuaviVo7(), path));
+        corr.Groups[0].Make(Enumerable.Repeat(1000, 1125).ToArray(), Enumerable.Repeat(1000, 1125).ToArray());
+        corr.Save();
+        GM_ScanCorr again = Loop.Invoke(() => new GM_ScanCorr(new QuaviVo7(), path));
+        System.IO.File.Delete(path);
+        Assert.Equal(1000, again.Groups[0].AvgAD);
+
+        // Group 1 calibrated over fewer grids than group 0: grids past its end are left as read.
+        corr.Groups[1].Make(Enumerable.Repeat(1000, 1000).ToArray(), Enumerable.Repeat(1000, 1000).ToArray());
+        corr.ValidEnd = 8001;
+        corr.Enable = true;
+        int[] dat = { 800 };
+        corr.CorrectADs(DIRECTION.FORWARD, 1100, dat);
+        Assert.Equal(800, dat[0]);
     }
 }

@@ -77,6 +77,17 @@ namespace LANROTEC.Tests
         }
 
         [Fact]
+        public void EvenSpacedBoltMap_LengthAMultipleOfTheInterval_HasNoInvertedBolt()
+        {
+            BoltMapService map = Loop.Invoke(() => new BoltMapService());
+            Assert.Equal(BoltCreateInfo.CreateAutoMapReturn.OK, new BoltCreateInfo().CreateAutoMap(map, 1000, 100, 0, 100));
+            Assert.Equal(10, map.Bolts.Count);
+            Assert.DoesNotContain(map.Bolts, b => b.Begin > b.End);
+            Assert.Equal(999, map.Bolts.Last().End);
+            Loop.Invoke(() => map.Dispose());
+        }
+
+        [Fact]
         public void RejectSave_WritesPositionAndHundredthsPerCell_WithoutProfilesReportsFailure()
         {
             string path = Path.Combine(dir, "reject.csv");

@@ -123,4 +123,15 @@ public class WeightTests : IClassFixture<WeightTests.Server>
         Loop.Invoke(() => s.Detect.FilmVelocity = 12.37);
         Assert.True(Loop.WaitFor(() => s.Bank.GetFloat(18) == 12.3f && s.Client.Accessory.CurrentVelocitySet == 12.3f));
     }
+
+    /// <summary>A mix line from the history file reads back into a fresh record, as the buffer loads it.</summary>
+    [Fact]
+    public void AMixLineParsesIntoAFreshRecord()
+    {
+        var m = new LanrotecData_Mix() { Time = new DateTime(2020, 1, 2, 3, 4, 5), Total = 12.5f };
+        for (int n = 1; n <= 4; n++) m.Items.Add(new LanrotecData_MixItem() { Disp = 0.5f * n, PDisp = 10f * n });
+        var r = new LanrotecData_Mix();
+        Assert.True(r.TryParse(m.GetHeader(), m.ToString()));
+        Assert.Equal(new[] { 0.5f, 1f, 1.5f, 2f }, r.Items.Select(i => i.Disp));
+    }
 }
