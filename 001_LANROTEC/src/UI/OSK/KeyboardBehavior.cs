@@ -43,8 +43,8 @@ namespace LANROTEC.UI.OSK
                 tb.KeyDown += AssociatedObject_KeyDown;
             }
 
-            // Opens on touch release, even though the handler is named TouchDown.
-            AssociatedObject.TouchUp += new EventHandler<TouchEventArgs>(AssociatedObject_TouchDown);
+            // Opens on touch release.
+            AssociatedObject.TouchUp += new EventHandler<TouchEventArgs>(AssociatedObject_TouchUp);
             AssociatedObject.MouseDown += new MouseButtonEventHandler(AssociatedObject_MouseDown);
         }
 
@@ -71,12 +71,12 @@ namespace LANROTEC.UI.OSK
 
             if (tb != null)
                 tb.KeyDown -= AssociatedObject_KeyDown;
-            AssociatedObject.TouchUp -= new EventHandler<TouchEventArgs>(AssociatedObject_TouchDown);
+            AssociatedObject.TouchUp -= new EventHandler<TouchEventArgs>(AssociatedObject_TouchUp);
             AssociatedObject.MouseDown -= new MouseButtonEventHandler(AssociatedObject_MouseDown);
             base.OnDetaching();
         }
 
-        void AssociatedObject_TouchDown(object sender, TouchEventArgs e)
+        void AssociatedObject_TouchUp(object sender, TouchEventArgs e)
         {
             if (IsKeyboardOnShow)
                 return;
