@@ -703,7 +703,7 @@ namespace LANROTEC.ControlLibrary
 
 
                     // Create pen.
-                    System.Drawing.Pen blackPen = new System.Drawing.Pen(System.Drawing.Color.LightPink, 1);
+                    System.Drawing.Pen pinkPen = new System.Drawing.Pen(System.Drawing.Color.LightPink, 1);
 
                     // Create points that define line.
                     System.Drawing.PointF[] points = new System.Drawing.PointF[2];
@@ -714,7 +714,7 @@ namespace LANROTEC.ControlLibrary
                     points[0] = e.ChartGraphics.GetAbsolutePoint(points[0]);
                     points[1] = e.ChartGraphics.GetAbsolutePoint(points[1]);
 
-                    graph.DrawLine(blackPen, points[0], points[1]);
+                    graph.DrawLine(pinkPen, points[0], points[1]);
 
                     points[0].X = (float)x1;
                     points[1].X = (float)x2;
@@ -723,7 +723,7 @@ namespace LANROTEC.ControlLibrary
                     points[0] = e.ChartGraphics.GetAbsolutePoint(points[0]);
                     points[1] = e.ChartGraphics.GetAbsolutePoint(points[1]);
 
-                    graph.DrawLine(blackPen, points[0], points[1]);
+                    graph.DrawLine(pinkPen, points[0], points[1]);
                 }
             }
         }

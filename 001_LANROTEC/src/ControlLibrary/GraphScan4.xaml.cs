@@ -575,7 +575,7 @@ namespace LANROTEC.ControlLibrary
                 downCtrlLine = e.ChartGraphics.GetPositionFromAxis(ChartArea.Name, AxisName.Y, downCtrlLine);
                 double xmin = e.ChartGraphics.GetPositionFromAxis(ChartArea.Name, AxisName.X, ChartArea.AxisX.Minimum);
                 double xmax = e.ChartGraphics.GetPositionFromAxis(ChartArea.Name, AxisName.X, ChartArea.AxisX.Maximum);
-                System.Drawing.Pen clearPen = new System.Drawing.Pen(System.Drawing.Color.LightPink, 1.0F);
+                System.Drawing.Pen pinkPen = new System.Drawing.Pen(System.Drawing.Color.LightPink, 1.0F);
 
                 PointF[] p = new PointF[2];
                 p[0].X = (float)xmin;
@@ -584,7 +584,7 @@ namespace LANROTEC.ControlLibrary
 
                 p[0] = e.ChartGraphics.GetAbsolutePoint(p[0]);
                 p[1] = e.ChartGraphics.GetAbsolutePoint(p[1]);
-                g.DrawLine(clearPen, p[0], p[1]);
+                g.DrawLine(pinkPen, p[0], p[1]);
 
                 p[0].X = (float)xmin;
                 p[1].X = (float)xmax;
@@ -592,7 +592,7 @@ namespace LANROTEC.ControlLibrary
 
                 p[0] = e.ChartGraphics.GetAbsolutePoint(p[0]);
                 p[1] = e.ChartGraphics.GetAbsolutePoint(p[1]);
-                g.DrawLine(clearPen, p[0], p[1]);
+                g.DrawLine(pinkPen, p[0], p[1]);
             }
         }
         #endregion
