@@ -770,19 +770,19 @@ namespace LANROTEC.ControlLibrary
             else
             {
                 p.IsEmpty = false;
-                double target;
+                double alarm;
                 // The thresholds match the axis lines from UpdateAxisY_2sigma and always use
                 // Target, never AutoTarget. Above the Alarm line the point is orange, and above
                 // twice that line it is red. With Alarm 1000 and Multi 100 the limits are 10 and
                 // 20.
                 if (IsPercent)
-                    target = 100 * (double)Alarm / Target;
+                    alarm = 100 * (double)Alarm / Target;
                 else
-                    target = (double)Alarm / m;
-                double alarm = target * 2;
+                    alarm = (double)Alarm / m;
+                double alarm2 = alarm * 2;
                 System.Drawing.Color c;
-                if (sigma > alarm) c = System.Drawing.Color.Red;
-                else if (sigma > target) c = System.Drawing.Color.Orange;
+                if (sigma > alarm2) c = System.Drawing.Color.Red;
+                else if (sigma > alarm) c = System.Drawing.Color.Orange;
                 else c = System.Drawing.Color.Green;
                 p.BorderColor = c;
                 p.Color = c;
