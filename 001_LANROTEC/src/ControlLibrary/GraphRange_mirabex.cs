@@ -259,51 +259,51 @@ namespace LANROTEC.ControlLibrary
         protected override void UpdateAxisY_2sigma()
         {
             double multi = Multi;
-            double target;
             double alarm;
+            double yrange;
             if (IsPercent && Target != 0)
             {
-                target = 100d * Alarm / Target;
-                alarm = target * YRangePercent;
+                alarm = 100d * Alarm / Target;
+                yrange = alarm * YRangePercent;
             }
             else
             {
-                target = Alarm / multi;
-                alarm = target * YRangePercent;
+                alarm = Alarm / multi;
+                yrange = alarm * YRangePercent;
             }
 
             // Same floor as GetActualTargetAlarm: both values are reset together, e.g. alarm 0.05
             // becomes 0.1 and the span becomes 0.3.
-            if (target < 0.1 || alarm < 0.3)
+            if (alarm < 0.1 || yrange < 0.3)
             {
-                target = 0.1;
-                alarm = 0.3;
+                alarm = 0.1;
+                yrange = 0.3;
             }
 
             ChartArea charea = chart1.ChartAreas["chartArea1"];
             Axis ay = charea.AxisY;
             ay.Crossing = 0;
-            ay.Minimum = -(alarm);
-            ay.Maximum = alarm;
+            ay.Minimum = -(yrange);
+            ay.Maximum = yrange;
             ay.CustomLabels.Clear();
 
             // 两个红色规格线
-            SetCustomLabel_2sigma(ay, target, GridTickTypes.All, Color.Red,IsPercent,null);
-            SetCustomLabel_2sigma(ay, -target, GridTickTypes.All, Color.Red,IsPercent,null);
+            SetCustomLabel_2sigma(ay, alarm, GridTickTypes.All, Color.Red,IsPercent,null);
+            SetCustomLabel_2sigma(ay, -alarm, GridTickTypes.All, Color.Red,IsPercent,null);
 
             // 紫色规格范围
             SetCustomLabel_2sigma(ay, ay.Minimum, GridTickTypes.TickMark, Color.DarkViolet,IsPercent,null);
             SetCustomLabel_2sigma(ay, ay.Maximum, GridTickTypes.TickMark, Color.DarkViolet,IsPercent,null);
             // Extra ticks at twice the alarm are added only when they do not coincide with the
             // axis ends.
-            if (alarm != 2 * target)
+            if (yrange != 2 * alarm)
             {
-                SetCustomLabel_2sigma(ay, target * 2, GridTickTypes.TickMark, Color.Black,IsPercent,null);
-                SetCustomLabel_2sigma(ay, -target * 2, GridTickTypes.TickMark, Color.Black,IsPercent,null);
+                SetCustomLabel_2sigma(ay, alarm * 2, GridTickTypes.TickMark, Color.Black,IsPercent,null);
+                SetCustomLabel_2sigma(ay, -alarm * 2, GridTickTypes.TickMark, Color.Black,IsPercent,null);
             }
             // When the span is no wider than the alarm, quarter-range labels are added so the axis
             // still shows inner ticks.
-            if (alarm <= target)
+            if (yrange <= alarm)
             {
                 SetCustomLabel_2sigma(ay, (ay.Maximum + ay.Minimum) / 2 - (ay.Maximum - ay.Minimum) / 4, GridTickTypes.All, Color.Black,IsPercent,null);
                 SetCustomLabel_2sigma(ay, (ay.Maximum + ay.Minimum) / 2 + (ay.Maximum - ay.Minimum) / 4, GridTickTypes.All, Color.Black,IsPercent,null);
@@ -355,19 +355,19 @@ namespace LANROTEC.ControlLibrary
             else
             {
                 dp.IsEmpty = false;
-                double target;
+                double ctrlline;
                 double alarm;
                 double yrange;
                 if (IsPercent)
                 {
                     alarm = 100d * Alarm / Target;
-                    target = 100d * CtrlLine / Target;
+                    ctrlline = 100d * CtrlLine / Target;
                     yrange = alarm * YRangePercent;
                 }
                 else
                 {
                     alarm = Alarm / multi;
-                    target = CtrlLine / multi;
+                    ctrlline = CtrlLine / multi;
                     yrange = alarm * YRangePercent;
                 }
                 Color c;
@@ -378,7 +378,7 @@ namespace LANROTEC.ControlLibrary
                     c = Color.Violet;
                 else if (sigma2 > alarm)
                     c = Color.Red;
-                else if (HasCtrlLine && sigma2 > target)
+                else if (HasCtrlLine && sigma2 > ctrlline)
                     c = Color.Orange;
                 else
                     c = Color.Green;
