@@ -120,103 +120,103 @@ namespace LANROTEC.ControlLibrary
 
                 ChartGraphics cg = e.ChartGraphics;
                 Graphics g = cg.Graphics;
-                RectangleF rect = new RectangleF();
-                RectangleF rect2 = new RectangleF();
-                RectangleF rect3 = new RectangleF();
-                RectangleF rect4 = new RectangleF();
-                RectangleF rect5 = new RectangleF();
-                rect.Size = g.MeasureString("目标值", charea.AxisY.LabelStyle.Font);
+                RectangleF rect_target = new RectangleF();
+                RectangleF rect_alarmlower = new RectangleF();
+                RectangleF rect_alarmupper = new RectangleF();
+                RectangleF rect_ctrllower = new RectangleF();
+                RectangleF rect_ctrlupper = new RectangleF();
+                rect_target.Size = g.MeasureString("目标值", charea.AxisY.LabelStyle.Font);
                 double xpos = cg.GetPositionFromAxis(charea.Name, AxisName.X, charea.AxisX.Maximum);
                 // The return value is unused; the next statement computes the label position.
                 cg.GetAbsolutePoint(new PointF((float)xpos, 0f));
-                rect.Location = cg.GetAbsolutePoint(new PointF((float)xpos, 
+                rect_target.Location = cg.GetAbsolutePoint(new PointF((float)xpos, 
                     (float)cg.GetPositionFromAxis(charea.Name, AxisName.Y, target_)));
-                rect.X += 2;
-                rect.Y -= rect.Height / 2;
-                g.DrawString("目标值", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Green), rect);
+                rect_target.X += 2;
+                rect_target.Y -= rect_target.Height / 2;
+                g.DrawString("目标值", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Green), rect_target);
 
                 // Control labels sit inside the specification labels, so they are only placed when
                 // the control line is nearer the target than the alarm line.
                 if (HasCtrlLine && cctrlline < yrange && cctrlline < alarm)
                 {
-                    rect4.Size = g.MeasureString("控制线", charea.AxisY.LabelStyle.Font);
-                    rect4.Location = cg.GetAbsolutePoint(new PointF((float)xpos,
+                    rect_ctrllower.Size = g.MeasureString("控制线", charea.AxisY.LabelStyle.Font);
+                    rect_ctrllower.Location = cg.GetAbsolutePoint(new PointF((float)xpos,
                         (float)cg.GetPositionFromAxis(charea.Name, AxisName.Y, target_ - cctrlline)));
-                    rect4.X += 2;
-                    rect4.Y -= rect4.Height / 2;
+                    rect_ctrllower.X += 2;
+                    rect_ctrllower.Y -= rect_ctrllower.Height / 2;
                     // Labels are nudged apart so they never overlap the target label: the lower
                     // one is pushed below it, the upper one above it.
-                    if (rect4.Top < rect.Bottom)
+                    if (rect_ctrllower.Top < rect_target.Bottom)
                     {
-                        rect4.Y = rect.Bottom;
+                        rect_ctrllower.Y = rect_target.Bottom;
                     }
                     if (this.Type == GraphRangeType.All)
                     {
-                        g.DrawString("控制线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Orange), rect4);
+                        g.DrawString("控制线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Orange), rect_ctrllower);
                     }
                     else
                     {
-                        g.DrawString("控制线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Blue), rect4);
+                        g.DrawString("控制线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Blue), rect_ctrllower);
                     }
 
-                    rect5.Size = g.MeasureString("控制线", charea.AxisY.LabelStyle.Font);
-                    rect5.Location = cg.GetAbsolutePoint(new PointF((float)xpos,
+                    rect_ctrlupper.Size = g.MeasureString("控制线", charea.AxisY.LabelStyle.Font);
+                    rect_ctrlupper.Location = cg.GetAbsolutePoint(new PointF((float)xpos,
                         (float)cg.GetPositionFromAxis(charea.Name, AxisName.Y, target_ + cctrlline)));
-                    rect5.X += 2;
-                    rect5.Y -= rect5.Height / 2;
-                    if (rect5.Bottom > rect.Top)
+                    rect_ctrlupper.X += 2;
+                    rect_ctrlupper.Y -= rect_ctrlupper.Height / 2;
+                    if (rect_ctrlupper.Bottom > rect_target.Top)
                     {
-                        rect5.Y = rect.Top - rect5.Height;
+                        rect_ctrlupper.Y = rect_target.Top - rect_ctrlupper.Height;
                     }
-                    g.DrawString("控制线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Orange), rect5);
+                    g.DrawString("控制线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Orange), rect_ctrlupper);
                 }
 
                 if (alarm<yrange)
                 {
-                    rect2.Size = g.MeasureString("规格线", charea.AxisY.LabelStyle.Font);
-                    rect2.Location = cg.GetAbsolutePoint(new PointF((float)xpos,
+                    rect_alarmlower.Size = g.MeasureString("规格线", charea.AxisY.LabelStyle.Font);
+                    rect_alarmlower.Location = cg.GetAbsolutePoint(new PointF((float)xpos,
                         (float)cg.GetPositionFromAxis(charea.Name, AxisName.Y, target_ - alarm)));
-                    rect2.X += 2;
-                    rect2.Y -= rect2.Height / 2;
+                    rect_alarmlower.X += 2;
+                    rect_alarmlower.Y -= rect_alarmlower.Height / 2;
                     // When control labels are shown, the specification labels are stacked outside
-                    // them instead of outside the target label, so rect4 and rect5 are only read
+                    // them instead of outside the target label, so rect_ctrllower and rect_ctrlupper are only read
                     // in that case.
                     if (HasCtrlLine && cctrlline < alarm)
                     {
-                        if (rect2.Top < rect4.Bottom)
+                        if (rect_alarmlower.Top < rect_ctrllower.Bottom)
                         {
-                            rect2.Y = rect4.Bottom;
+                            rect_alarmlower.Y = rect_ctrllower.Bottom;
                         }
                     }
                     else
                     {
-                        if (rect2.Top < rect.Bottom)
+                        if (rect_alarmlower.Top < rect_target.Bottom)
                         {
-                            rect2.Y = rect.Bottom;
+                            rect_alarmlower.Y = rect_target.Bottom;
                         }
                     }
-                    g.DrawString("规格线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Red), rect2);
+                    g.DrawString("规格线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Red), rect_alarmlower);
 
-                    rect3.Size = g.MeasureString("规格线", charea.AxisY.LabelStyle.Font);
-                    rect3.Location = cg.GetAbsolutePoint(new PointF((float)xpos,
+                    rect_alarmupper.Size = g.MeasureString("规格线", charea.AxisY.LabelStyle.Font);
+                    rect_alarmupper.Location = cg.GetAbsolutePoint(new PointF((float)xpos,
                         (float)cg.GetPositionFromAxis(charea.Name, AxisName.Y, target_ + alarm)));
-                    rect3.X += 2;
-                    rect3.Y -= rect3.Height / 2;
+                    rect_alarmupper.X += 2;
+                    rect_alarmupper.Y -= rect_alarmupper.Height / 2;
                     if (HasCtrlLine && cctrlline < alarm)
                     {
-                        if (rect3.Bottom > rect5.Top)
+                        if (rect_alarmupper.Bottom > rect_ctrlupper.Top)
                         {
-                            rect3.Y = rect5.Top - rect3.Height;
+                            rect_alarmupper.Y = rect_ctrlupper.Top - rect_alarmupper.Height;
                         }
                     }
                     else
                     {
-                        if (rect3.Bottom > rect.Top)
+                        if (rect_alarmupper.Bottom > rect_target.Top)
                         {
-                            rect3.Y = rect.Top - rect3.Height;
+                            rect_alarmupper.Y = rect_target.Top - rect_alarmupper.Height;
                         }
                     }
-                    g.DrawString("规格线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Red), rect3);
+                    g.DrawString("规格线", charea.AxisY.LabelStyle.Font, new SolidBrush(Color.Red), rect_alarmupper);
                 }
             }
         }

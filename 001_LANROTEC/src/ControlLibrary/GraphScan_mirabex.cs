@@ -134,7 +134,7 @@ namespace LANROTEC.ControlLibrary
                 ChartGraphics chartGraph = e.ChartGraphics;
                 Graphics g = chartGraph.Graphics;
 
-                RectangleF rect_target = new RectangleF(), rect_alarm = new RectangleF(), rect_ctrlup = new RectangleF(), rect_ctrlbottom = new RectangleF(), rect_canvas=new RectangleF(); //不要定义为枚举变量，避免周一机闭环运行系统out of memory崩溃
+                RectangleF rect_target = new RectangleF(), rect_alarmlower = new RectangleF(), rect_ctrllower = new RectangleF(), rect_ctrlupper = new RectangleF(), rect_alarmupper=new RectangleF(); //不要定义为枚举变量，避免周一机闭环运行系统out of memory崩溃
                 rect_target.Size = g.MeasureString("目标值", cArea1.AxisY.LabelStyle.Font);
                 // Labels are anchored at the X-axis maximum, which is the right edge normally and
                 // the left edge when reversed.
@@ -157,88 +157,88 @@ namespace LANROTEC.ControlLibrary
                     // rectangles.
                     if (ctrlline < yrange && ctrlline< alarm)
                     {
-                        rect_ctrlup.Size = g.MeasureString("控制线", cArea1.AxisY.LabelStyle.Font);
-                        rect_ctrlup.Location = chartGraph.GetAbsolutePoint(new PointF { X = (float)xpos, Y = (float)chartGraph.GetPositionFromAxis(cArea1.Name, AxisName.Y, target - ctrlline) });
+                        rect_ctrllower.Size = g.MeasureString("控制线", cArea1.AxisY.LabelStyle.Font);
+                        rect_ctrllower.Location = chartGraph.GetAbsolutePoint(new PointF { X = (float)xpos, Y = (float)chartGraph.GetPositionFromAxis(cArea1.Name, AxisName.Y, target - ctrlline) });
                         if (!this.IsReversed)
-                            rect_ctrlup.X += 2;
+                            rect_ctrllower.X += 2;
                         else
-                            rect_ctrlup.X -= (rect_ctrlup.Width + 2);
-                        rect_ctrlup.Y -= (rect_ctrlup.Height / 2);
+                            rect_ctrllower.X -= (rect_ctrllower.Width + 2);
+                        rect_ctrllower.Y -= (rect_ctrllower.Height / 2);
                         // The lower control label is pushed down so it never covers the target
                         // label.
-                        if (rect_ctrlup.Top < rect_target.Bottom)
+                        if (rect_ctrllower.Top < rect_target.Bottom)
                         {
-                            rect_ctrlup.Y = rect_target.Bottom;
+                            rect_ctrllower.Y = rect_target.Bottom;
                         }
-                        g.DrawString("控制线", cArea1.AxisY.LabelStyle.Font, new SolidBrush(Color.Blue), rect_ctrlup);
+                        g.DrawString("控制线", cArea1.AxisY.LabelStyle.Font, new SolidBrush(Color.Blue), rect_ctrllower);
 
-                        rect_ctrlbottom.Size = g.MeasureString("控制线", cArea1.AxisY.LabelStyle.Font);
-                        rect_ctrlbottom.Location = chartGraph.GetAbsolutePoint(new PointF { X = (float)xpos, Y = (float)chartGraph.GetPositionFromAxis(cArea1.Name, AxisName.Y, target + ctrlline) });
+                        rect_ctrlupper.Size = g.MeasureString("控制线", cArea1.AxisY.LabelStyle.Font);
+                        rect_ctrlupper.Location = chartGraph.GetAbsolutePoint(new PointF { X = (float)xpos, Y = (float)chartGraph.GetPositionFromAxis(cArea1.Name, AxisName.Y, target + ctrlline) });
                         if (!this.IsReversed)
-                            rect_ctrlbottom.X += 2;
+                            rect_ctrlupper.X += 2;
                         else
-                            rect_ctrlbottom.X -= (rect_ctrlbottom.Width + 2);
-                        rect_ctrlbottom.Y -= (rect_ctrlbottom.Height / 2);
+                            rect_ctrlupper.X -= (rect_ctrlupper.Width + 2);
+                        rect_ctrlupper.Y -= (rect_ctrlupper.Height / 2);
                         // The upper control label is pushed up clear of the target label.
-                        if (rect_ctrlbottom.Bottom > rect_target.Top)
+                        if (rect_ctrlupper.Bottom > rect_target.Top)
                         {
-                            rect_ctrlbottom.Y = rect_target.Top - rect_ctrlbottom.Height;
+                            rect_ctrlupper.Y = rect_target.Top - rect_ctrlupper.Height;
                         }
-                        g.DrawString("控制线", cArea1.AxisY.LabelStyle.Font, new SolidBrush(Color.Orange), rect_ctrlbottom);
+                        g.DrawString("控制线", cArea1.AxisY.LabelStyle.Font, new SolidBrush(Color.Orange), rect_ctrlupper);
                     }
                 }
                 if (alarm < yrange)
                 {
-                    rect_alarm.Size = g.MeasureString("规格线", cArea1.AxisY.LabelStyle.Font);
-                    rect_alarm.Location = chartGraph.GetAbsolutePoint(new PointF { X = (float)xpos, Y = (float)chartGraph.GetPositionFromAxis(cArea1.Name, AxisName.Y, target - alarm) });
+                    rect_alarmlower.Size = g.MeasureString("规格线", cArea1.AxisY.LabelStyle.Font);
+                    rect_alarmlower.Location = chartGraph.GetAbsolutePoint(new PointF { X = (float)xpos, Y = (float)chartGraph.GetPositionFromAxis(cArea1.Name, AxisName.Y, target - alarm) });
                     if (!this.IsReversed)
-                        rect_alarm.X += 2;
+                        rect_alarmlower.X += 2;
                     else
-                        rect_alarm.X -= (rect_alarm.Width + 2);
-                    rect_alarm.Y -= (rect_alarm.Height / 2);
+                        rect_alarmlower.X -= (rect_alarmlower.Width + 2);
+                    rect_alarmlower.Y -= (rect_alarmlower.Height / 2);
                     // When control labels are present, spec labels stack beyond them; otherwise
                     // they stack directly against the target label. Both conditions must stay the
                     // same as the one above, or the spec labels will be measured against empty
                     // rectangles.
                     if (HasCtrlLine && ctrlline <alarm)
                     {
-                        if (rect_alarm.Top < rect_ctrlup.Bottom)
+                        if (rect_alarmlower.Top < rect_ctrllower.Bottom)
                         {
-                            rect_alarm.Y = rect_ctrlup.Bottom;
+                            rect_alarmlower.Y = rect_ctrllower.Bottom;
                         }
                     }
                     else
                     {
-                        if (rect_alarm.Top < rect_target.Bottom)
+                        if (rect_alarmlower.Top < rect_target.Bottom)
                         {
-                            rect_alarm.Y = rect_target.Bottom;
+                            rect_alarmlower.Y = rect_target.Bottom;
                         }
                     }
-                    g.DrawString("规格线", cArea1.AxisY.LabelStyle.Font, new SolidBrush(Color.Red), rect_alarm);
+                    g.DrawString("规格线", cArea1.AxisY.LabelStyle.Font, new SolidBrush(Color.Red), rect_alarmlower);
 
-                    rect_canvas.Size = g.MeasureString("规格线", cArea1.AxisY.LabelStyle.Font);
-                    rect_canvas.Location = chartGraph.GetAbsolutePoint(new PointF { X = (float)xpos, Y = (float)chartGraph.GetPositionFromAxis(cArea1.Name, AxisName.Y, target + alarm) });
+                    rect_alarmupper.Size = g.MeasureString("规格线", cArea1.AxisY.LabelStyle.Font);
+                    rect_alarmupper.Location = chartGraph.GetAbsolutePoint(new PointF { X = (float)xpos, Y = (float)chartGraph.GetPositionFromAxis(cArea1.Name, AxisName.Y, target + alarm) });
                     if (!this.IsReversed)
-                        rect_canvas.X += 2;
+                        rect_alarmupper.X += 2;
                     else
-                        rect_canvas.X -= (rect_canvas.Width + 2);
-                    rect_canvas.Y -= (rect_canvas.Height / 2);
+                        rect_alarmupper.X -= (rect_alarmupper.Width + 2);
+                    rect_alarmupper.Y -= (rect_alarmupper.Height / 2);
 
                     if (HasCtrlLine && ctrlline < alarm)
                     {
-                        if (rect_canvas.Bottom > rect_ctrlbottom.Top)
+                        if (rect_alarmupper.Bottom > rect_ctrlupper.Top)
                         {
-                            rect_canvas.Y = rect_ctrlbottom.Top - rect_canvas.Height;
+                            rect_alarmupper.Y = rect_ctrlupper.Top - rect_alarmupper.Height;
                         }
                     }
                     else
                     {
-                        if (rect_canvas.Bottom > rect_target.Top)
+                        if (rect_alarmupper.Bottom > rect_target.Top)
                         {
-                            rect_canvas.Y = rect_target.Top - rect_canvas.Height;
+                            rect_alarmupper.Y = rect_target.Top - rect_alarmupper.Height;
                         }
                     }
-                    g.DrawString("规格线", cArea1.AxisY.LabelStyle.Font, new SolidBrush(Color.Red), rect_canvas);
+                    g.DrawString("规格线", cArea1.AxisY.LabelStyle.Font, new SolidBrush(Color.Red), rect_alarmupper);
                 }
             }
         }
