@@ -777,27 +777,27 @@ namespace LANROTEC.ControlLibrary
                     double target = query.Average() / m;
                     double max = query.Max() / m;
                     double min = query.Min() / m;
-                    double Sj = 0.0; //方差  
+                    double variance = 0.0; //方差  
                     foreach (var num in query)
                     {
-                        Sj += Math.Pow(target - num / m, 2.0);
+                        variance += Math.Pow(target - num / m, 2.0);
                     }
 
                     // Dividing by count − 1 gives the sample variance. Example: 2900, 3000 and
                     // 3100 with Multi 100 give mean 30, variance 1 and 2σ 2.
-                    Sj = Sj / (query.Count() - 1);
-                    double square = Math.Sqrt(Sj);
+                    variance = variance / (query.Count() - 1);
+                    double sigma = Math.Sqrt(variance);
 
 
                     // The same example in percent mode reads Max:+3.3% Min:-3.3% 2σ:6.7%. All
                     // three figures are relative to the mean.
                     if (IsPercent)
                     {
-                        CalState = "Max:+" + ((max / target) * 100 - 100).ToString("N1") + "%" + " Min:-" + (100 - (min / target) * 100).ToString("N1") + "%" + " Avg:" + target.ToString("N1") + " 2σ:" + (((square / target) * 2) * 100).ToString("N1") + "%";
+                        CalState = "Max:+" + ((max / target) * 100 - 100).ToString("N1") + "%" + " Min:-" + (100 - (min / target) * 100).ToString("N1") + "%" + " Avg:" + target.ToString("N1") + " 2σ:" + (((sigma / target) * 2) * 100).ToString("N1") + "%";
                     }
                     else
                     {
-                        CalState = "Max:" + max.ToString("N1") + " Min:" + min.ToString("N1") + " Avg:" + target.ToString("N1") + " 2σ:" + (square * 2).ToString("N1");
+                        CalState = "Max:" + max.ToString("N1") + " Min:" + min.ToString("N1") + " Avg:" + target.ToString("N1") + " 2σ:" + (sigma * 2).ToString("N1");
                     }
                 }
                 else
