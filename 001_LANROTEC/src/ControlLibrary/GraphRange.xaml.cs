@@ -658,11 +658,11 @@ namespace LANROTEC.ControlLibrary
             string label;
             if (!ispercent)
             {
-                label = ((double)p).ToString("N1");
+                label = p.ToString("N1");
             }
             else
             {
-                label = ((double)p).ToString("N1") + "%";
+                label = p.ToString("N1") + "%";
             }
             if (!string.IsNullOrEmpty(message))
                 label = message + " " + label;
@@ -946,15 +946,15 @@ namespace LANROTEC.ControlLibrary
                     double sigma = Math.Sqrt(variance);
                     if (IsPercent)
                     {
-                        calstr = "Max:+" + ((double)(max / avg * 100) - 100).ToString("N1") + "% " +
+                        calstr = "Max:+" + (max / avg * 100 - 100).ToString("N1") + "% " +
                         "Min:-" + ((double)100 - (min / avg * 100)).ToString("N1") + "% " +
                         "Avg:" + (avg).ToString("N1")
                         + " 2σ:" + ((sigma / avg * 2) * 100).ToString("N1") + "%";
                     }
                     else
                     {
-                        calstr = "Max:" + ((double)(max)).ToString("N1") + " " +
-                        "Min:" + ((double)(min)).ToString("N1") + " " +
+                        calstr = "Max:" + max.ToString("N1") + " " +
+                        "Min:" + min.ToString("N1") + " " +
                         "Avg:" + (avg).ToString("N1") + " 2σ:" + (sigma * 2).ToString("N1");
                     }
                 }
@@ -979,17 +979,17 @@ namespace LANROTEC.ControlLibrary
             string label;
             if (!ispercent)
             {
-                label = ((double)p).ToString("N1");
+                label = p.ToString("N1");
             }
             else
             {
                 if (crossing == p)
                 {
-                    label = ((double)p).ToString("N1");
+                    label = p.ToString("N1");
                 }
                 else
                 {
-                    label = (((double)p - crossing) / crossing * 100).ToString("N1") + "%";
+                    label = ((p - crossing) / crossing * 100).ToString("N1") + "%";
                 }
             }
             if (!string.IsNullOrEmpty(message))
@@ -1177,15 +1177,15 @@ namespace LANROTEC.ControlLibrary
                     double sigma = Math.Sqrt(variance);
                     if (IsPercent)
                     {
-                        calstr = "Max:+" + ((double)(max / avg * 100) - 100).ToString("N1") + "% " +
+                        calstr = "Max:+" + (max / avg * 100 - 100).ToString("N1") + "% " +
                         "Min:-" + ((double)100 - (min / avg * 100)).ToString("N1") + "% " +
                         "Avg:" + (avg).ToString("N1")
                         + " 2σ:" + ((sigma / avg * 2) * 100).ToString("N1") + "%";
                     }
                     else
                     {
-                        calstr = "Max:" + ((double)(max)).ToString("N1") + " " +
-                        "Min:" + ((double)(min)).ToString("N1") + " " +
+                        calstr = "Max:" + max.ToString("N1") + " " +
+                        "Min:" + min.ToString("N1") + " " +
                         "Avg:" + (avg).ToString("N1") + " " +
                         "2σ:" + (sigma * 2).ToString("N1");
                     }

@@ -392,7 +392,7 @@ namespace LANROTEC.ControlLibrary
             }
             else if (e.PropertyName == "IsReversed")
             {
-                (chart1.ChartAreas[0] as ChartArea).AxisX.IsReversed = IsReversed;
+                chart1.ChartAreas[0].AxisX.IsReversed = IsReversed;
             }
             else if (e.PropertyName == "HasCtrlLine" || e.PropertyName == "CtrlLine")
             {
@@ -407,7 +407,7 @@ namespace LANROTEC.ControlLibrary
         /// </summary>
         public virtual void UpdateChartType()
         {
-            var series1 = (chart1.Series[0] as Series);
+            var series1 = chart1.Series[0];
             series1.ChartType = ChartType;
 
             if (ChartType == SeriesChartType.Line)
@@ -695,11 +695,11 @@ namespace LANROTEC.ControlLibrary
 
                     // GetPositionFromAxis returns relative chart coordinates. GetAbsolutePoint
                     // turns them into the pixel coordinates that Graphics.DrawLine needs.
-                    y1 = (double)e.ChartGraphics.GetPositionFromAxis(area.Name, AxisName.Y, y1);
-                    y2 = (double)e.ChartGraphics.GetPositionFromAxis(area.Name, AxisName.Y, y2);
+                    y1 = e.ChartGraphics.GetPositionFromAxis(area.Name, AxisName.Y, y1);
+                    y2 = e.ChartGraphics.GetPositionFromAxis(area.Name, AxisName.Y, y2);
 
-                    double x1 = (double)e.ChartGraphics.GetPositionFromAxis(area.Name, AxisName.X, area.AxisX.Minimum);
-                    double x2 = (double)e.ChartGraphics.GetPositionFromAxis(area.Name, AxisName.X, area.AxisX.Maximum);
+                    double x1 = e.ChartGraphics.GetPositionFromAxis(area.Name, AxisName.X, area.AxisX.Minimum);
+                    double x2 = e.ChartGraphics.GetPositionFromAxis(area.Name, AxisName.X, area.AxisX.Maximum);
 
 
                     // Create pen.

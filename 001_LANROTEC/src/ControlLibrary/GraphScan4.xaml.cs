@@ -187,7 +187,7 @@ namespace LANROTEC.ControlLibrary
         }
 
 
-        public static readonly DependencyProperty XIntervalProperty = DependencyProperty.Register("XInterval", typeof(int), typeof(GraphScan4), new PropertyMetadata((int)5, (d, e) => { (d as GraphScan4).NotifyPropertyChanged("XInterval"); }));
+        public static readonly DependencyProperty XIntervalProperty = DependencyProperty.Register("XInterval", typeof(int), typeof(GraphScan4), new PropertyMetadata(5, (d, e) => { (d as GraphScan4).NotifyPropertyChanged("XInterval"); }));
         public int XInterval
         {
             get { return (int)this.GetValue(XIntervalProperty); }

@@ -560,7 +560,7 @@ namespace LANROTEC.ControlLibrary
                     // Alarm/Target reaches the red ring a quarter of GraphThickness out from the
                     // baseline. For example, with Alarm 1000, Target 10000 and GraphThickness 144,
                     // a reading 5% above Avg gives 0.05 / 0.4 * 144 = 18 px outward.
-                    thickness = ((double)DataSource[BoltNo] - (double)Avg) / (double)Avg / (4 * (double)percent) * (double)GraphThickness;
+                    thickness = ((double)DataSource[BoltNo] - Avg) / Avg / (4 * percent) * GraphThickness;
                 }
                 else
                 {
@@ -582,8 +582,8 @@ namespace LANROTEC.ControlLibrary
                 };
                 // Clamped to ±GraphThickness/2 (±72 px at the default size), so a bar never leaves
                 // the band between the inner ring and the numbering ring.
-                if (thickness > (double)GraphThickness / 2) { thickness = (double)GraphThickness / 2; }
-                else if (thickness < -(double)GraphThickness / 2) { thickness = -(double)GraphThickness / 2; }
+                if (thickness > GraphThickness / 2) { thickness = GraphThickness / 2; }
+                else if (thickness < -GraphThickness / 2) { thickness = -GraphThickness / 2; }
 
                 // Bars past the red rings turn orange when high and red when low.
                 if (thickness > GraphThickness / 4) { arc.Fill = System.Windows.Media.Brushes.Orange; }
@@ -740,7 +740,7 @@ namespace LANROTEC.ControlLibrary
             double thickness;
             if (DataSource != null && index < DataSource.Count && DataSource[index] != EmptyValue)
             {
-                thickness = ((double)DataSource[index] - (double)Avg) / (double)Avg / (4 * (double)percent) * (double)GraphThickness;
+                thickness = ((double)DataSource[index] - Avg) / Avg / (4 * percent) * GraphThickness;
             }
             else
             {
@@ -750,8 +750,8 @@ namespace LANROTEC.ControlLibrary
             double inner_radius = InnerRingThickness + GraphThickness / 2;
             Arc arc = BoltArc[index];
 
-            if (thickness > (double)GraphThickness / 2) { thickness = (double)GraphThickness / 2; }
-            else if (thickness < -(double)GraphThickness / 2) { thickness = -(double)GraphThickness / 2; }
+            if (thickness > GraphThickness / 2) { thickness = GraphThickness / 2; }
+            else if (thickness < -GraphThickness / 2) { thickness = -GraphThickness / 2; }
             if (thickness > GraphThickness / 4) { arc.Fill = System.Windows.Media.Brushes.Orange; }
             else if (thickness < -GraphThickness / 4) { arc.Fill = System.Windows.Media.Brushes.Red; }
             else arc.Fill = System.Windows.Media.Brushes.Green;
