@@ -1203,8 +1203,7 @@ namespace LANROTEC.ControlLibrary
         {
             var axis = this.chart1.ChartAreas["chartArea1"].AxisX;
             axis.CustomLabels.Clear();
-            CustomLabel cl = new CustomLabel(0, DataCnt, CalState, 1, LabelMarkStyle.LineSideMark);
-            axis.CustomLabels.Add(cl);
+            axis.CustomLabels.Add(new CustomLabel(0, DataCnt, CalState, 1, LabelMarkStyle.LineSideMark));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -628,9 +628,7 @@ namespace LANROTEC.ControlLibrary
             var axisX = chart1.ChartAreas["Default"].AxisX;
             axisX.CustomLabels.Clear();
 
-            var item = new CustomLabel(datafirst + fb, datalast + fb, CalState, 1, LabelMarkStyle.LineSideMark);
-
-            axisX.CustomLabels.Add(item);
+            axisX.CustomLabels.Add(new CustomLabel(datafirst + fb, datalast + fb, CalState, 1, LabelMarkStyle.LineSideMark));
         }
 
         /// <summary>

@@ -501,8 +501,7 @@ namespace LANROTEC.ControlLibrary
             AxisX_cal.CustomLabels.Clear();
             // Row 1 places the summary on the second label row, spanning bolts from+FirstBolt to
             // to+FirstBolt, for example 0 to 49 with the defaults.
-            CustomLabel c7 = new CustomLabel(from + FirstBolt, to + FirstBolt, this.CalState, 1, LabelMarkStyle.LineSideMark);
-            AxisX_cal.CustomLabels.Add(c7);
+            AxisX_cal.CustomLabels.Add(new CustomLabel(from + FirstBolt, to + FirstBolt, this.CalState, 1, LabelMarkStyle.LineSideMark));
         }
         #endregion
 
