@@ -430,36 +430,32 @@ namespace LANROTEC.ControlLibrary
                 bool ispercent;
                 GetActualTargetAlarm(out target, out alarm, out yrange, out ctrlline, out ispercent);
 
-                double dbyrange = yrange;
-                double dbalarm = alarm;
-                double dbctrlline = ctrlline;
-
                 Color newcolor;
                 // The whole bar from avg-2σ to avg+2σ must lie within a band; either end outside
                 // it picks that band's colour, widest band first.
-                if (avgdata + sigma2 > target + dbyrange || avgdata + sigma2 < target - dbyrange)
+                if (avgdata + sigma2 > target + yrange || avgdata + sigma2 < target - yrange)
                 {
                     newcolor = Color.Violet;
                 }
-                else if (avgdata - sigma2 > target + dbyrange || avgdata - sigma2 < target - dbyrange)
+                else if (avgdata - sigma2 > target + yrange || avgdata - sigma2 < target - yrange)
                 {
                     newcolor = Color.Violet;
                 }
-                else if (avgdata + sigma2 > target + dbalarm || avgdata + sigma2 < target - dbalarm)
+                else if (avgdata + sigma2 > target + alarm || avgdata + sigma2 < target - alarm)
                 {
                     newcolor = Color.Red;
                 }
-                else if (avgdata - sigma2 > target + dbalarm || avgdata - sigma2 < target - dbalarm)
+                else if (avgdata - sigma2 > target + alarm || avgdata - sigma2 < target - alarm)
                 {
                     newcolor = Color.Red;
                 }
                 else
                 {
-                    if (HasCtrlLine && (avgdata + sigma2 > target + dbctrlline || avgdata + sigma2 < target - dbctrlline))
+                    if (HasCtrlLine && (avgdata + sigma2 > target + ctrlline || avgdata + sigma2 < target - ctrlline))
                     {
                         newcolor = Color.Orange;
                     }
-                    else if (HasCtrlLine && (avgdata - sigma2 > target + dbctrlline || avgdata - sigma2 < target - dbctrlline))
+                    else if (HasCtrlLine && (avgdata - sigma2 > target + ctrlline || avgdata - sigma2 < target - ctrlline))
                     {
                         newcolor = Color.Orange;
                     }
@@ -553,27 +549,26 @@ namespace LANROTEC.ControlLibrary
                 GetActualTargetAlarm(out target, out alarm, out yrange, out ctrlline,
                     out ispercent);
 
-                double dbavgdata = avgdata;
                 Color newcolor;
                 // Above and below the target are tested on separate paths so that, with a control
                 // line, points below it get a blue shade while those above are orange.
-                if (dbavgdata > target + yrange)
+                if (avgdata > target + yrange)
                 {
                     newcolor = Color.Violet;
                 }
-                else if (dbavgdata > target + alarm)
+                else if (avgdata > target + alarm)
                 {
                     newcolor = Color.Red;
                 }
-                else if (dbavgdata >= target - alarm)
+                else if (avgdata >= target - alarm)
                 {
                     if (HasCtrlLine)
                     {
-                        if (dbavgdata > target + ctrlline)
+                        if (avgdata > target + ctrlline)
                         {
                             newcolor = Color.Orange;
                         }
-                        else if (dbavgdata >= target - ctrlline)
+                        else if (avgdata >= target - ctrlline)
                         {
                             newcolor = Color.Green;
                         }
@@ -587,7 +582,7 @@ namespace LANROTEC.ControlLibrary
                         newcolor = Color.Green;
                     }
                 }
-                else if (dbavgdata >= target - yrange)
+                else if (avgdata >= target - yrange)
                 {
                     newcolor = Color.Red;
                 }
