@@ -34,7 +34,7 @@ namespace LANROTEC.UI.OSK
             // itself.
             DependencyObject dobj = AssociatedObject;
             while (dobj != null && !(dobj is TextBox))
-                dobj = VisualTreeHelper.GetParent(dobj) as DependencyObject;
+                dobj = VisualTreeHelper.GetParent(dobj);
             TextBox tb = dobj as TextBox;
             // Only single-line fields get the Return handler; multi-line fields keep Return for
             // new lines.
@@ -66,7 +66,7 @@ namespace LANROTEC.UI.OSK
         {
             DependencyObject dobj = AssociatedObject;
             while (dobj != null && !(dobj is TextBox))
-                dobj = VisualTreeHelper.GetParent(dobj) as DependencyObject;
+                dobj = VisualTreeHelper.GetParent(dobj);
             TextBox tb = dobj as TextBox;
 
             if (tb != null)
@@ -107,11 +107,11 @@ namespace LANROTEC.UI.OSK
         void popPad(DependencyObject dobj)
         {
             while (dobj != null && !(dobj is TextBox))
-                dobj = VisualTreeHelper.GetParent(dobj) as DependencyObject;
+                dobj = VisualTreeHelper.GetParent(dobj);
 
             DependencyObject o = dobj;
             while (o != null && !(o is Window))
-                o = VisualTreeHelper.GetParent(o) as DependencyObject;
+                o = VisualTreeHelper.GetParent(o);
 
             if (dobj != null)
             {
