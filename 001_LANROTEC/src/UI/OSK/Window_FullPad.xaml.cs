@@ -68,8 +68,7 @@ namespace LANROTEC.UI.OSK
                 press1st = false;
                 Result = "";
             }
-            string result = ((sender as Button).Content as TextBlock).Text;
-            Result += result;
+            Result += ((sender as Button).Content as TextBlock).Text;
         }
 
         private void button_caps_Click(object sender, RoutedEventArgs e)
