@@ -132,7 +132,7 @@ namespace LANROTEC.Winder.Server
             }
 
             //# setbinding
-            BindingOperations.SetBinding((INotifyPropertyChanged)PLCos, "IsConnectedWithPLC", () =>
+            BindingOperations.SetBinding(PLCos, "IsConnectedWithPLC", () =>
                 {
                     // On every connect, each object's error properties are registered for polling;
                     // the object name is looked up by reference in ObjNames, so every obj_error
