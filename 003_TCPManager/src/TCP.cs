@@ -232,10 +232,7 @@ namespace TCPManager
 
 
                 /* Output */
-                int Send_Poll_result;
-                Send_Poll_result = Send_Poll2();
-
-                if (Send_Poll_result < 0)
+                if (Send_Poll2() < 0)
                 { //send is failure
                     ret = -1;
                 }
