@@ -111,7 +111,7 @@ namespace LANROTEC.Winder.Client
         public WinderSystemServiceClient()
         {
             // The sync client uses this ID plus one, so both IDs must stay free on the server.
-            mServerID = 2032128u;
+            mServerID = LANROTEC.Winder.OBJ_INTERFACE.OBJ_INTERFACE.WINDER_OBJ_ID;
             Items = new List<WinderInsideOutside>();
             // Exactly two entries are created. The sync dictionaries below refer to Items[0] and
             // Items[1] by name, so changing this count means changing those keys too.
@@ -131,7 +131,7 @@ namespace LANROTEC.Winder.Client
             });
             // The key strings must match those given to the sync client, so that both channels
             // update the same shared objects.
-            PLCos = new PLCProxySystemServiceClient(2032144u,
+            PLCos = new PLCProxySystemServiceClient(LANROTEC.Winder.OBJ_INTERFACE.OBJ_INTERFACE.WINDER_OBJ_PLCOS_ID,
                 new Dictionary<string, INotifyPropertyChanged>()
             {
                 { "Accessory", Accessory },
