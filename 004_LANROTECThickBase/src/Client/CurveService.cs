@@ -50,7 +50,7 @@ namespace LANROTEC.Thick.Base.Client
         }
 
         /// <summary>
-        /// Log interpolation: value = qe*ln(ad) + wc through the two chosen points. Returns -1 with
+        /// Log interpolation: value = slope*ln(ad) + intercept through the two chosen points. Returns -1 with
         /// fewer than two points or a negative ad; ad 0 is raised to 1 because ln(0) is undefined.
         /// </summary>
         private int AD2Value_E(int ad, AD2ValueFlag flag)
@@ -64,59 +64,59 @@ namespace LANROTEC.Thick.Base.Client
             if (0 == ad)
                 ad = 1;
 
-            int be;
+            int idx;
             if (flag == AD2ValueFlag.NoRevised)
             {
 
-                be = 0;
+                idx = 0;
                 // Scans for the first point whose AD is at or below ad, which assumes AD falls as
                 // the index rises.
-                while (be < Curves.Count)
+                while (idx < Curves.Count)
                 {
-                    if (ad >= Curves[be].AD)
+                    if (ad >= Curves[idx].AD)
                         break;
-                    be++;
+                    idx++;
                 }
             }
             else
             {
 
-                be = 0;
-                while (be < Curves.Count)
+                idx = 0;
+                while (idx < Curves.Count)
                 {
-                    if (ad >= Curves[be].RevisedAD)
+                    if (ad >= Curves[idx].RevisedAD)
                         break;
-                    be++;
+                    idx++;
                 }
             }
             // Clamps to the last segment past the end and to the first segment at index 0, so
             // readings outside the table are extrapolated from the end segment. At least two
-            // points are present here, so be - 1 and be are both in range.
-            if (be >= Curves.Count)
-                be = Curves.Count - 1;
-            if (0 == be)
-                be = 1;
+            // points are present here, so idx - 1 and idx are both in range.
+            if (idx >= Curves.Count)
+                idx = Curves.Count - 1;
+            if (0 == idx)
+                idx = 1;
 
             int result;
 
 
             if (flag == AD2ValueFlag.NoRevised)
             {
-                // Example: points (AD 1000, value 0) and (AD 500, value 100) give qe = 100/ln(0.5)
+                // Example: points (AD 1000, value 0) and (AD 500, value 100) give slope = 100/ln(0.5)
                 // ≈ -144.3; ad 707 gives about 50.
-                double te = Math.Log(Curves[be].AD) - Math.Log(Curves[be - 1].AD);
-                double fs = Curves[be].Value - Curves[be - 1].Value;
-                double qe = fs / te;
-                double wc = Curves[be - 1].Value - Math.Log(Curves[be - 1].AD) * qe;
-                result = (int)(Math.Log(ad) * qe + wc);
+                double span = Math.Log(Curves[idx].AD) - Math.Log(Curves[idx - 1].AD);
+                double rise = Curves[idx].Value - Curves[idx - 1].Value;
+                double slope = rise / span;
+                double intercept = Curves[idx - 1].Value - Math.Log(Curves[idx - 1].AD) * slope;
+                result = (int)(Math.Log(ad) * slope + intercept);
             }
             else
             {
-                double te = Math.Log(Curves[be].RevisedAD) - Math.Log(Curves[be - 1].RevisedAD);
-                double fs = Curves[be].Value - Curves[be - 1].Value;
-                double qe = fs / te;
-                double wc = Curves[be - 1].Value - Math.Log(Curves[be - 1].RevisedAD) * qe;
-                result = (int)(Math.Log(ad) * qe + wc);
+                double span = Math.Log(Curves[idx].RevisedAD) - Math.Log(Curves[idx - 1].RevisedAD);
+                double rise = Curves[idx].Value - Curves[idx - 1].Value;
+                double slope = rise / span;
+                double intercept = Curves[idx - 1].Value - Math.Log(Curves[idx - 1].RevisedAD) * slope;
+                result = (int)(Math.Log(ad) * slope + intercept);
             }
             return result;
         }
@@ -136,89 +136,89 @@ namespace LANROTEC.Thick.Base.Client
             if (0 == ad)
                 ad = 1;
 
-            int be, result;
-            bool aa = true;
+            int idx, result;
+            bool adFalls = true;
 
-            // aa is true when AD falls with index; then the scan looks for ad >= AD, otherwise ad
+            // adFalls is true when AD falls with index; then the scan looks for ad >= AD, otherwise ad
             // <= AD.
             if (Curves[0].AD < Curves[1].AD)
-                aa = false;
+                adFalls = false;
             else
-                aa = true;
+                adFalls = true;
 
             if (flag == AD2ValueFlag.NoRevised)
             {
-                if (aa)
+                if (adFalls)
                 {
-                    be = 0;
-                    while (be < Curves.Count)
+                    idx = 0;
+                    while (idx < Curves.Count)
                     {
-                        if (ad >= Curves[be].AD)
+                        if (ad >= Curves[idx].AD)
                             break;
-                        be++;
+                        idx++;
                     }
                 }
                 else
                 {
-                    be = 0;
-                    while (be < Curves.Count)
+                    idx = 0;
+                    while (idx < Curves.Count)
                     {
-                        if (ad <= Curves[be].AD)
+                        if (ad <= Curves[idx].AD)
                             break;
-                        be++;
+                        idx++;
                     }
                 }
-                if (be >= Curves.Count)
-                    be = Curves.Count - 1;
-                if (0 == be)
-                    be = 1;
+                if (idx >= Curves.Count)
+                    idx = Curves.Count - 1;
+                if (0 == idx)
+                    idx = 1;
 
 
-                // Equal ADs in the chosen pair make te zero and the division gives infinity or NaN
+                // Equal ADs in the chosen pair make span zero and the division gives infinity or NaN
                 // before the int cast.
-                double te = Curves[be].AD - Curves[be - 1].AD;
-                double fs = Curves[be].Value - Curves[be - 1].Value;
-                double qe = fs / te;
-                double wc = Curves[be - 1].Value - Curves[be - 1].AD * qe;
-                // Example: points (AD 1000, value 0) and (AD 500, value 100) give qe = -0.2 and wc
+                double span = Curves[idx].AD - Curves[idx - 1].AD;
+                double rise = Curves[idx].Value - Curves[idx - 1].Value;
+                double slope = rise / span;
+                double intercept = Curves[idx - 1].Value - Curves[idx - 1].AD * slope;
+                // Example: points (AD 1000, value 0) and (AD 500, value 100) give slope = -0.2 and intercept
                 // = 200; ad 750 gives 50.
-                result = (int)(ad * qe + wc);
+                result = (int)(ad * slope + intercept);
 
                 return result;
             }
             else
             {
-                if (aa)
+                if (adFalls)
                 {
-                    be = 0;
-                    while (be < Curves.Count)
+                    idx = 0;
+                    while (idx < Curves.Count)
                     {
-                        if (ad >= Curves[be].RevisedAD)
+                        if (ad >= Curves[idx].RevisedAD)
                             break;
-                        be++;
+                        idx++;
                     }
                 }
                 else
                 {
-                    be = 0;
-                    while (be < Curves.Count)
+                    idx = 0;
+                    while (idx < Curves.Count)
                     {
-                        if (ad <= Curves[be].RevisedAD)
+                        if (ad <= Curves[idx].RevisedAD)
                             break;
-                        be++;
+                        idx++;
                     }
                 }
-                if (be >= Curves.Count)
-                    be = Curves.Count - 1;
-                if (0 == be)
-                    be = 1;
+                if (idx >= Curves.Count)
+                    idx = Curves.Count - 1;
+                if (0 == idx)
+                    idx = 1;
 
 
-                double te = Curves[be].RevisedAD - Curves[be - 1].RevisedAD;
-                double fs = Curves[be].Value - Curves[be - 1].Value;
-                double qe = fs / te;
-                double wc = Curves[be - 1].Value - Curves[be - 1].RevisedAD * qe;
-                result = (int)(ad * qe + wc);
+                double span = Curves[idx].RevisedAD - Curves[idx - 1].RevisedAD;
+                double rise = Curves[idx].Value - Curves[idx - 1].Value;
+                double slope = rise / span;
+                double intercept = Curves[idx - 1].Value - Curves[idx - 1].RevisedAD * slope;
+                result = (int)(ad * slope + intercept);
 
                 return result;
             }
