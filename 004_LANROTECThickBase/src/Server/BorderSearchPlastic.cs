@@ -40,11 +40,11 @@ namespace LANROTEC.Thick.Base.Server
             int filmBegin;
             int filmEnd;
             Range test;
-            int middle_dat;
+            int sensor_grid;
 
             Range surr;
-            int leftmid;
-            int rightmid;
+            int filmAvg;
+            int leftAvg;
             int val;
 
             int by;
@@ -72,14 +72,14 @@ namespace LANROTEC.Thick.Base.Server
                 return false;
 
             /*1._判断是否符合基本的条件 */
-            middle_dat = (N2 * 3 + SensorWidth) / posOfGrid;//判断边界范围大小
-            if (filmEnd - filmBegin >= middle_dat)//寻找到的边界范围有效
+            sensor_grid = (N2 * 3 + SensorWidth) / posOfGrid;//判断边界范围大小
+            if (filmEnd - filmBegin >= sensor_grid)//寻找到的边界范围有效
             {
                 /* 2. 先求取标准边界，内外侧值 */
                 test = new Range();
                 test.Begin = filmBegin + (SensorWidth + N2) / posOfGrid;
                 test.End = filmEnd - (SensorWidth + N2) / posOfGrid;
-                leftmid = MyMath.Avg(dat, test.Begin, test.End) ;
+                filmAvg = MyMath.Avg(dat, test.Begin, test.End) ;
                     
                 /* 3. 矫正边界，分割和找到真正的边界*/
                 surr = new Range();
@@ -88,23 +88,23 @@ namespace LANROTEC.Thick.Base.Server
                 if (surr.Begin < 0) surr.Begin = 0;
                 if (surr.End > dat.Length - 1) surr.End = dat.Length - 1;
                 
-                rightmid = MyMath.Avg(dat, 0, test.Begin);
+                leftAvg = MyMath.Avg(dat, 0, test.Begin);
                 val = MyMath.Avg(dat, test.End, dat.Length - 1);
 
                                     
-                if (MyBase.ISVALIDATA(rightmid ) && 
+                if (MyBase.ISVALIDATA(leftAvg ) && 
                     MyBase.ISVALIDATA(val)) {
-                    val = (leftmid + (rightmid + val) / 2) / 2;
+                    val = (filmAvg + (leftAvg + val) / 2) / 2;
                 }
-                else if (MyBase.ISVALIDATA(rightmid)) {
-                    val = (leftmid + rightmid) / 2;
+                else if (MyBase.ISVALIDATA(leftAvg)) {
+                    val = (filmAvg + leftAvg) / 2;
                 }
                 else
                     if (MyBase.ISVALIDATA(val)) {
-                    val = (leftmid + val) / 2;
+                    val = (filmAvg + val) / 2;
                 }
                 else {
-                    val = leftmid / 2;
+                    val = filmAvg / 2;
                 }
                 for (int i = test.Begin; i >= surr.Begin; i--)
                 {
