@@ -542,7 +542,7 @@ namespace LANROTEC.Thick.Base.Server
             int newborderend = borderend_grid;
             // int.MaxValue marks that no slope product has been seen yet; it is reset before the
             // end walk so the two walks do not share a minimum.
-            double constt = int.MaxValue;
+            double minVal = int.MaxValue;
             // Walks outward from the begin edge by at most sensor_grid samples. val is the product
             // of the slopes either side of i, positive where the smoothed readings keep rising or
             // keep falling through i. The walk goes on while val strictly drops. The edge lands on
@@ -572,18 +572,18 @@ namespace LANROTEC.Thick.Base.Server
                     break;
                 }
                 double val = (datafilter[i] - datafilter[i - half]) * (datafilter[i + half] - datafilter[i]);
-                if (constt == int.MaxValue)
-                    constt = val;
+                if (minVal == int.MaxValue)
+                    minVal = val;
                 else
                 {
-                    if (val < constt)
-                        constt = val;
+                    if (val < minVal)
+                        minVal = val;
                     else
                     { break; }
                 }
             }
             //结束破损检查
-            constt = int.MaxValue;
+            minVal = int.MaxValue;
             // Same walk from the end edge toward higher indices.
             for (int i = borderend_grid; i <= borderend_grid + sensor_grid; i++)
             {
@@ -610,12 +610,12 @@ namespace LANROTEC.Thick.Base.Server
                 }
 
                 double val = (datafilter[i] - datafilter[i - half]) * (datafilter[i + half] - datafilter[i]);
-                if (constt == int.MaxValue)
-                    constt = val;
+                if (minVal == int.MaxValue)
+                    minVal = val;
                 else
                 {
-                    if (val < constt)
-                        constt = val;
+                    if (val < minVal)
+                        minVal = val;
                     else
                     { break; }
                 }
