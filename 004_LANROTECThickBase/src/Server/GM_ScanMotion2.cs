@@ -159,10 +159,10 @@ namespace LANROTEC.Thick.Base.Server
         private void FlushAD(DIRECTION direction)
         {
             int buf_st = 0;
-            int buf_count = mQuaviVo.PosLen / mQuaviVo.PosOfGrid;
-            int end = buf_count - buf_st + 1;
+            int grid_end = mQuaviVo.PosLen / mQuaviVo.PosOfGrid;
+            int count = grid_end - buf_st + 1;
             int[] buf;
-            mQuaviVo.GetGrid(direction, buf_st, end, out buf);
+            mQuaviVo.GetGrid(direction, buf_st, count, out buf);
             if (EndEvent != null)
             {
                 EndEvent(this, new BriveNia.MiniGridEventArgs
