@@ -198,11 +198,11 @@ namespace LANROTEC.Thick.Base.Server
         {
             get
             {
-                return _corrPoint;
+                return _currGroupIndex;
             }
             set
             {
-                _corrPoint = value;
+                _currGroupIndex = value;
                 this.NotifyPropertyChanged("CurrGroupIndex");
             }
         }
@@ -226,7 +226,7 @@ namespace LANROTEC.Thick.Base.Server
         }
 
 
-        int _corrPoint;
+        int _currGroupIndex;
 
         string param_path = "scancorr.csv";
 
