@@ -339,15 +339,15 @@ namespace LANROTEC.Thick.Base.Server
 
             if (e.direction == DIRECTION.Forw)
             {
-                int grid_start = e.grid_start * 100 / maxgridcnt;
-                Progress = (100 * tempDataCnt + grid_start) / (2 * ScanTimer);
+                int passProgress = e.grid_start * 100 / maxgridcnt;
+                Progress = (100 * tempDataCnt + passProgress) / (2 * ScanTimer);
             }
             else
             {
                 // Backward passes move toward grid 0, so progress within the pass is counted from
                 // the far end.
-                int grid_start = (maxgridcnt - e.grid_start) * 100 / maxgridcnt;
-                Progress = (100 * (tempDataCnt) + grid_start) / (2 * ScanTimer);
+                int passProgress = (maxgridcnt - e.grid_start) * 100 / maxgridcnt;
+                Progress = (100 * (tempDataCnt) + passProgress) / (2 * ScanTimer);
             }
         }
 
