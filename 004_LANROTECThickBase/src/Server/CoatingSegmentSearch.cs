@@ -414,10 +414,10 @@ namespace LANROTEC.Thick.Base.Server
             // s and 10.4 s give 10.2 s.
             var tt = RoundFalling.time - RoundRising.time;
             tt = TimeSpan.FromTicks(tt.Ticks / 2);
-            var XXtime = RoundFalling.time - tt;
+            var midTime = RoundFalling.time - tt;
 
 
-            var pos2tv = new Pos2TV(XXtime, 0);
+            var pos2tv = new Pos2TV(midTime, 0);
             // The first revolution sits at position 0, and each later one sits MmOfR further on.
             // So positions are relative to the first pulse since start or the last reset.
             if (this.m_pos2tvList.Count() > 0)
