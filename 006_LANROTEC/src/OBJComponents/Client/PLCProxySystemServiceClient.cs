@@ -167,9 +167,9 @@ namespace LANROTEC.OBJComponents.Client
         DispatcherTimer timer;
         string objname;
         IEnumerable<string> propertynames;
-        public SetPLCUpdatePlan(IPLCProxySystemService plsos, INotifyPropertyChanged obj, params string[] propertynames)
+        public SetPLCUpdatePlan(IPLCProxySystemService plcos, INotifyPropertyChanged obj, params string[] propertynames)
         {
-            this.PLCos = plsos;
+            this.PLCos = plcos;
             this.propertynames = propertynames;
             // obj must be a value in ObjNames, matched by reference. Otherwise First throws
             // InvalidOperationException.
