@@ -163,8 +163,7 @@ namespace LANROTEC.OBJComponents.Client
                             this.WindowID = wl;
                         }
                         var bright = this.WindowID;
-                        var moveMextra = -bl;
-                        bright += moveMextra;
+                        bright -= bl;
                         if (bright < -1)
                         {
                             return;
