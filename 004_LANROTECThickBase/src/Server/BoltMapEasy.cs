@@ -181,7 +181,7 @@ namespace LANROTEC.Thick.Base.Server
         /// </summary>
         public int GetBoltIndex_fromPos(int pos)
         {
-            return (int)(pos / BoltWidth);
+            return pos / BoltWidth;
         }
 
         public void InitBoltAD()
@@ -223,7 +223,7 @@ namespace LANROTEC.Thick.Base.Server
                 default: return;
                 case BORDER_TYPE.Begin:
                     eb = n * BoltWidth;
-                    ex.Offset = (int)(border_posb - eb);
+                    ex.Offset = border_posb - eb;
                     break;
             }
         }

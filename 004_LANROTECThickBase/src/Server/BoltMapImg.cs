@@ -338,7 +338,7 @@ namespace LANROTEC.Thick.Base.Server {
     }
 
     public int GetBoltIndex_fromPos(int pos) {
-      return (int)(pos / BoltWidth);
+      return pos / BoltWidth;
     }
 
     public void InitBoltAD() {

@@ -19,7 +19,7 @@ namespace LANROTEC.Thick.Base.Server
                 }
             }
         }
-        private int counter = (int)5;
+        private int counter = 5;
         private DateTime dtLast = DateTime.MinValue;
         private Action ReScan;
 

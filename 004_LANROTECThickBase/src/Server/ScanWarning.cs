@@ -129,7 +129,7 @@ namespace LANROTEC.Thick.Base.Server
                     continue;
                 }
                 int diff = Math.Abs(val - Target);
-                if (diff > (double)AlarmLine * Alarm)
+                if (diff > AlarmLine * Alarm)
                 {
                     //报警逻辑
                     n++;
