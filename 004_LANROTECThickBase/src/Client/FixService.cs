@@ -66,9 +66,7 @@ namespace LANROTEC.Thick.Base.Client
                 // before.
                 if (TimeGridEvent != null)
                 {
-                    uint __cfg = Misc.MyBase.BIT((ushort)SHIFTFIX_OBJ_SENSE_ID.SENSE_SHIFTFIX_TIMEGRID);
-
-                    CurrObjSys.SenseConfigEx(mConn, mServerID, ID, __cfg, SENSE_CONFIG.SENSE_CONFIG_NONE);
+                    CurrObjSys.SenseConfigEx(mConn, mServerID, ID, Misc.MyBase.BIT((ushort)SHIFTFIX_OBJ_SENSE_ID.SENSE_SHIFTFIX_TIMEGRID), SENSE_CONFIG.SENSE_CONFIG_NONE);
                 }
             }
         }

@@ -122,8 +122,7 @@ namespace LANROTEC.Thick.Base.Client
 				CurrObjSys.GetValueEx(mConn, mServerID, ID, 0);
 				// Subscribes only to member 0 changes (bit 0), which is the only member
 				// PushGetValue handles.
-				UInt32 flags = MISC.MyBase.BIT((ushort)0);
-				CurrObjSys.SenseConfigEx(mConn, mServerID, ID, flags, 0);
+				CurrObjSys.SenseConfigEx(mConn, mServerID, ID, MISC.MyBase.BIT(QUAVIVO_OBJ_INTERFACE.PUSH_PARAMS), SENSE_CONFIG.None);
 			}
 		}
 		public override void PushGetValue(IFConn from, UInt32 srcid, UInt16 memid, byte[] infodata)

@@ -85,7 +85,7 @@ namespace LANROTEC.Thick.Base.Client
                 enable=Enable,
                 mix=Mix
             };
-            this.CurrObjSys.SetValueEx(mConn, mServerID, ID, (ushort)0, param.ToBytes());
+            this.CurrObjSys.SetValueEx(mConn, mServerID, ID, SCANWARNING_OBJ_INTERFACE.SET_PARAMS, param.ToBytes());
         }
         #region 实体对象虚接口原型
         public override void Dispose()
