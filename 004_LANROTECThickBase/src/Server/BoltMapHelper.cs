@@ -144,8 +144,7 @@ namespace LANROTEC.Thick.Base.Server {
 
     public void InitExChange() {
       for (int i = 0; i < 2; i++) {
-        ExChange ex = mExChange[i];
-        ex.Init();
+        mExChange[i].Init();
       }
     }
 

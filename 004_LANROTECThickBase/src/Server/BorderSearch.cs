@@ -663,12 +663,11 @@ namespace LANROTEC.Thick.Base.Server
             int validbegin_grid = Valid.Begin / posOfGrid - gridBegin;
             int validend_grid = Valid.End / posOfGrid - gridBegin;
 
-            int tempad=TempAD;
             int beginindex;
             int endindex;
             // On a false return, the borders, Width and Mid keep their previous values, though
             // Datas has already been replaced.
-            if (!FindFilm_Threshold(dat, validbegin_grid, validend_grid, tempad, TempRange,
+            if (!FindFilm_Threshold(dat, validbegin_grid, validend_grid, TempAD, TempRange,
                 out beginindex,out endindex))
                 return false;
             

@@ -356,12 +356,10 @@ namespace LANROTEC.Thick.Base.Server
                 return;
             var elapseTime = this.mQuaviVo.Now - this.m_lasttv;
 
-            var pos2 = this.MmOfR;
-
             // This is the speed the line would have if one revolution took the whole time since
             // the last round edge. For example, with MmOfR 500 and 20 s elapsed: 500 / 1000 /
             // (1/3) = 1.5 m/min, which is under 2 and resets everything.
-            var vv = pos2 / 1000 / elapseTime.TotalMinutes;
+            var vv = this.MmOfR / 1000 / elapseTime.TotalMinutes;
 
             // When the line counts as stopped, all pending edges and revolutions are dropped and
             // the partial history record is discarded. This way a restart never interpolates
@@ -501,9 +499,7 @@ namespace LANROTEC.Thick.Base.Server
 
                     // For example, revolutions at 0 mm, t=0 and 500 mm, t=1 s, with the edge at
                     // 0.4 s, give 200 mm.
-                    double temp = ((p2.mm_pos2 - p1.mm_pos2) * t2) / t1 + p1.mm_pos2;
-
-                    out_mm_pos2 = temp;
+                    out_mm_pos2 = ((p2.mm_pos2 - p1.mm_pos2) * t2) / t1 + p1.mm_pos2;
 
                     return 0;
                 }

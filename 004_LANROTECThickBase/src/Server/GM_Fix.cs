@@ -52,11 +52,9 @@ namespace LANROTEC.Thick.Base.Server
         void quavivo_TimeGridEvent(object sender, BriveNia.TimeGridEventArgs e)
 
         {
-            DateTime dt = e.Time;
             TimeSpan ts = e.Ts;
-            int[] ad = e.Data;
             // A copy, so the thickness conversion below does not overwrite the event's array.
-            int[] t = (int[])ad.Clone();
+            int[] t = (int[])e.Data.Clone();
             Data1s.AddRange(t);
             // An average is taken once the buffered samples span one second: Count * ts in ticks /
             // TicksPerSecond >= 1. With ts = 1 ms that is after 1000 samples.

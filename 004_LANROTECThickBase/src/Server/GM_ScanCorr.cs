@@ -733,10 +733,9 @@ namespace LANROTEC.Thick.Base.Server
         {
             try
             {
-                string path = this.param_path;
                 // The same GB2312 encoding is used by LoadCSV. Any exception is swallowed, so a
                 // failed write leaves the previous file or a partial one without an error.
-                using (StreamWriter sw = new StreamWriter(path, false, System.Text.Encoding.GetEncoding("GB2312")))
+                using (StreamWriter sw = new StreamWriter(this.param_path, false, System.Text.Encoding.GetEncoding("GB2312")))
                 {
                     sw.WriteLine("Enable" + "," + Enable.ToString());
                     sw.WriteLine("ScanTimer" + "," + ScanTimer.ToString());
@@ -809,11 +808,10 @@ namespace LANROTEC.Thick.Base.Server
 
         bool LoadCSV()
         {
-            string path = this.param_path;
             try
             {
                 bool getvalue = true;
-                using (StreamReader sr = new StreamReader(path, System.Text.Encoding.GetEncoding("GB2312")))
+                using (StreamReader sr = new StreamReader(this.param_path, System.Text.Encoding.GetEncoding("GB2312")))
                 {
                     // Header keys are matched by prefix and may come in any order. A value that
                     // cannot be parsed makes the whole load fail, even if earlier values were

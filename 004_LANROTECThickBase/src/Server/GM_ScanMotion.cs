@@ -188,8 +188,7 @@ namespace LANROTEC.Thick.Base.Server
                             int end, up;
                             if (gsample.GetSampleRange(DIRECTION.FORWARD, out end, out up))
                             {
-                                var motortype = this.mQuaviVo.MotorType;
-                                if (motortype == MOTORTYPE.FlIMONLY)
+                                if (this.mQuaviVo.MotorType == MOTORTYPE.FlIMONLY)
                                 {
                                     fpos = up;
                                 }
@@ -222,8 +221,7 @@ namespace LANROTEC.Thick.Base.Server
                             int end, up;
                             if (gsample.GetSampleRange(DIRECTION.FORWARD, out end, out up))
                             {
-                                var motortype = this.mQuaviVo.MotorType;
-                                if (motortype == MOTORTYPE.FlIMONLY)
+                                if (this.mQuaviVo.MotorType == MOTORTYPE.FlIMONLY)
                                 {
                                     state = CTRLST.SFORW_SAMPLE;
                                 }
@@ -254,8 +252,7 @@ namespace LANROTEC.Thick.Base.Server
                             int end, up;
                             if (gsample.GetSampleRange(DIRECTION.BACKWORD, out end, out up))
                             {
-                                var motortype = this.mQuaviVo.MotorType;
-                                if (motortype == MOTORTYPE.FlIMONLY)
+                                if (this.mQuaviVo.MotorType == MOTORTYPE.FlIMONLY)
                                 {
                                     spos = end;
                                 }
@@ -288,8 +285,7 @@ namespace LANROTEC.Thick.Base.Server
                             int end, up;
                             if (gsample.GetSampleRange(DIRECTION.BACKWORD, out end, out up))
                             {
-                                var motortype = this.mQuaviVo.MotorType;
-                                if (motortype == MOTORTYPE.FlIMONLY)
+                                if (this.mQuaviVo.MotorType == MOTORTYPE.FlIMONLY)
                                 {
                                     state = CTRLST.SBACKW_SAMPLE;
                                 }
