@@ -37,8 +37,7 @@ namespace LANROTEC.Thick.Base.Common
 
         public string GetHeader()
         {
-            string desc = "时间,分类,出错码,状态,描述";
-            return desc;
+            return "时间,分类,出错码,状态,描述";
         }
 
         #region TryParse
