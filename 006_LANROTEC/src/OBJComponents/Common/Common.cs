@@ -66,8 +66,7 @@ namespace LANROTEC.OBJComponents.Common
 
         public string GetHeader()
         {
-            string fields = "时间, 出错码,状态,描述";
-            return fields;
+            return "时间, 出错码,状态,描述";
         }
         public bool TryParse(string header, string str)
         {

@@ -63,8 +63,7 @@ namespace LANROTEC.OBJComponents.Server
             // Skips changes caused by plc_NameDataChanged, so a PLC value is not written back to
             // the PLC.
             if (isShield) return;
-            List<ModbusMapper.DataToRegs> drlist = DRMap;
-            ModbusMapper.DataToRegs dr = drlist.Find(_dr => _dr.propertyName == e.PropertyName && _dr.owner == sender);
+            ModbusMapper.DataToRegs dr = DRMap.Find(_dr => _dr.propertyName == e.PropertyName && _dr.owner == sender);
             if (dr == null) return;
             dr.mapper.SetNameData(dr, PropertiesManager.GetValue(sender, e.PropertyName));
         }
@@ -109,12 +108,11 @@ namespace LANROTEC.OBJComponents.Server
                 plan.FeedTime = DateTime.Now;
             }
 
-            List<ModbusMapper.DataToRegs> drlist = DRMap;
             foreach (string propertyname in propertynames)
             {
                 // An unknown objname throws KeyNotFoundException. Unknown property names are
                 // skipped.
-                ModbusMapper.DataToRegs dr = drlist.Find(_dr => _dr.propertyName == propertyname && _dr.owner == this.ObjNames[objname]);
+                ModbusMapper.DataToRegs dr = DRMap.Find(_dr => _dr.propertyName == propertyname && _dr.owner == this.ObjNames[objname]);
                 if (dr == null) continue;
                 dr.mapper.PlanAdd(planID, dr);
                 if (!plan.mappers.Contains(dr.mapper))
