@@ -150,7 +150,7 @@ namespace LANROTEC.Thick.Base.Server
             switch (mQuaviVo.DriveStatus)
             {
                 case BriveNia.DRIVE_MAN_STATUS.ERROR_RUN:
-                    NotifyError(4);
+                    NotifyError(ERRNO_Running_Manual);
                     this.Stop();
                     return false;
                 case BriveNia.DRIVE_MAN_STATUS.FINISH:
