@@ -17,8 +17,7 @@ namespace LANROTEC.Thick.Base.Client
         uint mServerID;
         public BoltMapEasyService()
         {
-            // (0x30 << 24) | (0x0A << 16) | 1 = 0x300A0001, BOLTMAPEASY_OBJ_INTERFACE.ID.
-            mServerID = 0x30 << 24 | 0x0A << 16 | 1;
+            mServerID = BOLTMAPEASY_OBJ_INTERFACE.ID;
         }
 
         /// <summary>

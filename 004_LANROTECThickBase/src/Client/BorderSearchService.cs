@@ -38,7 +38,7 @@ namespace LANROTEC.Thick.Base.Client
         #region Constructors
         public BorderSearchService()
         {
-            mServerID = 805371905;
+            mServerID = OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.ID;
         }
         #endregion
         #region Parameters
@@ -179,7 +179,7 @@ namespace LANROTEC.Thick.Base.Client
             p.valid = this.Valid;
             p.sensorwidth = this.SensorWidth;
             p.isBreakDetect = this.IsBreakDetect;
-            CurrObjSys.SetValueEx(mConn, mServerID, ID, 0, p.ToBytes());
+            CurrObjSys.SetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.SET_PARAMS, p.ToBytes());
         }
         #endregion
         #region Override functions
@@ -192,10 +192,10 @@ namespace LANROTEC.Thick.Base.Client
             mConn = from;
             if (from.IsConnected)
             {
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0);//1号信息，参数
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 1);//2号信息，边界结果
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 2);//3号信息，数据
-                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, 0xFFFFFFFF, 0);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.GET_PARAMS);//1号信息，参数
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.GET_RESULT);//2号信息，边界结果
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.GET_DATAS);//3号信息，数据
+                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, uint.MaxValue, SENSE_CONFIG.DEFAULT);
             }
         }
 
@@ -203,7 +203,7 @@ namespace LANROTEC.Thick.Base.Client
         {
             switch (memid)
             {
-                case 0:
+                case OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.GET_PARAMS:
                     OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.Pack_Params p
                         = new OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.Pack_Params();
                     if (p.TryParse(infodata))
@@ -223,7 +223,7 @@ namespace LANROTEC.Thick.Base.Client
                         this.IsBreakDetect = p.isBreakDetect;
                     }
                     break;
-                case 1:
+                case OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.GET_RESULT:
                     OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.Pack_Result p1
                         = new OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.Pack_Result();
                     if (p1.TryParse(infodata))
@@ -239,7 +239,7 @@ namespace LANROTEC.Thick.Base.Client
                     }
 
                     break;
-                case 2:
+                case OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.GET_DATAS:
                     OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.Pack_Data p2
                         = new OBJ_INTERFACE.BORDERSEARCH_OBJ_INTERFACE.Pack_Data();
                     if (p2.TryParse(infodata))

@@ -44,18 +44,18 @@ namespace LANROTEC.Thick.Base.Client
 		#region 接口方法
 		public GageInfoService()
 		{
-			mServerID = 806223873;
+			mServerID = GAGEINFO_OBJ_INTERFACE.ID;
 		}
 		public bool Start()
 		{
 			// Always returns true; the call is sent without a callback, so the server's result is
 			// never checked here.
-			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 1, null);
+			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, GAGEINFO_OBJ_INTERFACE.CALL_START, null);
 			return true;
 		}
 		public void Stop()
 		{
-			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 2, null);
+			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, GAGEINFO_OBJ_INTERFACE.CALL_STOP, null);
 		}
 		#endregion
 		#region 内部调用
@@ -69,24 +69,24 @@ namespace LANROTEC.Thick.Base.Client
 			mConn = from;
 			if (from.IsConnected)
 			{
-				CurrObjSys.GetValueEx(mConn, mServerID, ID, 1);
-				CurrObjSys.GetValueEx(mConn, mServerID, ID, 2);
+				CurrObjSys.GetValueEx(mConn, mServerID, ID, GAGEINFO_OBJ_INTERFACE.GET_STATE);
+				CurrObjSys.GetValueEx(mConn, mServerID, ID, GAGEINFO_OBJ_INTERFACE.GET_DATA);
 				// Subscribes to changes on every member, not just 1 and 2.
-				CurrObjSys.SenseConfigEx(mConn, mServerID, ID, UInt32.MaxValue, 0);
+				CurrObjSys.SenseConfigEx(mConn, mServerID, ID, UInt32.MaxValue, SENSE_CONFIG.DEFAULT);
 			}
 		}
 		public override void PushGetValue(IFConn from, UInt32 srcid, UInt16 memid, byte[] infodata)
 		{
 			switch (memid)
 			{
-				case 1://state
+				case GAGEINFO_OBJ_INTERFACE.GET_STATE://state
 					OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE.Pack_State state = new OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE.Pack_State();
 					if (!state.TryParse(infodata)) return;
 					Progress = state.progress;
 					DataOK = state.dataOk;
 					IsRunning = state.ing;
 					break;
-				case 2:
+				case GAGEINFO_OBJ_INTERFACE.GET_DATA:
 					OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE.Pack_Data pack = new OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE.Pack_Data();
 					if (!pack.TryParse(infodata)) return;
 					PosOfGrid = pack.posOfGrid;

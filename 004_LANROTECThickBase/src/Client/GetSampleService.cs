@@ -100,14 +100,14 @@ namespace LANROTEC.Thick.Base.Client
 				para.features[k].startpos = Features[k].StartPos;
 				para.features[k].endpos = Features[k].EndPos;
 			}
-			CurrObjSys.SetValueEx(mConn, mServerID, ID, 0, para.ToBytes());
+			CurrObjSys.SetValueEx(mConn, mServerID, ID, GETSAMPLE_OBJ_INTERFACE.SET_PARAMS, para.ToBytes());
 		}
 
 		#endregion
 
 		public GetSampleService()
 		{
-			mServerID = 805502977;
+			mServerID = GETSAMPLE_OBJ_INTERFACE.ID;
 			// Cells are created once and later mutated in place, so bindings to individual cells
 			// stay valid across updates.
 			for (int k = 0; k < Samples.Count(); k++) Samples[k] = new SampleCell();
@@ -135,17 +135,17 @@ namespace LANROTEC.Thick.Base.Client
 			mConn = from;
 			if (from.IsConnected)
 			{
-				CurrObjSys.GetValueEx(mConn, mServerID, ID, 0);
-				CurrObjSys.GetValueEx(mConn, mServerID, ID, 1);
+				CurrObjSys.GetValueEx(mConn, mServerID, ID, GETSAMPLE_OBJ_INTERFACE.GET_PARAMS);
+				CurrObjSys.GetValueEx(mConn, mServerID, ID, GETSAMPLE_OBJ_INTERFACE.GET_STATE);
 				// Subscribes to every member, so state changes arrive through PushInfo.
-				CurrObjSys.SenseConfigEx(mConn, mServerID, ID, UInt32.MaxValue, 0);
+				CurrObjSys.SenseConfigEx(mConn, mServerID, ID, UInt32.MaxValue, SENSE_CONFIG.DEFAULT);
 			}
 		}
 		public override void PushGetValue(IFConn from, UInt32 srcid, UInt16 memid, byte[] infodata)
 		{
 			switch (memid)
 			{
-				case 0://参数
+				case GETSAMPLE_OBJ_INTERFACE.GET_PARAMS://参数
 					OBJ_INTERFACE.GETSAMPLE_OBJ_INTERFACE.Pack_Params para = new OBJ_INTERFACE.GETSAMPLE_OBJ_INTERFACE.Pack_Params();
 					// An unparseable packet is ignored entirely and leaves every value as it was.
 					if (!para.TryParse(infodata)) return;
@@ -171,7 +171,7 @@ namespace LANROTEC.Thick.Base.Client
 						Features[k].EndPos = para.features[k].endpos;
 					}
 					break;
-				case 1://state
+				case GETSAMPLE_OBJ_INTERFACE.GET_STATE://state
 					OBJ_INTERFACE.GETSAMPLE_OBJ_INTERFACE.Pack_State state = new OBJ_INTERFACE.GETSAMPLE_OBJ_INTERFACE.Pack_State();
 					if (!state.TryParse(infodata)) return;
 					PosOfGrid = state.posOfGrid;

@@ -16,7 +16,7 @@ namespace LANROTEC.Thick.Base.Client
         private uint mServerID;
         public InitParamService() 
         {
-            mServerID = 0x3007_0001;
+            mServerID = OBJ_INTERFACE.INITPARAM_OBJ_INTERFACE.ID;
         }
 
         private int poslen = 8900;
@@ -441,7 +441,7 @@ namespace LANROTEC.Thick.Base.Client
                 hasProfileSample = this.HasProfileSample,
                 hasHold = this.HasHold
             };
-            CurrObjSys.SetValueEx(mConn, mServerID, ID, 0x00, par.ToBytes());
+            CurrObjSys.SetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.INITPARAM_OBJ_INTERFACE.SET_PARAMS, par.ToBytes());
         }
 
         public override void Dispose()
@@ -454,7 +454,7 @@ namespace LANROTEC.Thick.Base.Client
             mConn = from;
             if (from.IsConnected)
             {
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0x00);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.INITPARAM_OBJ_INTERFACE.GET_PARAMS);
                 CurrObjSys.SenseConfigEx(mConn, mServerID, ID, UInt32.MaxValue, SENSE_CONFIG.OnChange);
             }
         }
@@ -462,7 +462,7 @@ namespace LANROTEC.Thick.Base.Client
         {
             switch (memid)
             {
-                case 0x00:
+                case OBJ_INTERFACE.INITPARAM_OBJ_INTERFACE.GET_PARAMS:
                     OBJ_INTERFACE.INITPARAM_OBJ_INTERFACE.Pack_Params par 
                         = new OBJ_INTERFACE.INITPARAM_OBJ_INTERFACE.Pack_Params();
                     if (!par.TryParse(infodata))

@@ -21,7 +21,7 @@ namespace LANROTEC.Thick.Base.Client
 
         public PasswordService() 
         {
-            mServerID = 0x30120001;
+            mServerID = OBJ_INTERFACE.PASSWORD_OBJ_INTERFACE.ID;
         }
 
         public List<PasswordCell> PWs 
@@ -40,7 +40,7 @@ namespace LANROTEC.Thick.Base.Client
                 mConn,
                 mServerID,
                 ID,
-                1,
+                SET_PWLIST,
                 li.ToBytes());
         }
 
@@ -72,7 +72,7 @@ namespace LANROTEC.Thick.Base.Client
             if (from.IsConnected)
             {
                 CurrObjSys.SenseConfigEx(mConn, mServerID, ID, UInt32.MaxValue, SENSE_CONFIG.OnChange);
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0x01);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, GET_PWLIST);
             }
         }
 
@@ -85,7 +85,7 @@ namespace LANROTEC.Thick.Base.Client
         {
             switch (infoid)
             {
-                case 1:
+                case PUSH_PWLIST:
                     Pack_List pl = new Pack_List();
                     pl.list = PWs;
                     if (!pl.TryParse(infodata)) return;

@@ -15,7 +15,7 @@ namespace LANROTEC.Thick.Base.Client
         private uint mServerID;
         public ProfileService()
         {
-            mServerID = 0x3011_0001;
+            mServerID = OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.ID;
         }
 
         private string pname = "test_pname";
@@ -159,23 +159,23 @@ namespace LANROTEC.Thick.Base.Client
                 dataEndNo = DataEndNo,
             };
 
-            CurrObjSys.SetValueEx(mConn, mServerID, ID, 0x00, data.ToBytes());
+            CurrObjSys.SetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.SET_PARAMS, data.ToBytes());
         }
 
         public void GetList(AsyncCBHandler AsyncDelegate, object AsyncState)
         {
-            CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 0x00, null, AsyncDelegate, AsyncState);
+            CurrObjSys.CallFunctionEx(mConn, mServerID, ID, OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.CALL_GETLIST, null, AsyncDelegate, AsyncState);
         }
         public void Del(string productname)
         {
             OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.Pack_String pack = new OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.Pack_String();
             pack.data = productname;
-            CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 0x01, pack.ToBytes());
+            CurrObjSys.CallFunctionEx(mConn, mServerID, ID, OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.CALL_DEL, pack.ToBytes());
         }
 
         public void Read(string productname, AsyncCBHandler AsyncDelegate, object AsyncState)
         {
-            CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 0x02,
+            CurrObjSys.CallFunctionEx(mConn, mServerID, ID, OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.CALL_READ,
                 new OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.Pack_String
                 {
                     data = productname
@@ -193,7 +193,7 @@ namespace LANROTEC.Thick.Base.Client
             mConn = from;
             if (from.IsConnected)
             {
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0x00);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.GET_PARAMS);
                 CurrObjSys.SenseConfigEx(mConn, mServerID, ID, UInt32.MaxValue, SENSE_CONFIG.OnChange);
             }
         }
@@ -201,7 +201,7 @@ namespace LANROTEC.Thick.Base.Client
         {
             switch (memid)
             {
-                case 0x00:
+                case OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.GET_PARAMS:
                     ProfileParam dat = new ProfileParam();
                     if (!dat.TryParse(infodata))
                         return;
@@ -230,12 +230,12 @@ namespace LANROTEC.Thick.Base.Client
         {
             switch(funcid)
             {
-                case 0:  // get list
+                case OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.CALL_GETLIST:  // get list
                     OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.Pack_StringList pl = new OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.Pack_StringList();
                     if (!pl.TryParse(retdata)) return;
                     ((AsyncCBHandler)AsyncDelegate)(AsyncState, pl.list);
                     break;
-                case 2:  //Read
+                case OBJ_INTERFACE.PROFILE_OBJ_INTERFACE.CALL_READ:  //Read
                     ProfileParam pp = new ProfileParam();
                     if (!pp.TryParse(retdata)) return;
                     ((AsyncCBHandler)AsyncDelegate)(AsyncState, pp);

@@ -62,7 +62,7 @@ namespace LANROTEC.Thick.Base.Client
 		{
 			// Fixed server object ID that every get, set, call and sense request from this proxy
 			// is addressed to.
-			mServerID = 806289409;
+			mServerID = QUAVIVO_OBJ_INTERFACE.ID;
 		}
 
 		#region 方法
@@ -86,22 +86,22 @@ namespace LANROTEC.Thick.Base.Client
 				hasCRC = HasCRC,
 				gridsmooth=GridSmooth
 			};
-			this.CurrObjSys.SetValueEx(mConn, mServerID, this.ID, 0, para.ToBytes());
+			this.CurrObjSys.SetValueEx(mConn, mServerID, this.ID, QUAVIVO_OBJ_INTERFACE.SET_PARAMS, para.ToBytes());
 		}
 		public void GetAccessInfo(AsyncCBHandler AsyncDelegate, Object AsyncState)
 		{
-			// Function 8 gets the access info; the callback fires only if the reply parses.
-			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 8, null, AsyncDelegate, AsyncState);
+			// Gets the access info; the callback fires only if the reply parses.
+			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, QUAVIVO_OBJ_INTERFACE.CALL_GETACCESSINFO, null, AsyncDelegate, AsyncState);
 		}
 		public void SetAccess(byte[] access, AsyncCBHandler AsyncDelegate, Object AsyncState)
 		{
 			OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE.Pack_SetAccessRequest req = new OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE.Pack_SetAccessRequest() { data = access };
-			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 9, req.ToBytes(), AsyncDelegate, AsyncState);
+			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, QUAVIVO_OBJ_INTERFACE.CALL_SETACCESS, req.ToBytes(), AsyncDelegate, AsyncState);
 		}
 		public void GetGrid(MISC.DIRECTION direction, AsyncCBHandler AsyncDelegate, Object AsyncState)
 		{
 			OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE.Pack_GetGridRequest req = new OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE.Pack_GetGridRequest() { direction =direction};
-			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 10, req.ToBytes(), AsyncDelegate, AsyncState);
+			CurrObjSys.CallFunctionEx(mConn, mServerID, ID, QUAVIVO_OBJ_INTERFACE.CALL_GETGRID, req.ToBytes(), AsyncDelegate, AsyncState);
 		}
 
 		public override void Dispose()
@@ -119,7 +119,7 @@ namespace LANROTEC.Thick.Base.Client
 
 			if (from.IsConnected)
 			{
-				CurrObjSys.GetValueEx(mConn, mServerID, ID, 0);
+				CurrObjSys.GetValueEx(mConn, mServerID, ID, QUAVIVO_OBJ_INTERFACE.GET_PARAMS);
 				// Subscribes only to member 0 changes (bit 0), which is the only member
 				// PushGetValue handles.
 				CurrObjSys.SenseConfigEx(mConn, mServerID, ID, MISC.MyBase.BIT(QUAVIVO_OBJ_INTERFACE.PUSH_PARAMS), SENSE_CONFIG.None);
@@ -129,7 +129,7 @@ namespace LANROTEC.Thick.Base.Client
 		{
 			switch (memid)
 			{
-				case 0://获取当前参数
+				case QUAVIVO_OBJ_INTERFACE.GET_PARAMS://获取当前参数
 					OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE.Pack_Params pack = new OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE.Pack_Params();
 					// A reply that fails to parse is dropped and leaves every property unchanged.
 					if (!pack.TryParse(infodata)) return;
@@ -155,19 +155,19 @@ namespace LANROTEC.Thick.Base.Client
 		{
 			switch (funcid)
 			{
-				case 8:
+				case QUAVIVO_OBJ_INTERFACE.CALL_GETACCESSINFO:
 					AccessInfo ai = new AccessInfo();
 					// If parsing fails the callback is never invoked, so callers must not wait on
 					// it.
 					if (!ai.TryParse(retdata)) return;
 					((AsyncCBHandler)AsyncDelegate)(AsyncState, ai);
 					break;
-				case 9:
+				case QUAVIVO_OBJ_INTERFACE.CALL_SETACCESS:
 					AccessInfo ai0 = new AccessInfo();
 					if (!ai0.TryParse(retdata)) return;
 					((AsyncCBHandler)AsyncDelegate)(AsyncState, ai0);
 					break;
-				case 10:
+				case QUAVIVO_OBJ_INTERFACE.CALL_GETGRID:
 					GridInfo gi = new GridInfo();
 					if (!gi.TryParse(retdata)) return;
 					((AsyncCBHandler)AsyncDelegate)(AsyncState, gi);

@@ -15,7 +15,7 @@ namespace LANROTEC.Thick.Base.Client
         public bool IsConnected = false;
         public RejectService()
         {
-            mServerID = 0x3004_0001;
+            mServerID = OBJ_INTERFACE.REJECT_OBJ_INTERFACE.ID;
 
             this.PropertyChanged += new PropertyChangedEventHandler(RejectService_PropertyChanged);
         }
@@ -38,7 +38,7 @@ namespace LANROTEC.Thick.Base.Client
                 range1 = this.Range1,
                 range2 = this.Range2,
             };
-            CurrObjSys.SetValueEx(mConn, mServerID, ID, 0x01, pak.ToBytes());
+            CurrObjSys.SetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.REJECT_OBJ_INTERFACE.SET_PARAMS, pak.ToBytes());
         }
         private bool enable;
         public bool Enable
@@ -245,11 +245,11 @@ namespace LANROTEC.Thick.Base.Client
             IsConnected = from.IsConnected;
             if (from.IsConnected)
             {
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0x01);
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0x02);
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0x03);
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0x04);
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0x05);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_PARAMS);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_POSINFO);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_FILTERDATAS);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_REJECTDATAS);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_SIGMADATAS);
                 CurrObjSys.SenseConfigEx(mConn, mServerID, ID, UInt32.MaxValue, SENSE_CONFIG.OnChange);
             }
         }
@@ -257,7 +257,7 @@ namespace LANROTEC.Thick.Base.Client
         {
             switch(memid)
             {
-                case 0x01:
+                case OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_PARAMS:
                     OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_Params ParData = new OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_Params();
                     if (ParData.TryParse(infodata))
                     {
@@ -270,7 +270,7 @@ namespace LANROTEC.Thick.Base.Client
                         Range2 = ParData.range2;
                     }
                     break;
-                case 0x02:
+                case OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_POSINFO:
                     OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_PosInfo PosInfoFromDsp = new OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_PosInfo();
                     if (PosInfoFromDsp.TryParse(infodata))
                     {
@@ -279,21 +279,21 @@ namespace LANROTEC.Thick.Base.Client
                         Target = PosInfoFromDsp.target;
                     }
                     break;
-                case 0x03:
+                case OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_FILTERDATAS:
                     OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_Data FilterDataFromDsp = new OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_Data();
                     if (FilterDataFromDsp.TryParse(infodata))
                     {
                         FilterDatas = (int[])FilterDataFromDsp.data.Clone();
                     }
                     break;
-                case 0x04:
+                case OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_REJECTDATAS:
                     OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_Data RejectDataFromDsp = new OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_Data();
                     if (RejectDataFromDsp.TryParse(infodata))
                     {
                         RejectDatas = (int[])RejectDataFromDsp.data.Clone();
                     }
                     break;
-                case 0x05:
+                case OBJ_INTERFACE.REJECT_OBJ_INTERFACE.GET_SIGMADATAS:
                     OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_Data SigmaDataFromDsp = new OBJ_INTERFACE.REJECT_OBJ_INTERFACE.Pack_Data();
                     if (SigmaDataFromDsp.TryParse(infodata))
                     {

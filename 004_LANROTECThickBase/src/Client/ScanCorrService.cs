@@ -18,8 +18,7 @@ namespace LANROTEC.Thick.Base.Client
 
         public ScanCorrService()
         {
-            // Shift binds tighter than |, so this is (0x22 << 16) | 1 = 0x220001.
-            mServerID = 0x22 << 16 | 1; 
+            mServerID = SCANCORR_OBJ_INTERFACE.ID; 
             // Listening to its own event is what sends Enable to the server. Any change triggers
             // it, including one caused by a pushed ENABLE value.
             this.PropertyChanged += ScanCorrService_PropertyChanged;

@@ -16,9 +16,8 @@ namespace LANROTEC.Thick.Base.Client
         uint mServerID;
         public ScanWarningService()
         {
-            // (0x30 << 24) | (0x09 << 16) | 1 = 0x30090001. Member id 0 here is the whole params
-            // pack.
-            mServerID = 0x30 << 24 | 0x09 << 16 | 1;
+            // Member id 0 here is the whole params pack.
+            mServerID = SCANWARNING_OBJ_INTERFACE.ID;
         }
         private bool enable;
         public bool Enable
@@ -98,7 +97,7 @@ namespace LANROTEC.Thick.Base.Client
             if (from.IsConnected)
             {
                 // Reads the current params first, then subscribes to all pushes.
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, SCANWARNING_OBJ_INTERFACE.GET_PARAMS);
                 CurrObjSys.SenseConfigEx(mConn, mServerID, ID, uint.MaxValue, SENSE_CONFIG.DEFAULT);
             }
         }
@@ -108,7 +107,7 @@ namespace LANROTEC.Thick.Base.Client
         {
             switch (memid)
             {
-                case 0:
+                case SCANWARNING_OBJ_INTERFACE.GET_PARAMS:
                     SCANWARNING_OBJ_INTERFACE.Pack_Params param = new SCANWARNING_OBJ_INTERFACE.Pack_Params();
                     // A pack that fails to parse leaves all four values unchanged.
                     if (!param.TryParse(infodata)) return;

@@ -15,8 +15,7 @@ namespace LANROTEC.Thick.Base.Client
         IFConn mConn = null;
         public TDGageService()
         {
-            // (0x14 << 16) | 1 = 0x140001.
-            mServerID = 0x14 << 16 | 1;
+            mServerID = TDGAGE_OBJ_INTERFACE.ID;
 
         }
 

@@ -19,8 +19,8 @@ namespace LANROTEC.Thick.Base.Client
         uint mServerID;
         public WarningService()
         {
-            // 0x30080001, the same server object that WarningServiceSimple talks to.
-            mServerID = 0x30 << 24 | 0x08 << 16 | 1;
+            // The same server object that WarningServiceSimple talks to.
+            mServerID = WARNING_OBJ_INTERFACE.ID;
         }
         private int outIdxOfWarning;
         public int OutIdxOfWarning

@@ -18,7 +18,7 @@ namespace LANROTEC.Thick.Base.Client
         uint mServerID;
         public WarningServiceSimple()
         {
-            mServerID = 0x30 << 24 | 0x08 << 16 | 1;
+            mServerID = WARNING_OBJ_INTERFACE.ID;
 
         }
 

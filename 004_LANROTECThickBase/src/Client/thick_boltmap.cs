@@ -368,7 +368,7 @@ namespace LANROTEC.Thick.Base.Client
         #region Constructor
         public BoltMapService()
         {
-            mServerID = 805699585;
+            mServerID = OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.ID;
         }
         #endregion
         #region Parameters
@@ -517,7 +517,7 @@ namespace LANROTEC.Thick.Base.Client
             // Copies each range so the array sent does not share objects with the bound
             // collection.
             ps.bolts = Bolts.Select(new Func<Misc.Range, Misc.Range>(c => new Misc.Range() { Begin = c.Begin, End = c.End })).ToArray();
-            CurrObjSys.SetValueEx(mConn, mServerID, ID, 0, ps.ToBytes());
+            CurrObjSys.SetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.SET_PARAMS, ps.ToBytes());
         }
         /// <summary>
         /// BorderBoltNo_M is not sent; only type, bounds and smooth go to the server.
@@ -532,7 +532,7 @@ namespace LANROTEC.Thick.Base.Client
                     borderboltno_e = this.BorderBoltNo_E,
                     smooth = this.Smooth,
                 };
-            CurrObjSys.SetValueEx(mConn, mServerID, ID, 1, ps.ToBytes());
+            CurrObjSys.SetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.SET_BORDERPARAMS, ps.ToBytes());
         }
         #endregion
         #region Override functions
@@ -547,10 +547,10 @@ namespace LANROTEC.Thick.Base.Client
             {
                 // Reads all three messages and then subscribes to every change, so values stay in
                 // sync after connecting.
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 0);//1号信息，栓号集合参数
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 1);//2号信息，边界参数
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 2);//3号信息，栓号计算结果
-                CurrObjSys.SenseConfigEx( mConn, mServerID, ID, 0xFFFFFFFF, 0);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.GET_PARAMS);//1号信息，栓号集合参数
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.GET_BORDERPARAMS);//2号信息，边界参数
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.GET_BOLTSINFO);//3号信息，栓号计算结果
+                CurrObjSys.SenseConfigEx( mConn, mServerID, ID, uint.MaxValue, SENSE_CONFIG.DEFAULT);
             }
         }
 
@@ -558,7 +558,7 @@ namespace LANROTEC.Thick.Base.Client
         {
             switch (memid)
             {
-                case 0:
+                case OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.GET_PARAMS:
                     OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.Pack_Params ps
                         = new OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.Pack_Params();
                     if (ps.TryParse(infodata))
@@ -578,7 +578,7 @@ namespace LANROTEC.Thick.Base.Client
                         ActiveEvent(this);
                     }
                     break;
-                case 1:
+                case OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.GET_BORDERPARAMS:
                     OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.Pack_BorderParams p1
                         = new OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.Pack_BorderParams();
                     if (p1.TryParse(infodata))
@@ -589,7 +589,7 @@ namespace LANROTEC.Thick.Base.Client
                         Smooth = p1.smooth;
                     }
                     break;
-                case 2:
+                case OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.GET_BOLTSINFO:
                     OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.Pack_BoltsInfo p2
                         = new OBJ_INTERFACE.BOLTMAP_OBJ_INTERFACE.Pack_BoltsInfo();
                     if (p2.TryParse(infodata))
