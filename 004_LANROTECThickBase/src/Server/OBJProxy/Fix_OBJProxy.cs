@@ -16,7 +16,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public Fix_OBJProxy(int objsys_idx,IFixService fix)
             : base(objsys_idx)
         {
-            this.ID = 806354945u; 
+            this.ID = OBJ_INTERFACE.FIX_OBJ_INTERFACE.ID; 
             this.mFix = fix;
             this.mFix.RegistTimeGridEvent(GM_Fix_TimeGridEvent);
              
@@ -24,7 +24,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         void GM_Fix_TimeGridEvent(object sender, TimeGridEventArgs e)
         {
             // Each event is pushed at once, with no mark, so events are never merged.
-            CurrObjSys.PushObjInfoEx(this, 1, e.ToBytes());
+            CurrObjSys.PushObjInfoEx(this, PUSH_TIMEGRID, e.ToBytes());
         }
 
     }

@@ -23,7 +23,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             : base(objsys_idx)
         {
             // Clients find this object by this ID, so it must match the client-side proxy.
-            this.ID = 806223873u; 
+            this.ID = OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE.ID; 
             this.mGageInfoService = gageInfoService;
             // Every change is turned into a push, so clients get updates without asking.
             this.mGageInfoService.PropertyChanged += new PropertyChangedEventHandler(mGageInfoService_PropertyChanged);
@@ -56,8 +56,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 byte[] infodata;
                 // The push builds its bytes through GetValue, so a pushed pack is the same as the
                 // one a client would read.
-                this.GetValue(null, 0, 1, out infodata);
-                this.CurrObjSys.PushObjInfoEx(this, 1, infodata);
+                this.GetValue(null, 0, GET_STATE, out infodata);
+                this.CurrObjSys.PushObjInfoEx(this, PUSH_STATE, infodata);
             }
             , this, MARKNO_PUSH_STATE);
         }
@@ -67,8 +67,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             PollModule.Current.Poll_JustOnce(delegate()
             {
                 byte[] infodata;
-                this.GetValue(null, 0, 2, out infodata);
-                this.CurrObjSys.PushObjInfoEx(this, 2, infodata);
+                this.GetValue(null, 0, GET_DATA, out infodata);
+                this.CurrObjSys.PushObjInfoEx(this, PUSH_DATA, infodata);
             }
             , this, MARKNO_PUSH_DATA);
         }
@@ -79,7 +79,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             infodata = null;
             switch (memid)
             {
-                case 1:
+                case GET_STATE:
                     {
                         Pack_State pack = new Pack_State()
                         {
@@ -91,7 +91,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         infodata = pack.ToBytes();
                         break;
                     }
-                case 2:
+                case GET_DATA:
                     {
                         Pack_Data pack = new Pack_Data()
                         {
@@ -122,12 +122,12 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             // Unknown function IDs are ignored and nothing is sent back.
             switch (funcid)
             {
-                case 1:
+                case CALL_START:
                     {
                         this.mGageInfoService.Start();
                         break;
                     }
-                case 2:
+                case CALL_STOP:
                     {
                         this.mGageInfoService.Stop();
                         break;

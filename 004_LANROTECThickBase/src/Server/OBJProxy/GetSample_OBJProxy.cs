@@ -20,7 +20,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public GetSample_OBJProxy(int objsys_idx, IGetSampleService getSampleService)
             : base(objsys_idx)
         {
-            ID = 805502977u;
+            ID = GETSAMPLE_OBJ_INTERFACE.ID;
 
             mGetSampleService = getSampleService ;
             mGetSampleService.PropertyChanged += new PropertyChangedEventHandler(mGetSampleService_PropertyChanged);

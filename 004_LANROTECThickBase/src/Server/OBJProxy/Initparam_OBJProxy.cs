@@ -19,7 +19,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public Initparam_OBJProxy(int objsys_idx, IInitParamService initparam)
             : base(objsys_idx)
         {
-            ID = 805765121u;
+            ID = INITPARAM_OBJ_INTERFACE.ID;
 
             mInitparam = initparam;
             mInitparam.PropertyChanged += new PropertyChangedEventHandler(mInitparam_PropertyChanged);

@@ -28,7 +28,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public Curve_OBJProxy(int objsys_idx, ICurveService CurveService)
             : base(objsys_idx)
         {
-            this.ID = 805437441u;
+            this.ID = OBJ_INTERFACE.CURVE_OBJ_INTERFACE.ID;
             this.mCurveService = CurveService;
             // Both list edits and property changes push the same member 0 under one mark, so a
             // burst of edits can go out as one push.
@@ -41,8 +41,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             PollModule.Current.Poll_JustOnce(delegate ()
             {
                 byte[] infodata;
-                this.GetValue(null, 0, 0, out infodata);
-                this.CurrObjSys.PushObjInfoEx(this, 0, infodata);
+                this.GetValue(null, 0, GET_CURVELIST, out infodata);
+                this.CurrObjSys.PushObjInfoEx(this, PUSH_CURVELIST, infodata);
             }
             , this, MARKNO_PUSH_CURVELIST);
         }
@@ -51,8 +51,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             PollModule.Current.Poll_JustOnce(delegate()
             {
                 byte[] infodata;
-                this.GetValue(null, 0, 0, out infodata);
-                this.CurrObjSys.PushObjInfoEx(this, 0, infodata);
+                this.GetValue(null, 0, GET_CURVELIST, out infodata);
+                this.CurrObjSys.PushObjInfoEx(this, PUSH_CURVELIST, infodata);
             }
             , this, MARKNO_PUSH_CURVELIST);
         }
@@ -61,7 +61,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         {
             switch (memid)
             {
-                case 0:
+                case GET_CURVELIST:
                     {
                         Pack_CurveList pack = new Pack_CurveList()
                         {
@@ -82,7 +82,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         {
             switch (memid)
             {
-                case 0:
+                case SET_CURVELIST:
                     {
                         Pack_CurveList pack = new Pack_CurveList();
                         // If the bytes do not parse, nothing changes.
@@ -132,7 +132,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public DynArea_OBJProxy(int objsys_idx, DynArea dynarea)
             : base(objsys_idx)
         {
-            this.ID = 3866625u;
+            this.ID = OBJ_INTERFACE.DYNAREA_OBJ_INTERFACE.ID;
             this.mDynArea = dynarea;
             this.mDynArea.PropertyChanged += new PropertyChangedEventHandler(mDynArea_PropertyChanged);
             this.mDynArea.SampleAD.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OrgAD_CollectionChanged);
@@ -150,8 +150,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 1, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 1, infodata);
+                    this.GetValue(null, 0, GET_SCANINFO, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_SCANINFO, infodata);
                 }
                 , this, MARKNO_PUSH_SCANINFO);
             }
@@ -170,8 +170,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 0, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 0, infodata);
+                    this.GetValue(null, 0, GET_ADPOS, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_ADPOS, infodata);
                 }
                 , this, MARKNO_PUSH_ADPOS);
             }
@@ -188,8 +188,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 1, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 1, infodata);
+                    this.GetValue(null, 0, GET_SCANINFO, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_SCANINFO, infodata);
                 }
                 , this, MARKNO_PUSH_SCANINFO);
             }
@@ -198,8 +198,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 4, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 4, infodata);
+                    this.GetValue(null, 0, GET_IO, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_IO, infodata);
                 }
                 , this, MARKNO_PUSH_IO);
             }
@@ -213,8 +213,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 5, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 5, infodata);
+                    this.GetValue(null, 0, GET_SYSTEM, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_SYSTEM, infodata);
                 }
                 , this, MARKNO_PUSH_SYSTEM);
             }
@@ -234,8 +234,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 6, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 6, infodata);
+                    this.GetValue(null, 0, GET_PROFILE, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_PROFILE, infodata);
                 }
                 , this, MARKNO_PUSH_PROFILE);
             }
@@ -246,8 +246,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 7, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 7, infodata);
+                    this.GetValue(null, 0, GET_BOLTMAP, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_BOLTMAP, infodata);
                 }
                 , this, MARKNO_PUSH_BOLTMAP);
             }
@@ -258,8 +258,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 2, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 2, infodata);
+                    this.GetValue(null, 0, GET_CONTROLLER_STATE, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_CONTROLLER_STATE, infodata);
                 }
                 , this, MARKNO_PUSH_CONTROLLER_STATE);
             }
@@ -269,8 +269,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate ()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 8, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 8, infodata);
+                    this.GetValue(null, 0, GET_POSITION2, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_POSITION2, infodata);
                 }
                 , this, MARKNO_PUSH_POSITION2);
             }
@@ -281,7 +281,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         {
             switch (memid)
             {
-                case 0:
+                case GET_ADPOS:
                     {
                         Pack_GetADPos pack = new Pack_GetADPos()
                         {
@@ -294,7 +294,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         infodata = pack.ToBytes();
                     }
                     break;
-                case 1:
+                case GET_SCANINFO:
                     {
                         Pack_GetScanInfo pack = new Pack_GetScanInfo()
                         {
@@ -315,7 +315,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         infodata = pack.ToBytes();
                     }
                     break;
-                case 6:
+                case GET_PROFILE:
                     {
                         Pack_GetProfile pack = new Pack_GetProfile()
                         {
@@ -332,7 +332,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         infodata = pack.ToBytes();
                     }
                     break;
-                case 7:
+                case GET_BOLTMAP:
                     {
                         Pack_GetBoltmap pack = new Pack_GetBoltmap()
                         {
@@ -342,7 +342,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         infodata = pack.ToBytes();
                     }
                     break;
-                case 4:
+                case GET_IO:
                     {
                         Pack_GetIO pack = new Pack_GetIO()
                         {
@@ -352,7 +352,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         infodata = pack.ToBytes();
                     }
                     break;
-                case 2:
+                case GET_CONTROLLER_STATE:
                     {
                         Pack_GetControllerState pack = new Pack_GetControllerState()
                         {
@@ -362,7 +362,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         infodata = pack.ToBytes();
                     }
                     break;
-                case 5:
+                case GET_SYSTEM:
                     {
                         Pack_GetSystem pack = new Pack_GetSystem()
                         {
@@ -375,7 +375,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         infodata = pack.ToBytes();
                     }
                     break;
-                case 8:
+                case GET_POSITION2:
                     {
                         Pack_Position2 pack = new Pack_Position2()
                         {
@@ -405,7 +405,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public QuaviVo_OBJProxy(int objsys_idx, QuaviVo7 quavivo)
             : base(objsys_idx)
         {
-            this.ID = 806289409u;
+            this.ID = OBJ_INTERFACE.QUAVIVO_OBJ_INTERFACE.ID;
             this.mQuaviVo = quavivo;
             this.mQuaviVo.PropertyChanged += new PropertyChangedEventHandler(mQuaviVo_PropertyChanged);
         }
@@ -430,8 +430,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] infodata;
-                    this.GetValue(null, 0, 0, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 0, infodata);
+                    this.GetValue(null, 0, GET_PARAMS, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, PUSH_PARAMS, infodata);
                 }
                 , this, MARKNO_PUSH_PARAMS);
             }
@@ -441,7 +441,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             infodata = null;
             switch (memid)
             {
-                case 0:
+                case GET_PARAMS:
                     {
                         // Parameters are refreshed from the board before packing, so each read or
                         // push also refreshes them.
@@ -468,7 +468,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         {
             switch (memid)
             {
-                case 0:
+                case SET_PARAMS:
                     {
                         Pack_Params pack = new Pack_Params();
                         if (pack.TryParse(infodata))
@@ -496,18 +496,18 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         {
             switch (funcid)
             {
-                case 8:
+                case CALL_GETACCESSINFO:
                     // The reply is sent back through PushCallFunctionEx with the caller's
                     // connection, source and magic, so the client can match it to its request.
                     GetAccessInfo(delegate(object AsyncState, object retdata)
                         {
                             var connContext = (ConnContext)AsyncState;
-                            CurrObjSys.PushCallFunctionEx(connContext.from, connContext.srcid, this.ID, connContext.magic, 8, ((AccessInfo)retdata).ToBytes());
+                            CurrObjSys.PushCallFunctionEx(connContext.from, connContext.srcid, this.ID, connContext.magic, CALL_GETACCESSINFO, ((AccessInfo)retdata).ToBytes());
                         }
                         , new ConnContext(from,srcid,magic)
                         );
                     break;
-                case 9:
+                case CALL_SETACCESS:
                     {
                         Pack_SetAccessRequest pack = new Pack_SetAccessRequest();
                         // Bad request bytes are dropped and no reply is sent.
@@ -516,20 +516,20 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                         SetAccess(pack.data, delegate(object AsyncState, object retdata)
                         {
                             var connContext = (ConnContext)AsyncState;
-                            CurrObjSys.PushCallFunctionEx(connContext.from, connContext.srcid, this.ID, connContext.magic, 9, ((AccessInfo)retdata).ToBytes());
+                            CurrObjSys.PushCallFunctionEx(connContext.from, connContext.srcid, this.ID, connContext.magic, CALL_SETACCESS, ((AccessInfo)retdata).ToBytes());
                         }
                         , new ConnContext(from, srcid, magic)
                         );
                     }
                     break;
-                case 10:
+                case CALL_GETGRID:
                     {
                         Pack_GetGridRequest pack = new Pack_GetGridRequest();
                         if (!pack.TryParse(infodata)) return;
                         GetGrid(pack.direction, delegate(object AsyncState, object retdata)
                         {
                             var connContext = (ConnContext)AsyncState;
-                            CurrObjSys.PushCallFunctionEx(connContext.from, connContext.srcid, this.ID, connContext.magic, 10, ((GridInfo)retdata).ToBytes());
+                            CurrObjSys.PushCallFunctionEx(connContext.from, connContext.srcid, this.ID, connContext.magic, CALL_GETGRID, ((GridInfo)retdata).ToBytes());
                         }
                          , new ConnContext(from, srcid, magic)
                         );

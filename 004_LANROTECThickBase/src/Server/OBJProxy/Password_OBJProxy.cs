@@ -14,7 +14,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public Password_OBJProxy(int objsys_idx, IPasswordService password)
             : base(objsys_idx)
         {
-            ID = 806486017u;
+            ID = PASSWORD_OBJ_INTERFACE.ID;
 
             mPassword = password;
             mPassword.PropertyChanged += new PropertyChangedEventHandler(mPassword_PropertyChanged);

@@ -19,7 +19,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public Profile_OBJProxy(int objsys_idx, IProfileService profile)
             : base(objsys_idx)
         {
-            ID = 806420481u;
+            ID = PROFILE_OBJ_INTERFACE.ID;
 
             mProfile = profile;
             mProfile.PropertyChanged += new PropertyChangedEventHandler(mProfile_PropertyChanged);

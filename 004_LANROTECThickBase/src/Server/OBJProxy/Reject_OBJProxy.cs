@@ -24,7 +24,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             : base(objsys_idx)
         {
             mRejectService = rejectService;
-            ID = 805568513u;
+            ID = REJECT_OBJ_INTERFACE.ID;
             mRejectService.PropertyChanged += new PropertyChangedEventHandler(mRejectService_PropertyChanged);
         }
 

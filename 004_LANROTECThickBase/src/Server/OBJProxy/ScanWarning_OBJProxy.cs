@@ -18,7 +18,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         public ScanWarning_OBJProxy(int objsys_idx, IScanWarningService scanWarning)
             : base(objsys_idx)
         {
-            this.ID = 805896193;
+            this.ID = SCANWARNING_OBJ_INTERFACE.ID;
 
             mScanWarning = scanWarning;
             mScanWarning.PropertyChanged += new PropertyChangedEventHandler(mScanWarning_PropertyChanged);
@@ -30,8 +30,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(new PollHandler(delegate
                 {
                     byte[] infodata = null;
-                    GetValue(null, 0, 0, out infodata);
-                    CurrObjSys.PushObjInfoEx(this, 0, infodata);
+                    GetValue(null, 0, SCANWARNING_OBJ_INTERFACE.GET_PARAMS, out infodata);
+                    CurrObjSys.PushObjInfoEx(this, SCANWARNING_OBJ_INTERFACE.PUSH_PARAMS, infodata);
                 }), this, MARKNO_PUSH_PARAMS);
             }
         }
@@ -39,7 +39,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         {
             switch (memid)
             {
-                case 0:
+                case SCANWARNING_OBJ_INTERFACE.GET_PARAMS:
                     {
                         var args = new SCANWARNING_OBJ_INTERFACE.Pack_Params();
                         args.alarmline = mScanWarning.AlarmLine;
@@ -61,7 +61,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
         {
             switch (memid)
             {
-                case 0:
+                case SCANWARNING_OBJ_INTERFACE.SET_PARAMS:
                     {
                         var args = new SCANWARNING_OBJ_INTERFACE.Pack_Params();
                         if (!args.TryParse(infodata)) return;
