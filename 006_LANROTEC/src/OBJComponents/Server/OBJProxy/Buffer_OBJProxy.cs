@@ -30,7 +30,7 @@ namespace LANROTEC.OBJComponents.Server.OBJProxy
         {
             //通知OBJ
             string strData = JsonConvert.SerializeObject(e);
-            this.CurrObjSys.PushObjInfoEx(this, 1, Converter.StringToBytes(strData));
+            this.CurrObjSys.PushObjInfoEx(this, BUFFER_OBJ_INTERFACE.PUSH_BUFFERCHANGED, Converter.StringToBytes(strData));
         }
 
         void Buffer_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -40,7 +40,7 @@ namespace LANROTEC.OBJComponents.Server.OBJProxy
             // One property per push, in the same name/value shape that GetValue memid 0 returns.
             dic.Add(e.PropertyName, PropertiesManager.GetValue(buffer, e.PropertyName));
             string strData = JsonConvert.SerializeObject(dic);
-            this.CurrObjSys.PushObjInfoEx(this, 0, Converter.StringToBytes(strData));
+            this.CurrObjSys.PushObjInfoEx(this, BUFFER_OBJ_INTERFACE.PUSH_PARAMS, Converter.StringToBytes(strData));
         }
 
         public override void SetValue(IFConn from, uint srcid, ushort memid, byte[] infodata)
@@ -48,7 +48,7 @@ namespace LANROTEC.OBJComponents.Server.OBJProxy
             switch (memid)
             {
                 default: infodata = null; break;
-                case 0:
+                case BUFFER_OBJ_INTERFACE.SET_PARAMS:
                     string strInfo = Converter.BytesToString(infodata);
                     Dictionary<string, object> dic = JsonConvert.DeserializeObject<Dictionary<string, object>>(strInfo);
                     foreach (var kv in dic)
@@ -65,7 +65,7 @@ namespace LANROTEC.OBJComponents.Server.OBJProxy
             switch (memid)
             {
                 default: infodata = null; break;
-                case 0:
+                case BUFFER_OBJ_INTERFACE.GET_PARAMS:
                     // A snapshot of every property of the buffer.
                     Dictionary<string, object> dic = new Dictionary<string, object>();
                     IEnumerable<string> names = PropertiesManager.GetAllPropertyNames(buffer);
@@ -83,10 +83,10 @@ namespace LANROTEC.OBJComponents.Server.OBJProxy
         {
             switch (funcid)
             {
-                case 1:
+                case BUFFER_OBJ_INTERFACE.CALL_GETRECORD:
                     string str = Converter.BytesToString(infodata);
                     OBJ_INTERFACE.BUFFER_OBJ_INTERFACE.Pack_GetRecordRequest Pack_GetRecordRequest = JsonConvert.DeserializeObject<OBJ_INTERFACE.BUFFER_OBJ_INTERFACE.Pack_GetRecordRequest>(str);
-                    // Function 1 reads records ending at last_id. The reply is routed through
+                    // Reads records ending at last_id. The reply is routed through
                     // ConnContext, so it reaches the requesting connection with its magic and
                     // funcid.
                     buffer.GetRecord(Pack_GetRecordRequest.last_id, Pack_GetRecordRequest.count, (asyncContext, retData) =>
@@ -97,10 +97,10 @@ namespace LANROTEC.OBJComponents.Server.OBJProxy
                             this.CurrObjSys.PushCallFunctionEx(cc.from, cc.srcid, this.ID, cc.magic, funcid, Converter.StringToBytes(strresp));
                         }, new ConnContext(from, srcid, magic));
                     break;
-                case 2:
+                case BUFFER_OBJ_INTERFACE.CALL_GETRECORD_NEWEST:
                     string strnew = Converter.BytesToString(infodata);
                     OBJ_INTERFACE.BUFFER_OBJ_INTERFACE.Pack_GetRecordNewestRequest Pack_GetRecordNewestRequest = JsonConvert.DeserializeObject<OBJ_INTERFACE.BUFFER_OBJ_INTERFACE.Pack_GetRecordNewestRequest>(strnew);
-                    // Function 2 reads the newest count records, with the same reply routing.
+                    // Reads the newest count records, with the same reply routing.
                     buffer.GetRecord(Pack_GetRecordNewestRequest.count, (asyncContext, retData) =>
                     {
                         ConnContext cc = asyncContext as ConnContext;
@@ -109,8 +109,8 @@ namespace LANROTEC.OBJComponents.Server.OBJProxy
                         this.CurrObjSys.PushCallFunctionEx(cc.from, cc.srcid, this.ID, cc.magic, funcid, Converter.StringToBytes(strresp));
                     }, new ConnContext(from, srcid, magic));
                     break;
-                case 3:
-                    // Function 3 sends no reply. Clients learn of the reset through the pushed
+                case BUFFER_OBJ_INTERFACE.CALL_RESET:
+                    // Reset sends no reply. Clients learn of the reset through the pushed
                     // BufferChanged event.
                     buffer.Reset();
                     break;

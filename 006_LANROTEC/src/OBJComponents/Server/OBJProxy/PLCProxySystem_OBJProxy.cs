@@ -30,13 +30,13 @@ namespace LANROTEC.OBJComponents.Server.OBJProxy
         {
             switch (funcid)
             {
-                // Functions 3 and 4 send no reply, and other funcids are ignored.
-                case 3:
+                // Neither function sends a reply, and other funcids are ignored.
+                case PLCOS_OBJ_INTERFACE.CALL_SET_PLAN:
                     string str = Converter.BytesToString(infodata);
                     PLCOS_OBJ_INTERFACE.Pack_SetPlanRequest pack_setplanrequest = JsonConvert.DeserializeObject<PLCOS_OBJ_INTERFACE.Pack_SetPlanRequest>(str);
                     plcos.SetPlan(pack_setplanrequest.objname, pack_setplanrequest.propertyNames, pack_setplanrequest.planid);
                     break;
-                case 4:
+                case PLCOS_OBJ_INTERFACE.CALL_FEED_PLAN:
                     string str2 = Converter.BytesToString(infodata);
                     PLCOS_OBJ_INTERFACE.Pack_FeedPlanRequest pack_feedplanrequest = JsonConvert.DeserializeObject<PLCOS_OBJ_INTERFACE.Pack_FeedPlanRequest>(str2);
                     // Clients must call this within every 10 seconds, or the plan is dropped.
