@@ -32,28 +32,28 @@ namespace LANROTEC.Thick.Blowing.Server
             };
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int d = 44;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int channelcnt = 44;
         public int ChannelCnt
         {
-            get { return d; }
+            get { return channelcnt; }
             set
             {
-                if (d == value) return;
-                d = value;
+                if (channelcnt == value) return;
+                channelcnt = value;
 
                 this.NotifyPropertyChanged("NBolts");
                 this.NotifyPropertyChanged("ChannelCnt");
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int f = 2;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int bpc = 2;
         public int BPC
         {
-            get { return f; }
+            get { return bpc; }
             set
             {
-                if (f == value) return;
-                f = value;
+                if (bpc == value) return;
+                bpc = value;
 
                 this.NotifyPropertyChanged("NBolts");
                 this.NotifyPropertyChanged("BPC");
@@ -68,27 +68,27 @@ namespace LANROTEC.Thick.Blowing.Server
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int g = 1;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int orgboltno = 1;
         public int OrgBoltNo
         {
-            get { return g; }
+            get { return orgboltno; }
             set
             {
-                if (g == value) return;
-                g = value;
+                if (orgboltno == value) return;
+                orgboltno = value;
 
                 this.NotifyPropertyChanged("OrgBoltNo");
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] bool h = false;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] bool isusedmap = false;
         public bool IsUsedMap
         {
-            get { return h; }
+            get { return isusedmap; }
             set
             {
-                if (h == value) return;
-                h = value;
+                if (isusedmap == value) return;
+                isusedmap = value;
 
                 this.NotifyPropertyChanged("IsUsedMap");
             }
@@ -133,14 +133,14 @@ namespace LANROTEC.Thick.Blowing.Server
             return false;
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] double i = 5;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] double flrange = 5;
         public double FLRange
         {
-            get { return i; }
+            get { return flrange; }
             set
             {
-                if (i == value) return;
-                i = value;
+                if (flrange == value) return;
+                flrange = value;
 
                 this.NotifyPropertyChanged("FLRange");
             }
@@ -151,40 +151,40 @@ namespace LANROTEC.Thick.Blowing.Server
             mCalFilmLen.Start();
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] double j = -1;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] double maxr = -1;
         public double MaxR
         {
-            get { return j; }
+            get { return maxr; }
             protected set
             {
-                if (j == value) return;
-                j = value;
+                if (maxr == value) return;
+                maxr = value;
 
                 this.NotifyPropertyChanged("MaxR");
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] double k = -1;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] double maxrfilmlength = -1;
         public double MaxRFilmLength
         {
-            get { return k; }
+            get { return maxrfilmlength; }
             protected set
             {
-                if (k == value) return;
-                k = value;
+                if (maxrfilmlength == value) return;
+                maxrfilmlength = value;
 
                 this.NotifyPropertyChanged("MaxRFilmLength");
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] string l = "null";
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] string calstate = "null";
         public string CalState
         {
-            get { return l; }
+            get { return calstate; }
             protected set
             {
-                if (string.Equals(l, value, StringComparison.Ordinal)) return;
-                l = value;
+                if (string.Equals(calstate, value, StringComparison.Ordinal)) return;
+                calstate = value;
 
                 this.NotifyPropertyChanged("CalState");
             }
@@ -203,14 +203,14 @@ namespace LANROTEC.Thick.Blowing.Server
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] RenZiJiaFixEPCType m = RenZiJiaFixEPCType.Null;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] RenZiJiaFixEPCType epctype = RenZiJiaFixEPCType.Null;
         public RenZiJiaFixEPCType EPCType
         {
-            get { return m; }
+            get { return epctype; }
             set
             {
-                if (m == value) return;
-                m = value;
+                if (epctype == value) return;
+                epctype = value;
 
                 this.NotifyPropertyChanged("EPCType");
             }
@@ -280,66 +280,66 @@ namespace LANROTEC.Thick.Blowing.Server
         /// </summary>
         public event LANROTEC.Thick.Blowing.IService.RenZiJiaDataEventHandler DataEvent;
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] MeasureMode o = MeasureMode.Edge;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] MeasureMode mmode = MeasureMode.Edge;
         public MeasureMode MMode
         {
-            get { return o; }
+            get { return mmode; }
             set
             {
-                if (o == value) return;
-                o = value;
+                if (mmode == value) return;
+                mmode = value;
 
                 this.NotifyPropertyChanged("MMode");
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int p = 1500;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int filmwidth = 1500;
         public int FilmWidth
         {
-            get { return p; }
+            get { return filmwidth; }
             set
             {
-                if (p == value) return;
-                p = value;
+                if (filmwidth == value) return;
+                filmwidth = value;
 
                 this.NotifyPropertyChanged("FilmWidth");
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int q = 70;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int filmposh = 70;
         public int FilmPosH
         {
-            get { return q; }
+            get { return filmposh; }
             set
             {
-                if (q == value) return;
-                q = value;
+                if (filmposh == value) return;
+                filmposh = value;
 
                 this.NotifyPropertyChanged("FilmPosH");
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int r = 405;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int bagfold0 = 405;
         public int BagFold0
         {
-            get { return r; }
+            get { return bagfold0; }
             set
             {
-                if (r == value) return;
-                r = value;
+                if (bagfold0 == value) return;
+                bagfold0 = value;
 
                 this.NotifyPropertyChanged("BagFold0");
             }
         }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int t = 415;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)] int bagfold1 = 415;
         public int BagFold1
         {
-            get { return t; }
+            get { return bagfold1; }
             set
             {
-                if (t == value) return;
-                t = value;
+                if (bagfold1 == value) return;
+                bagfold1 = value;
 
                 this.NotifyPropertyChanged("BagFold1");
             }
@@ -1719,92 +1719,92 @@ namespace LANROTEC.Thick.Blowing.Server
                 SAMPLE, WAITFOR_EDGE, WAITFOR_NEXT
             }
 
-            [DebuggerBrowsable(DebuggerBrowsableState.Never)] bool z = false;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)] bool enable = false;
             public bool Enable
             {
-                get { return z; }
+                get { return enable; }
                 set
                 {
-                    if (z == value) return;
-                    z = value;
+                    if (enable == value) return;
+                    enable = value;
 
                     this.NotifyPropertyChanged(new PropertyChangedEventArgs("Enable"));
                 }
             }
 
-            [DebuggerBrowsable(DebuggerBrowsableState.Never)] TimeSpan aa = TimeSpan.FromSeconds(2);
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)] TimeSpan sampleconsume = TimeSpan.FromSeconds(2);
             public TimeSpan SampleConsume
             {
-                get { return aa; }
+                get { return sampleconsume; }
                 set
                 {
-                    if (TimeSpan.Equals(aa, value)) return;
-                    aa = value;
+                    if (TimeSpan.Equals(sampleconsume, value)) return;
+                    sampleconsume = value;
 
                     this.NotifyPropertyChanged(new PropertyChangedEventArgs("SampleConsume"));
                 }
             }
 
-            [DebuggerBrowsable(DebuggerBrowsableState.Never)] TimeSpan ab = TimeSpan.FromMinutes(45);
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)] TimeSpan sampleinterval = TimeSpan.FromMinutes(45);
             public TimeSpan SampleInterval
             {
-                get { return ab; }
+                get { return sampleinterval; }
                 set
                 {
-                    if (TimeSpan.Equals(ab, value)) return;
-                    ab = value;
+                    if (TimeSpan.Equals(sampleinterval, value)) return;
+                    sampleinterval = value;
 
                     this.NotifyPropertyChanged(new PropertyChangedEventArgs("SampleInterval"));
                 }
             }
 
-            [DebuggerBrowsable(DebuggerBrowsableState.Never)] TimeSpan ac = TimeSpan.Zero;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)] TimeSpan sampletimer = TimeSpan.Zero;
             public TimeSpan SampleTimer    //用于显示
             {
-                get { return ac; }
+                get { return sampletimer; }
                 set
                 {
-                    if (TimeSpan.Equals(ac, value)) return;
-                    ac = value;
+                    if (TimeSpan.Equals(sampletimer, value)) return;
+                    sampletimer = value;
 
                     this.NotifyPropertyChanged(new PropertyChangedEventArgs("SampleTimer"));
                 }
             }
 
-            [DebuggerBrowsable(DebuggerBrowsableState.Never)] TimeSpan ae = TimeSpan.FromSeconds(5);
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)] TimeSpan backedgewait = TimeSpan.FromSeconds(5);
             public TimeSpan BackEdgeWait
             {
-                get { return ae; }
+                get { return backedgewait; }
                 set
                 {
-                    if (TimeSpan.Equals(ae, value)) return;
-                    ae = value;
+                    if (TimeSpan.Equals(backedgewait, value)) return;
+                    backedgewait = value;
 
                     this.NotifyPropertyChanged(new PropertyChangedEventArgs("BackEdgeWait"));
                 }
             }
 
-            [DebuggerBrowsable(DebuggerBrowsableState.Never)] bool af = true;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)] bool isbtnselfhold = true;
             public bool IsBtnSelfHold
             {
-                get { return af; }
+                get { return isbtnselfhold; }
                 set
                 {
-                    if (af == value) return;
-                    af = value;
+                    if (isbtnselfhold == value) return;
+                    isbtnselfhold = value;
 
                     this.NotifyPropertyChanged(new PropertyChangedEventArgs("IsBtnSelfHold"));
                 }
             }
 
-            [DebuggerBrowsable(DebuggerBrowsableState.Never)] int ag = -1;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)] int samplead = -1;
             public int SampleAD
             {
-                get { return ag; }
+                get { return samplead; }
                 set
                 {
-                    if (ag == value) return;
-                    ag = value;
+                    if (samplead == value) return;
+                    samplead = value;
 
                     this.NotifyPropertyChanged(new PropertyChangedEventArgs("SampleAD"));
                 }
@@ -1813,14 +1813,14 @@ namespace LANROTEC.Thick.Blowing.Server
             /// <summary>
             /// 是否采样中
             /// </summary>
-            [DebuggerBrowsable(DebuggerBrowsableState.Never)] bool ah = false;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)] bool isrunning = false;
             public bool IsRunning
             {
-                get { return ah; }
+                get { return isrunning; }
                 set
                 {
-                    if (ah == value) return;
-                    ah = value;
+                    if (isrunning == value) return;
+                    isrunning = value;
 
                     this.NotifyPropertyChanged(new PropertyChangedEventArgs("IsRunning"));
                 }
