@@ -517,22 +517,22 @@ namespace LANROTEC.Thick.Blowing.Server
                     if (mLimitList.Count > 1)
                     {
                         //更新当前论子转速
-                        var s0 = mLimitList[mLimitList.Count - 1].dt_begin;
-                        var s1 = mLimitList[mLimitList.Count - 2].dt_end;
+                        var cellBegin = mLimitList[mLimitList.Count - 1].dt_begin;
+                        var prevEnd = mLimitList[mLimitList.Count - 2].dt_end;
                         // The period is the sweep time between contacts, from the previous cell's
                         // end to this cell's begin. Example: an end at 10:00:04 and a begin at
                         // 10:05:52 give 5 min 48 s. Setting it also runs the RenZiJiaPeriod branch
                         // of the property handler.
-                        RenZiJiaPeriod = s0 - s1;
-                        TouchFilmInfoChanged(s1);
+                        RenZiJiaPeriod = cellBegin - prevEnd;
+                        TouchFilmInfoChanged(prevEnd);
                     }
                     else if (mLimitList.Count == 1)
                     {
                         //更新初始时间
-                        var u = mLimitList[mLimitList.Count - 1].dt_begin;
+                        var cellBegin = mLimitList[mLimitList.Count - 1].dt_begin;
                         // With only one cell there is no measured sweep yet, so the sweep leading
                         // into it is taken to start one current period earlier.
-                        mDefaultTime = u - RenZiJiaPeriod;
+                        mDefaultTime = cellBegin - RenZiJiaPeriod;
                         TouchFilmInfoChanged(mDefaultTime);
                     }
                 }
@@ -849,59 +849,59 @@ namespace LANROTEC.Thick.Blowing.Server
                 //根据当前计算出的线速度，对脉冲列表进行修正。
                 if (mRollList.Count > 1)
                 {
-                    var s1 = mRollList[mRollList.Count - 1].dt;
-                    var s2 = mRollList[mRollList.Count - 2].dt;
-                    var tt = s1 - s2;
+                    var dtLast = mRollList[mRollList.Count - 1].dt;
+                    var dtPrev = mRollList[mRollList.Count - 2].dt;
+                    var lastInterval = dtLast - dtPrev;
                     // Speed is in m/min from the last pulse interval: perimeter in mm / 1000 over
                     // the interval in minutes. Example: 314 mm in 0.5 s gives 0.314 / (0.5 / 60) =
                     // 37.68 m/min.
-                    FilmVelocity = RollPerimeter / 1000 / tt.TotalMinutes;
+                    FilmVelocity = RollPerimeter / 1000 / lastInterval.TotalMinutes;
 
                     if (mRollList.Count > 100)
                     {
-                        var x3 = mRollList[mRollList.Count - 101].dt;
-                        var tt2 = s1 - x3;
+                        var dt100Back = mRollList[mRollList.Count - 101].dt;
+                        var span100 = dtLast - dt100Back;
                         // This is the average over the last 100 intervals. 100 perimeters in
                         // metres is RollPerimeter / 10.
-                        var fVel = RollPerimeter / 10 / tt2.TotalMinutes;
+                        var fVel = RollPerimeter / 10 / span100.TotalMinutes;
 
-                        var x5 = mRollList[mRollList.Count - 3].dt;
-                        var tt4 = s2 - x5;
+                        var dtPrevPrev = mRollList[mRollList.Count - 3].dt;
+                        var prevInterval = dtPrev - dtPrevPrev;
                         // fVel2 is the speed over the interval before the last one.
-                        var fVel2 = RollPerimeter / 1000 / tt4.TotalMinutes;
+                        var fVel2 = RollPerimeter / 1000 / prevInterval.TotalMinutes;
                         // The gap repair is tried only above 10 m/min, and only when the last
                         // interval's speed differs from the 100-interval average by more than 10
                         // %.
                         if (FilmVelocity > 10)
                         {
-                            var c = Math.Abs(fVel - FilmVelocity) / FilmVelocity;
-                            if (c > 0.1)
+                            var deviation = Math.Abs(fVel - FilmVelocity) / FilmVelocity;
+                            if (deviation > 0.1)
                             {
                                 // If the last interval is about twice as long as the one before,
                                 // one pulse is taken as lost. The 0.3 tolerance is absolute in
                                 // m/min. Example: at a steady 40 m/min a lost pulse makes
                                 // FilmVelocity 20 and fVel2 40, so |40 - 2 × 20| = 0.
-                                var z = Math.Abs(fVel2 - FilmVelocity * 2);
-                                if (z < 0.3)
+                                var diff = Math.Abs(fVel2 - FilmVelocity * 2);
+                                if (diff < 0.3)
                                 {
                                     //漏了一个脉冲。
-                                    var n = TimeSpan.FromTicks((s1 - s2).Ticks / 2);
+                                    var gap = TimeSpan.FromTicks((dtLast - dtPrev).Ticks / 2);
                                     // The lost pulse goes midway and in front of the newest entry,
                                     // which keeps the list in time order. The newest pulse's
                                     // index, and so its position, moves up by one perimeter.
-                                    mRollList.Insert(mRollList.Count - 1, new RollCell { dt = s2 + n });
+                                    mRollList.Insert(mRollList.Count - 1, new RollCell { dt = dtPrev + gap });
                                 }
                                 else
                                 {
-                                    z = Math.Abs(fVel2 - FilmVelocity * 3);
-                                    if (z < 0.3)
+                                    diff = Math.Abs(fVel2 - FilmVelocity * 3);
+                                    if (diff < 0.3)
                                     {
                                         //漏了两个脉冲。
-                                        var n = TimeSpan.FromTicks((s1 - s2).Ticks / 3);
+                                        var gap = TimeSpan.FromTicks((dtLast - dtPrev).Ticks / 3);
                                         // For two lost pulses the interval is split into three
                                         // equal parts.
-                                        mRollList.Insert(mRollList.Count - 1, new RollCell { dt = s2 + n });
-                                        mRollList.Insert(mRollList.Count - 1, new RollCell { dt = s2 + n + n });
+                                        mRollList.Insert(mRollList.Count - 1, new RollCell { dt = dtPrev + gap });
+                                        mRollList.Insert(mRollList.Count - 1, new RollCell { dt = dtPrev + gap + gap });
                                     }
                                 }
                             }
@@ -953,17 +953,17 @@ namespace LANROTEC.Thick.Blowing.Server
             }
             if (mRollList.Count > 1)
             {
-                var x = mRollList[mRollList.Count - 1].dt;
-                var x1 = mRollList[mRollList.Count - 2].dt;
-                var xx = x - x1;
-                var xxx = DateTime.Now - x;
+                var dtLast = mRollList[mRollList.Count - 1].dt;
+                var dtPrev = mRollList[mRollList.Count - 2].dt;
+                var lastInterval = dtLast - dtPrev;
+                var sinceLast = DateTime.Now - dtLast;
                 // When the pause since the last pulse is more than twice the last interval, speed
                 // is computed as if a pulse came now, so it falls toward zero while the roller
                 // stands. Example: a 0.5 s interval and 1.5 s since the last pulse give 0.314 /
                 // (1.5 / 60) = 12.56 m/min.
-                if (xxx > xx + xx)
+                if (sinceLast > lastInterval + lastInterval)
                 {
-                    FilmVelocity = RollPerimeter / 1000 / xxx.TotalMinutes;
+                    FilmVelocity = RollPerimeter / 1000 / sinceLast.TotalMinutes;
                 }
             }
 
@@ -1335,12 +1335,12 @@ namespace LANROTEC.Thick.Blowing.Server
             double len;
             if (dt < dtStart + accDecTime)
             {
-                var a = dt - dtStart;
+                var elapsed = dt - dtStart;
                 var v0 = RAngle / renZiJiaPeriod.TotalSeconds;
                 double v1 = 0;
-                var aa = (v1 - v0) / accDecTime.TotalSeconds;
-                var vv = v0 + aa * a.TotalSeconds;
-                len = ((v0 + vv) / 2) * a.TotalSeconds;
+                var accel = (v1 - v0) / accDecTime.TotalSeconds;
+                var vNow = v0 + accel * elapsed.TotalSeconds;
+                len = ((v0 + vNow) / 2) * elapsed.TotalSeconds;
             }
             else if (dt < dtEnd - accDecTime)
             {
@@ -1352,12 +1352,12 @@ namespace LANROTEC.Thick.Blowing.Server
             }
             else
             {
-                var a = dtEnd - dt;
+                var elapsed = dtEnd - dt;
                 double v0 = 0;
                 var v1 = RAngle / renZiJiaPeriod.TotalSeconds;
-                var aa = (v1 - v0) / accDecTime.TotalSeconds;
-                var vv = v1 - aa * a.TotalSeconds;
-                len = ((v1 + vv) / 2) * a.TotalSeconds;
+                var accel = (v1 - v0) / accDecTime.TotalSeconds;
+                var vNow = v1 - accel * elapsed.TotalSeconds;
+                len = ((v1 + vNow) / 2) * elapsed.TotalSeconds;
             }
             if (noStart == 0)
                 angle = -RAngle / 2 - len;
@@ -1371,7 +1371,7 @@ namespace LANROTEC.Thick.Blowing.Server
             switch (LimitList_FindIndex(dt, out idx))
             {
                 case ListFindIndexResult.Future:
-                    DateTime ddd;
+                    DateTime sweepStart;
                     int startno;
                     // mDefaultTime is moved to 10 s before dt, so the sweep never starts after dt.
                     if (dt < mDefaultTime)
@@ -1379,40 +1379,40 @@ namespace LANROTEC.Thick.Blowing.Server
                     if(mLimitList.Count==0)
                     {
                         // With no cells the sweep is taken to start from limit 0 at mDefaultTime.
-                        ddd = mDefaultTime;
+                        sweepStart = mDefaultTime;
                         startno = 0;
                     }
                     else
                     {
-                        ddd = mLimitList[idx].dt_end;
+                        sweepStart = mLimitList[idx].dt_end;
                         startno = mLimitList[idx].no;
                     }
                     rotationCnt = LimitIndexToRotationCnt(idx);
                     // dt is past the end of the expected sweep. With modifyparam the period is
                     // stretched to 10 s beyond dt; otherwise dt is held at the sweep end, so the
                     // angle stays at the far limit.
-                    if(dt>ddd+RenZiJiaPeriod)
+                    if(dt>sweepStart+RenZiJiaPeriod)
                     {
                         if(modifyparam)
                         {
-                            RenZiJiaPeriod = (dt - ddd + TimeSpan.FromSeconds(10));
+                            RenZiJiaPeriod = (dt - sweepStart + TimeSpan.FromSeconds(10));
                         }
                         else
                         {
-                            dt = ddd + RenZiJiaPeriod;
+                            dt = sweepStart + RenZiJiaPeriod;
                         }
                     }
-                    var ddd2 = ddd + RenZiJiaPeriod;
+                    var sweepEnd = sweepStart + RenZiJiaPeriod;
                     inCV = true;
-                    LimitListCal_ConstantVelocity(ddd2, ddd, startno, dt, out angle, out direction);
+                    LimitListCal_ConstantVelocity(sweepEnd, sweepStart, startno, dt, out angle, out direction);
                     break;
                 case ListFindIndexResult.BetweenCells:
-                    var ccc = mLimitList[idx].dt_end;
-                    var ccc2 = mLimitList[idx + 1].dt_begin;
+                    var gapStart = mLimitList[idx].dt_end;
+                    var gapEnd = mLimitList[idx + 1].dt_begin;
                     var startno2 = mLimitList[idx].no;
                     rotationCnt = LimitIndexToRotationCnt(idx);
                     inCV = true;
-                    LimitListCal_ConstantVelocity(ccc2, ccc, startno2, dt, out angle, out direction);
+                    LimitListCal_ConstantVelocity(gapEnd, gapStart, startno2, dt, out angle, out direction);
                     break;
                 case ListFindIndexResult.Past:
                     int startno3;
@@ -1422,50 +1422,50 @@ namespace LANROTEC.Thick.Blowing.Server
                         startno3 = 1;
                     else
                         startno3 = 0;
-                    var ccc3 = mDefaultTime;
-                    var ccc4 = mLimitList[0].dt_begin;
+                    var firstSweepStart = mDefaultTime;
+                    var firstSweepEnd = mLimitList[0].dt_begin;
                     rotationCnt = LimitIndexToRotationCnt(-1);
                     inCV = true;
-                    LimitListCal_ConstantVelocity(ccc4, ccc3, startno3, dt, out angle, out direction);
+                    LimitListCal_ConstantVelocity(firstSweepEnd, firstSweepStart, startno3, dt, out angle, out direction);
                     break;
                 case ListFindIndexResult.InCell:
-                    var bbb = mLimitList[idx].dt_begin;
-                    var bbb2 = mLimitList[idx].dt_end;
+                    var cellBegin = mLimitList[idx].dt_begin;
+                    var cellEnd = mLimitList[idx].dt_end;
                     var startno4 = mLimitList[idx].no;
                     rotationCnt = LimitIndexToRotationCnt(idx);
-                    var bbbmid = bbb + TimeSpan.FromTicks((bbb2 - bbb).Ticks / 2);
+                    var cellMid = cellBegin + TimeSpan.FromTicks((cellEnd - cellBegin).Ticks / 2);
                     // The reversal is counted at the middle of a contact, so the first half still
                     // belongs to the previous count.
-                    if (dt < bbbmid)
+                    if (dt < cellMid)
                         rotationCnt = rotationCnt - 1;
                     inCV = false;
-                    LimitListCal_SpeedChange(bbb2, bbb, startno4, dt, RenZiJiaPeriod, out angle, out direction);
+                    LimitListCal_SpeedChange(cellEnd, cellBegin, startno4, dt, RenZiJiaPeriod, out angle, out direction);
                     break;
                 default:
                     // The cell is still open, so its end is assumed LimitSignTime after the press.
                     // On an overrun, either LimitSignTime is stretched to 5 s beyond dt or dt
                     // itself is taken as the end, which puts the angle back at exactly ±RAngle/2.
-                    var eee = mLimitList[idx].dt_begin;
-                    var eee2 = eee + LimitSignTime;
-                    if (dt > eee2)
+                    var openBegin = mLimitList[idx].dt_begin;
+                    var openEnd = openBegin + LimitSignTime;
+                    if (dt > openEnd)
                     {
                         if (modifyparam)
                         {
-                            LimitSignTime = dt - eee + TimeSpan.FromSeconds(5);
-                            eee2 = eee + LimitSignTime;
+                            LimitSignTime = dt - openBegin + TimeSpan.FromSeconds(5);
+                            openEnd = openBegin + LimitSignTime;
                         }
                         else
                         {
-                            eee2 = dt;
+                            openEnd = dt;
                         }
                     }
                     var startno5 = mLimitList[idx].no;
                     rotationCnt = LimitIndexToRotationCnt(idx);
-                    var eeemid = eee + TimeSpan.FromTicks((eee2 - eee).Ticks / 2);
-                    if (dt < eeemid)
+                    var openMid = openBegin + TimeSpan.FromTicks((openEnd - openBegin).Ticks / 2);
+                    if (dt < openMid)
                         rotationCnt = rotationCnt - 1;
                     inCV = false;
-                    LimitListCal_SpeedChange(eee2, eee, startno5, dt, RenZiJiaPeriod, out angle, out direction);
+                    LimitListCal_SpeedChange(openEnd, openBegin, startno5, dt, RenZiJiaPeriod, out angle, out direction);
                     break;
             }
         }
@@ -1681,13 +1681,13 @@ namespace LANROTEC.Thick.Blowing.Server
         {
             BlowingDetect o = new BlowingDetect();
             o.mDefaultTime = this.mDefaultTime;
-            foreach(var i in mRollList)
+            foreach(var cell in mRollList)
             {
-                o.mRollList.Add(i.Clone());
+                o.mRollList.Add(cell.Clone());
             }
-            foreach (var i in mLimitList)
+            foreach (var cell in mLimitList)
             {
-                o.mLimitList.Add(i.Clone());
+                o.mLimitList.Add(cell.Clone());
             }
             o.RAngle = this.RAngle;
             o.RollPerimeter = this.RollPerimeter;
@@ -1850,8 +1850,8 @@ namespace LANROTEC.Thick.Blowing.Server
             /// </summary>
             DateTime GetMid()
             {
-                var i = (dt_falling - dt_rising).Ticks / 2;
-                ts = TimeSpan.FromTicks(i);
+                long ticks = (dt_falling - dt_rising).Ticks / 2;
+                ts = TimeSpan.FromTicks(ticks);
                 DateTime dt = dt_rising + ts;
                 return dt;
             }
