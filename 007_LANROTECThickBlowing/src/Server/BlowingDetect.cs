@@ -1852,8 +1852,7 @@ namespace LANROTEC.Thick.Blowing.Server
             {
                 long ticks = (dt_falling - dt_rising).Ticks / 2;
                 ts = TimeSpan.FromTicks(ticks);
-                DateTime dt = dt_rising + ts;
-                return dt;
+                return dt_rising + ts;
             }
             STATE state = STATE.WAIT_FOR_RISING_EDGE;
         }
