@@ -383,10 +383,10 @@ namespace BriveNia
 				SENSE_CONFIG.ALLWAYS);
 
 			UpdateParam();
-			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)DORRETEC.DRIVE_MAN_INTERFACE.PUSH_DATA.GETING_STATE);
-            this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.FLYADC_OBJ_INTERFACE, ID, (ushort)DORRETEC.FLYADC_OBJ_INTERFACE.PUSH_DATA.GETING_POS1_AD1);
-            this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.FLYADC_OBJ_INTERFACE, ID, (ushort)DORRETEC.FLYADC_OBJ_INTERFACE.PUSH_DATA.GETING_POS2);
-            this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.FLYIO_OBJ_INTERFACE, ID, (ushort)DORRETEC.FLYIO_OBJ_INTERFACE.PUSH_DATA.GETING_IO);
+			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.PUSH_DATA.GETING_STATE);
+            this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.FLYADC_OBJ_INTERFACE, ID, DORRETEC.FLYADC_OBJ_INTERFACE.PUSH_DATA.GETING_POS1_AD1);
+            this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.FLYADC_OBJ_INTERFACE, ID, DORRETEC.FLYADC_OBJ_INTERFACE.PUSH_DATA.GETING_POS2);
+            this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.FLYIO_OBJ_INTERFACE, ID, DORRETEC.FLYIO_OBJ_INTERFACE.PUSH_DATA.GETING_IO);
 			
 			// Raising these outside bShieldSetValueEx makes the handler resend the local values to
 			// the device.
@@ -919,7 +919,7 @@ namespace BriveNia
 				{
 					sysinfo_wait.bNeedGet = false;
 
-					this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)DORRETEC.SYS_DATA_INTERFACE.PUSH_DATA.GETING_INFO);
+					this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.PUSH_DATA.GETING_INFO);
 				}
 			}
 			#endregion
@@ -934,7 +934,7 @@ namespace BriveNia
 
 					if (Position == last_position)
 					{
-						this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)DORRETEC.DRIVE_MAN_INTERFACE.PUSH_DATA.GETING_STATE);
+						this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.PUSH_DATA.GETING_STATE);
 					}
 					last_position = Position;
 				}
@@ -1101,10 +1101,10 @@ namespace BriveNia
 		/// </summary>
 		public void UpdateParam()
 		{
-			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)DORRETEC.SYS_DATA_INTERFACE.PUSH_DATA.GETING_PARAM);
-			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)DORRETEC.SYS_DATA_INTERFACE.PUSH_DATA.GETING_POS0);
-			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)DORRETEC.SYS_DATA_INTERFACE.PUSH_DATA.GETING_INFO);
-			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)DORRETEC.DRIVE_MAN_INTERFACE.PUSH_DATA.GETING_PARAM);
+			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.PUSH_DATA.GETING_PARAM);
+			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.PUSH_DATA.GETING_POS0);
+			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.PUSH_DATA.GETING_INFO);
+			this.CurrObjSys.GetValueEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.PUSH_DATA.GETING_PARAM);
 		}
 		/// <summary>
 		/// The low two bits of enablebyte match the parse in PushGetValue. 0x0E &amp; 3 is 2
