@@ -22,8 +22,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 		public void Init(TDGage gage)
 		{
 			this.gage = gage;
-			// The as-cast leaves msysparam null if gage.mSysParam is not a SysParam.
-			this.msysparam = (gage.mSysParam as SysParam);
+			this.msysparam = gage.mSysParam;
 		}
 
 		private void Page_Loaded(object sender, RoutedEventArgs e)
