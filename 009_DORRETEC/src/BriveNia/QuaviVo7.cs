@@ -288,7 +288,7 @@ namespace BriveNia
 				// either sends both.
 				PollModule.Current.Poll_JustOnce(() =>
 				{
-					this.CurrObjSys.SetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)259, new DORRETEC.SYS_DATA_INTERFACE.Pack_ZeroPos()
+					this.CurrObjSys.SetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.SET_ZERO_POS, new DORRETEC.SYS_DATA_INTERFACE.Pack_ZeroPos()
 					{
 						zero_pos = PosOffset,
 						jog_velocity = JogVelocity,
@@ -306,7 +306,7 @@ namespace BriveNia
 			else if (e.PropertyName == "Pos1LCShift")
 			{
 				// Sent at once, not through the poll queue, like Position2 and Pos2Comp below.
-				this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos1LCShift()
+				this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos1LCShift()
 				{
 					pos1_LCShift = Pos1LCShift,
 				}.ToBytes());
@@ -315,14 +315,14 @@ namespace BriveNia
             {
                 // Only local assignments reach this. Pushed Position2 values arrive under
                 // bShieldSetValueEx and are not sent back.
-                this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos2()
+                this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos2()
                 {
                     pos2 = Position2,
                 }.ToBytes());
             }
             else if (e.PropertyName == "Pos2Comp")
             {
-                this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos2Comp()
+                this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos2Comp()
                 {
                     comp = Pos2Comp,
                 }.ToBytes());
@@ -905,7 +905,7 @@ namespace BriveNia
 					if (Surplus > 0)
 					{
 						Surplus--;
-						this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)260, null);
+						this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.CALL_SURPLUS_SUB, null);
 					}
 				}
 			}
@@ -1090,7 +1090,7 @@ namespace BriveNia
 		}
 		public void SetOutput(ushort mask, ushort enable)
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.FLYIO_OBJ_INTERFACE, ID, (ushort)257, new DORRETEC.FLYIO_OBJ_INTERFACE.Pack_CallOutPort()
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.FLYIO_OBJ_INTERFACE, ID, DORRETEC.FLYIO_OBJ_INTERFACE.CALL_OUTPORT, new DORRETEC.FLYIO_OBJ_INTERFACE.Pack_CallOutPort()
 			{
 				mask = mask,
 				port = enable,
@@ -1118,7 +1118,7 @@ namespace BriveNia
             else if(motortype == MOTORTYPE.SERVO) enablebyte = 0x0E;
             else enablebyte = 0x0D;
 
-			this.CurrObjSys.SetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)258, new DORRETEC.SYS_DATA_INTERFACE.Pack_SysParam()
+			this.CurrObjSys.SetValueEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.SET_SYSPARAM, new DORRETEC.SYS_DATA_INTERFACE.Pack_SysParam()
 			{
 				posOfGrid = posOfGrid,
 				ad1_interval = 1000,
@@ -1212,7 +1212,7 @@ namespace BriveNia
 			if (hspeed2 != uint.MaxValue) HVelocity2 = hspeed2;
 			bShieldSetValueEx = false;
 
-			this.CurrObjSys.SetValueEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)258, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_DriveParam()
+			this.CurrObjSys.SetValueEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.SET_DRIVEPARAM, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_DriveParam()
 			{
 				Velocity = velocity,
 				SV = sv,
@@ -1314,14 +1314,14 @@ namespace BriveNia
 		/// </summary>
 		public void SetAccess(byte[] access)
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)258, access);
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.CALL_ACCESS, access);
 
 			sysinfo_wait.bNeedGet = true;
 			sysinfo_wait.dt = DateTime.Now;
 		}
 		public void InitArea()
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, (ushort)257, new DORRETEC.SYS_DATA_INTERFACE.Pack_Init().ToBytes());
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.SYS_DATA_INTERFACE, ID, DORRETEC.SYS_DATA_INTERFACE.CALL_INIT, new DORRETEC.SYS_DATA_INTERFACE.Pack_Init().ToBytes());
 
 			sysinfo_wait.bNeedGet = true;
 			sysinfo_wait.dt = DateTime.Now;
@@ -1431,7 +1431,7 @@ namespace BriveNia
 						else
 						{
 							DriveStatus = DRIVE_MAN_STATUS.RUNNING;
-							this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_CallRunto()
+							this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_CallRunto()
 							{
 								to = to,
 							}.ToBytes());
@@ -1443,7 +1443,7 @@ namespace BriveNia
 				case DRIVE_MAN_ORDER.ORIGIN:
 				case DRIVE_MAN_ORDER.STOP:
 					DriveStatus = DRIVE_MAN_STATUS.RUNNING;
-					this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_CallPXX()
+					this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_CallPXX()
 					{
 						order = order,
 					}.ToBytes());
@@ -1453,14 +1453,14 @@ namespace BriveNia
 					{
 						// param holds pos2 for SyncBegin(int). null selects the plain SyncBegin
 						// packet.
-						this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncBeginWithPos2()
+						this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncBeginWithPos2()
 						{
 							pos2 = (int)param,
 						}.ToBytes());
 					}
 					else
 					{
-						this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncBegin().ToBytes());
+						this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncBegin().ToBytes());
 					}
 					break;
 			}
@@ -1499,7 +1499,7 @@ namespace BriveNia
 		#endregion
         public void SetPos2Offset(int offset)
         {
-            this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos2Shift()
+            this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos2Shift()
             {
                 pos2_shift = offset,
             }.ToBytes());
@@ -1517,7 +1517,7 @@ namespace BriveNia
 		/// </summary>
 		public void SetPos2At01(int pos2, bool immediately)
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos2_01
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_Pos2_01
 			{
 				pos2 = pos2,
 				immediately = immediately,
@@ -1536,7 +1536,7 @@ namespace BriveNia
 		}
 		public void SyncEnd()
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncEnd().ToBytes());
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncEnd().ToBytes());
 			IsSync = false;
 		}
 		/// <summary>
@@ -1544,12 +1544,12 @@ namespace BriveNia
 		/// </summary>
 		public void SyncClear()
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncClear().ToBytes());
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncClear().ToBytes());
 			SyncOrders.Clear();
 		}
 		public void SyncPos2Clear()
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncPos2Clear().ToBytes());
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncPos2Clear().ToBytes());
 		}
 		#region Marker
 		protected int marker;
@@ -1597,7 +1597,7 @@ namespace BriveNia
 		/// </summary>
 		public void SyncRunAtLC(int pos2_begin, int pos2_end, int pos1lc, bool hasDataGrid, int marker)
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncRunAtLC()
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncRunAtLC()
 			{
 				pos2_begin = pos2_begin,
 				pos2_end = pos2_end,
@@ -1616,7 +1616,7 @@ namespace BriveNia
 		}
 		public void SyncOrigin(int marker)
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncOrigin()
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncOrigin()
 			{
 				marker = marker,
 			}.ToBytes());
@@ -1627,7 +1627,7 @@ namespace BriveNia
 		}
 		public void SyncRunTo(int pos1,uint velocity, bool hasDataGrid, int marker)
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncRunto()
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncRunto()
 			{ 
 				pos1 = pos1,
 				velocity =velocity,
@@ -1644,7 +1644,7 @@ namespace BriveNia
 		}
 		public void SyncRunToLC(int pos1lc, uint velocity,bool hasDataGrid, int marker)
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncRuntoLC()
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncRuntoLC()
 			{ 
 				pos1 = pos1lc,
 				velocity = velocity,
@@ -1661,7 +1661,7 @@ namespace BriveNia
 		}
 		public void SyncWait(int ms, int marker)
 		{
-			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, (ushort)257, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncWait()
+			this.CurrObjSys.CallFunctionEx(conn, OBJSYS_CMDNO.DRIVE_MAN_INTERFACE, ID, DORRETEC.DRIVE_MAN_INTERFACE.CALL_PXX, new DORRETEC.DRIVE_MAN_INTERFACE.Pack_SyncWait()
 			{
 				ms = ms,
 				marker = marker,
