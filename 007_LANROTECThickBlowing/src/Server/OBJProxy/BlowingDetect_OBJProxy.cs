@@ -16,7 +16,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
         IBlowingDetect mRenZiJia;
         public BlowingDetect_OBJProxy(int objsys_idx, IBlowingDetect renzijia) : base(objsys_idx)
         {
-            this.ID = 1073741826;
+            this.ID = OBJ_INTERFACE_ID.BDETECT_ID;
             this.mRenZiJia = renzijia;
             this.mRenZiJia.PropertyChanged += mRenZiJiaFix_PropertyChanged;
         }
@@ -40,8 +40,8 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                 FObjBase.PollModule.Current.Poll_JustOnce(() =>
                 {
                     byte[] infodata;
-                    GetValue(null, 0, 1, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 1, infodata);
+                    GetValue(null, 0, BLOWING_DETECT_OBJ_INTERFACE.PUSH_PARAMS, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, BLOWING_DETECT_OBJ_INTERFACE.PUSH_PARAMS, infodata);
                 }, this, MARKNO_PUSH_PARAMS);
             }
             else if (e.PropertyName == "Angle" ||
@@ -55,8 +55,8 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                 FObjBase.PollModule.Current.Poll_JustOnce(() =>
                 {
                     byte[] infodata;
-                    GetValue(null, 0, 5, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 5, infodata);
+                    GetValue(null, 0, BLOWING_DETECT_OBJ_INTERFACE.PUSH_STATE, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, BLOWING_DETECT_OBJ_INTERFACE.PUSH_STATE, infodata);
                 }, this, MARKNO_PUSH_STATUS);
             }
             else if (e.PropertyName == "FirstSignBM" ||
@@ -65,8 +65,8 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                 FObjBase.PollModule.Current.Poll_JustOnce(() =>
                 {
                     byte[] infodata;
-                    GetValue(null, 0, 9, out infodata);
-                    this.CurrObjSys.PushObjInfoEx(this, 9, infodata);
+                    GetValue(null, 0, BLOWING_DETECT_OBJ_INTERFACE.PUSH_SIGNBM, out infodata);
+                    this.CurrObjSys.PushObjInfoEx(this, BLOWING_DETECT_OBJ_INTERFACE.PUSH_SIGNBM, infodata);
                 }, this, MARKNO_PUSH_SIGNBM);
             }
 
@@ -76,14 +76,14 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
         {
             switch (funcid)
             {
-                case 4:
+                case BLOWING_DETECT_OBJ_INTERFACE.CALL_GETSIGNLIST:
                     // The reply is sent asynchronously; the connection context carries the
                     // caller's address and magic back to the right client.
                     mRenZiJia.GetSignList((AsyncState, retdata) =>
                     {
                         var connctx = (FObjBase.ConnContext)AsyncState;
                         var listb = (GetSignListReponse)retdata;
-                        this.CurrObjSys.PushCallFunctionEx(connctx.from, connctx.srcid, this.ID, connctx.magic, 4, listb.ToBytes());
+                        this.CurrObjSys.PushCallFunctionEx(connctx.from, connctx.srcid, this.ID, connctx.magic, BLOWING_DETECT_OBJ_INTERFACE.CALL_GETSIGNLIST, listb.ToBytes());
                     }, new FObjBase.ConnContext(from, srcid, magic));
 
                     break;
@@ -93,7 +93,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
         {
             switch (memid)
             {
-                case 1:
+                case BLOWING_DETECT_OBJ_INTERFACE.GET_PARAMS:
                     {
                         var pars = new BLOWING_DETECT_OBJ_INTERFACE.Pack_Params()
                         {
@@ -112,7 +112,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                         infodata = pars.ToBytes();
                     }
                     break;
-                case 5:
+                case BLOWING_DETECT_OBJ_INTERFACE.GET_STATE:
                     {
                         var res = new BLOWING_DETECT_OBJ_INTERFACE.Pack_CurrState()
                         {
@@ -130,7 +130,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
 
                     }
                     break;
-                case 9:
+                case BLOWING_DETECT_OBJ_INTERFACE.GET_SIGNBM:
                     {
                         var res = new BLOWING_DETECT_OBJ_INTERFACE.Pack_BM()
                         {
@@ -149,7 +149,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
         {
             switch (memid)
             {
-                case 1:
+                case BLOWING_DETECT_OBJ_INTERFACE.SET_PARAMS:
                     {
                         var pars = new BLOWING_DETECT_OBJ_INTERFACE.Pack_Params();
                         // A packet that fails to parse is ignored and nothing is applied.

@@ -1,5 +1,6 @@
 using LANROTEC.Thick.Blowing.Common;
 using LANROTEC.Thick.Blowing.IService;
+using LANROTEC.Thick.Blowing.OBJ_INTERFACE;
 using FObjBase;
 using Misc;
 using Newtonsoft.Json;
@@ -19,7 +20,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
         public BlowingFixProfile_OBJProxy(int objsys_idx, IBlowingFixProfileService profile)
             : base(objsys_idx)
         {
-            this.ID = 806551553;
+            this.ID = OBJ_INTERFACE_ID.BFPROFILE_ID;
             this.mProfile = profile;
             this.mProfile.Param.PropertyChanged += mProfile_PropertyChanged;
         }
@@ -31,8 +32,8 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
             FObjBase.PollModule.Current.Poll_JustOnce(() =>
             {
                 byte[] infodata;
-                GetValue(null, ID, 0, out infodata);
-                this.CurrObjSys.PushObjInfoEx(this, 0, infodata);
+                GetValue(null, ID, BLOWINGFIX_PROFILE_OBJ_INTERFACE.PUSH_PARAMS, out infodata);
+                this.CurrObjSys.PushObjInfoEx(this, BLOWINGFIX_PROFILE_OBJ_INTERFACE.PUSH_PARAMS, infodata);
             }, this, MARKNO_PUSH_PARAMS);
         }
 
@@ -42,7 +43,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
             infodata = null;
             switch (memid)
             {
-                case 0:
+                case BLOWINGFIX_PROFILE_OBJ_INTERFACE.GET_PARAMS:
                     {
                         string s = JsonConvert.SerializeObject(this.mProfile.Param);
                         infodata = Misc.Converter.StringToBytes(s);
@@ -55,7 +56,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
         {
             switch (memid)
             {
-                case 0:
+                case BLOWINGFIX_PROFILE_OBJ_INTERFACE.SET_PARAMS:
                     {
                         string s = Misc.Converter.BytesToString(infodata);
                         var data = JsonConvert.DeserializeObject<BlowingFixProfileParam>(s);
@@ -74,15 +75,15 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
         {
             switch (funcid)
             {
-                case 0:
+                case BLOWINGFIX_PROFILE_OBJ_INTERFACE.CALL_GETLIST:
                     mProfile.GetList((AsyncState, retdata) =>
                     {
                         var connctx = (ConnContext)AsyncState;
                         string json = JsonConvert.SerializeObject(retdata);
-                        this.CurrObjSys.PushCallFunctionEx(connctx.from, connctx.srcid, ID, connctx.magic, 0, Converter.StringToBytes(json));
+                        this.CurrObjSys.PushCallFunctionEx(connctx.from, connctx.srcid, ID, connctx.magic, BLOWINGFIX_PROFILE_OBJ_INTERFACE.CALL_GETLIST, Converter.StringToBytes(json));
                     }, new ConnContext(from, srcid, magic));
                     break;
-                case 1:
+                case BLOWINGFIX_PROFILE_OBJ_INTERFACE.CALL_DEL:
                     {
                         string json = Converter.BytesToString(infodata);
                         // Arguments arrive as JSON strings, so a name is deserialized rather than
@@ -91,7 +92,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                         this.mProfile.Del(name);
                     }
                     break;
-                case 2:
+                case BLOWINGFIX_PROFILE_OBJ_INTERFACE.CALL_READ:
                     {
                         string jsonargin = Converter.BytesToString(infodata);
                         var name = JsonConvert.DeserializeObject<string>(jsonargin);
@@ -99,7 +100,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                         {
                             var connctx = (ConnContext)AsyncState;
                             string json = JsonConvert.SerializeObject(retdata);
-                            this.CurrObjSys.PushCallFunctionEx(connctx.from, connctx.srcid, ID, connctx.magic, 2, Converter.StringToBytes(json));
+                            this.CurrObjSys.PushCallFunctionEx(connctx.from, connctx.srcid, ID, connctx.magic, BLOWINGFIX_PROFILE_OBJ_INTERFACE.CALL_READ, Converter.StringToBytes(json));
                         }, new ConnContext(from, srcid, magic));
                     }
                     break;

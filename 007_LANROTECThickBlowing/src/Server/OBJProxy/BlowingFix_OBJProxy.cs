@@ -43,8 +43,8 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                 {
                     byte[] data;
                     // Member id 3 carries the film-length range as Pack_ParamsExt.
-                    GetValue(null, 0, 3, out data);
-                    CurrObjSys.PushObjInfoEx(this, 3, data);
+                    GetValue(null, 0, BLOWINGFIX_OBJ_INTERFACE.PUSH_PARAMSEXT, out data);
+                    CurrObjSys.PushObjInfoEx(this, BLOWINGFIX_OBJ_INTERFACE.PUSH_PARAMSEXT, data);
                 }, this, MARKNO_PUSH_PARAMSEXT);
             }
             else if (e.PropertyName == nameof(IBlowingFixService.MaxR) ||
@@ -56,8 +56,8 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                     byte[] data;
                     // Member id 4 carries the relevancy result: maximum relevancy, the film length
                     // where it peaks, and calculation state.
-                    GetValue(null, 0, 4, out data);
-                    CurrObjSys.PushObjInfoEx(this, 4, data);
+                    GetValue(null, 0, BLOWINGFIX_OBJ_INTERFACE.PUSH_R, out data);
+                    CurrObjSys.PushObjInfoEx(this, BLOWINGFIX_OBJ_INTERFACE.PUSH_R, data);
                 }, this, MARKNO_PUSH_R);
             }
             else if (e.PropertyName == nameof(IBlowingFixService.EPCType) ||
@@ -71,8 +71,8 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                 {
                     byte[] data;
                     // Member id 5 carries the edge-control sampling settings.
-                    GetValue(null, 0, 5, out data);
-                    CurrObjSys.PushObjInfoEx(this, 5, data);
+                    GetValue(null, 0, BLOWINGFIX_OBJ_INTERFACE.PUSH_EPC, out data);
+                    CurrObjSys.PushObjInfoEx(this, BLOWINGFIX_OBJ_INTERFACE.PUSH_EPC, data);
                 }, this, MARKNO_PUSH_EPC);
             }
             else if (e.PropertyName == nameof(IBlowingFixService.SampleTimer) ||
@@ -84,8 +84,8 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                     byte[] data;
                     // Member id 6 carries live edge-control state, which changes often; coalescing
                     // keeps the push rate bounded by the poll.
-                    GetValue(null, 0, 6, out data);
-                    CurrObjSys.PushObjInfoEx(this, 6, data);
+                    GetValue(null, 0, BLOWINGFIX_OBJ_INTERFACE.PUSH_EPCSTATE, out data);
+                    CurrObjSys.PushObjInfoEx(this, BLOWINGFIX_OBJ_INTERFACE.PUSH_EPCSTATE, data);
                 }, this, MARKNO_PUSH_EPCSTATE);
             }
         }
@@ -96,7 +96,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
             {
                 // Function 1 sets the range and starts the film-length calculation; an unparsable
                 // packet does nothing. Results come back through the member 4 push.
-                case 1:
+                case BLOWINGFIX_OBJ_INTERFACE.CALL_CALR:
                     {
                         BLOWINGFIX_OBJ_INTERFACE.Pack_CalR p = new BLOWINGFIX_OBJ_INTERFACE.Pack_CalR();
                         if (p.TryParse(infodata))
@@ -106,10 +106,10 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                         }
                     }
                     break;
-                case 2:
+                case BLOWINGFIX_OBJ_INTERFACE.CALL_EPCSTART:
                     mRenZiJia.EPCStart();
                     break;
-                case 3:
+                case BLOWINGFIX_OBJ_INTERFACE.CALL_EPCSTOP:
                     mRenZiJia.EPCStop();
                     break;
             }
@@ -122,14 +122,14 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
             if (infodata != null) return;
             switch (memid)
             {
-                case 3:
+                case BLOWINGFIX_OBJ_INTERFACE.GET_PARAMSEXT:
                     BLOWINGFIX_OBJ_INTERFACE.Pack_ParamsExt p = new BLOWINGFIX_OBJ_INTERFACE.Pack_ParamsExt
                     {
                         filmLenRange = mRenZiJia.FLRange,
                     };
                     infodata = p.ToBytes();
                     break;
-                case 4:
+                case BLOWINGFIX_OBJ_INTERFACE.GET_R:
                     BLOWINGFIX_OBJ_INTERFACE.Pack_Relevency r = new BLOWINGFIX_OBJ_INTERFACE.Pack_Relevency()
                         {
                             max_relevency = mRenZiJia.MaxR,
@@ -138,7 +138,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                         };
                     infodata = r.ToBytes();
                     break;
-                case 5:
+                case BLOWINGFIX_OBJ_INTERFACE.GET_EPC:
                     IBlowingFixService mgr = this.mRenZiJia;
                     BLOWINGFIX_OBJ_INTERFACE.Pack_EPC epc = new BLOWINGFIX_OBJ_INTERFACE.Pack_EPC()
                     {
@@ -150,7 +150,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                     };
                     infodata = epc.ToBytes();
                     break;
-                case 6:
+                case BLOWINGFIX_OBJ_INTERFACE.GET_EPCSTATE:
                     IBlowingFixService mgr1 = this.mRenZiJia;
                     BLOWINGFIX_OBJ_INTERFACE.Pack_EPCState epcstate = new BLOWINGFIX_OBJ_INTERFACE.Pack_EPCState()
                     {
@@ -173,7 +173,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
             base.SetValue(from, srcid, memid, infodata);
             switch (memid)
             {
-                case 3:
+                case BLOWINGFIX_OBJ_INTERFACE.SET_PARAMSEXT:
                     {
                         BLOWINGFIX_OBJ_INTERFACE.Pack_ParamsExt p = new BLOWINGFIX_OBJ_INTERFACE.Pack_ParamsExt();
                         if (!p.TryParse(infodata)) return;
@@ -181,7 +181,7 @@ namespace LANROTEC.Thick.Blowing.Server.OBJProxy
                         mRenZiJia.Apply();
                     }
                     break;
-                case 5:
+                case BLOWINGFIX_OBJ_INTERFACE.SET_EPC:
                     {
                         var p = new BLOWINGFIX_OBJ_INTERFACE.Pack_EPC();
                         if (!p.TryParse(infodata)) return;
