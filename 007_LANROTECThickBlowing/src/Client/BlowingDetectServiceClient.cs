@@ -392,7 +392,7 @@ namespace LANROTEC.Thick.Blowing.Client
         public BlowingDetectServiceClient()
         {
             // Fixed ID of the server object; every request below is addressed to it.
-            mServerID = 1073741826;
+            mServerID = OBJ_INTERFACE_ID.BDETECT_ID;
         }
 
         /// <summary>
@@ -402,7 +402,7 @@ namespace LANROTEC.Thick.Blowing.Client
         /// </summary>
         public void Apply()
         {
-            CurrObjSys.SetValueEx(mConn, mServerID, ID, 1,
+            CurrObjSys.SetValueEx(mConn, mServerID, ID, BLOWING_DETECT_OBJ_INTERFACE.SET_PARAMS,
                 new BLOWING_DETECT_OBJ_INTERFACE.Pack_Params()
                 {
                     rangle = this.RAngle,
@@ -425,7 +425,7 @@ namespace LANROTEC.Thick.Blowing.Client
         /// </summary>
         public void GetSignList(AsyncCBHandler AsyncDelegate, object AsyncState)
         {
-            CurrObjSys.CallFunctionEx(mConn, mServerID, ID, 4, null, AsyncDelegate, AsyncState);
+            CurrObjSys.CallFunctionEx(mConn, mServerID, ID, BLOWING_DETECT_OBJ_INTERFACE.CALL_GETSIGNLIST, null, AsyncDelegate, AsyncState);
         }
 
         protected void NotifyPropertyChanged(string propertyName)
@@ -451,9 +451,9 @@ namespace LANROTEC.Thick.Blowing.Client
             mConn = from;
             if (from.IsConnected)
             {
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 1);
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 5);
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, 9);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, BLOWING_DETECT_OBJ_INTERFACE.GET_PARAMS);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, BLOWING_DETECT_OBJ_INTERFACE.GET_STATE);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, BLOWING_DETECT_OBJ_INTERFACE.GET_SIGNBM);
                 CurrObjSys.SenseConfigEx(mConn, mServerID, ID, uint.MaxValue, SENSE_CONFIG.SC_AUTO);
             }
         }
@@ -467,7 +467,7 @@ namespace LANROTEC.Thick.Blowing.Client
         {
             switch (memid)
             {
-                case 1:
+                case BLOWING_DETECT_OBJ_INTERFACE.GET_PARAMS:
                     {
                         BLOWING_DETECT_OBJ_INTERFACE.Pack_Params ps = new BLOWING_DETECT_OBJ_INTERFACE.Pack_Params();
                         if (!ps.TryParse(infodata))
@@ -488,7 +488,7 @@ namespace LANROTEC.Thick.Blowing.Client
                         this.IsLackSignMode = ps.isLackSignMode;
                     }
                     break;
-                case 5:
+                case BLOWING_DETECT_OBJ_INTERFACE.GET_STATE:
                     {
                         BLOWING_DETECT_OBJ_INTERFACE.Pack_CurrState cs = new BLOWING_DETECT_OBJ_INTERFACE.Pack_CurrState();
                         if (!cs.TryParse(infodata))
@@ -504,7 +504,7 @@ namespace LANROTEC.Thick.Blowing.Client
                         this.SwapCoolTime = cs.swapCoolTime;
                     }
                     break;
-                case 9:
+                case BLOWING_DETECT_OBJ_INTERFACE.GET_SIGNBM:
                     {
                         BLOWING_DETECT_OBJ_INTERFACE.Pack_BM pbm = new BLOWING_DETECT_OBJ_INTERFACE.Pack_BM();
                         if (!pbm.TryParse(infodata))
@@ -531,7 +531,7 @@ namespace LANROTEC.Thick.Blowing.Client
 
             switch (funcid)
             {
-                case 4:
+                case BLOWING_DETECT_OBJ_INTERFACE.CALL_GETSIGNLIST:
                     {
                         GetSignListReponse sl = new GetSignListReponse();
                         // A reply that fails to parse does not reach the callback.

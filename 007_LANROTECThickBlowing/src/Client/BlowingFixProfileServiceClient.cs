@@ -25,7 +25,7 @@ namespace LANROTEC.Thick.Blowing.Client
 
         public BlowingFixProfileServiceClient()
         {
-            mServerID = Convert.ToUInt32("30130001", 16);
+            mServerID = OBJ_INTERFACE.OBJ_INTERFACE_ID.BFPROFILE_ID;
         }
 		
 		/// <summary>
@@ -75,7 +75,7 @@ namespace LANROTEC.Thick.Blowing.Client
             if (from.IsConnected)
             {
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, (ushort)OBJ_INTERFACE.BLOWINGFIX_PROFILE_OBJ_INTERFACE.OBJ_ID.PARAM);
-                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, uint.MaxValue, 0);
+                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, uint.MaxValue, SENSE_CONFIG.SC_AUTO);
             }
         }
         public override void PushGetValue(IFConn from, uint srcid, ushort memid, byte[] infodata)

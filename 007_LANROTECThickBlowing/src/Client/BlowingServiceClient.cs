@@ -30,8 +30,7 @@ namespace LANROTEC.Thick.Blowing.Client
         public bool IsConnected { get; set; }
         public BlowingServiceClient()
         {
-            // The server object ID is given in hex, so the string parses to 0x40000001.
-            mServerID = Convert.ToUInt32("40000001", 16);
+            mServerID = OBJ_INTERFACE.OBJ_INTERFACE_ID.RENZIJIA_ID;
         }
 
         /// <summary>
@@ -74,7 +73,7 @@ namespace LANROTEC.Thick.Blowing.Client
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, (ushort)OBJ_INTERFACE.BLOWING_OBJ_INTERFACE.OBJ_ID.BOLTMAP);
                 // The uint.MaxValue mask subscribes to every info ID, so pushes arrive through
                 // PushInfo.
-                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, uint.MaxValue, 0);
+                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, uint.MaxValue, FObjBase.SENSE_CONFIG.SC_AUTO);
             }
 
         }
