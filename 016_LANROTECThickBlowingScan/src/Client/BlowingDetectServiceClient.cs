@@ -18,7 +18,7 @@ namespace LANROTEC.Thick.BlowingScan.Client
         public BlowingDetectServiceClient()
             : base()
         {
-            mServerID = 0x40000002;
+            mServerID = OBJ_INTERFACE.OBJ_INTERFACE_ID.BDETECT_ID;
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace LANROTEC.Thick.BlowingScan.Client
         public void Apply()
         {
             CurrObjSys.SetValueEx(mConn, mServerID, this.ID,
-                1
+                OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.SET_PARAMS
                 , new OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.Pack_Params()
                 {
                     rangle = RAngle
@@ -87,7 +87,7 @@ namespace LANROTEC.Thick.BlowingScan.Client
         public void GetSignList(AsyncCBHandler AsyncDelegate, object AsyncState)
         {
             CurrObjSys.CallFunctionEx(mConn, mServerID, this.ID,
-                4, null,AsyncDelegate,AsyncState
+                OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.CALL_GETSIGNLIST, null,AsyncDelegate,AsyncState
                );
         }
         protected void NotifyPropertyChanged(String propertyName)
@@ -112,9 +112,9 @@ namespace LANROTEC.Thick.BlowingScan.Client
             
             if (from.IsConnected)
             {
-                CurrObjSys.GetValueEx(mConn, mServerID, this.ID, 1);
-                CurrObjSys.GetValueEx(mConn, mServerID, this.ID, 5);
-                CurrObjSys.GetValueEx(mConn, mServerID, this.ID, 9);
+                CurrObjSys.GetValueEx(mConn, mServerID, this.ID, OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.GET_PARAMS);
+                CurrObjSys.GetValueEx(mConn, mServerID, this.ID, OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.GET_STATE);
+                CurrObjSys.GetValueEx(mConn, mServerID, this.ID, OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.GET_SIGNBM);
                 // uint.MaxValue is used as the mask, subscribing to all members.
                 CurrObjSys.SenseConfigEx(mConn, mServerID, this.ID, uint.MaxValue, SENSE_CONFIG.NOT_NOTIFY_THAN_SECOND);
 
@@ -127,7 +127,7 @@ namespace LANROTEC.Thick.BlowingScan.Client
         {
             switch (memid)
             {
-                case 1:
+                case OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.GET_PARAMS:
                     {
                         OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.Pack_Params p = new OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.Pack_Params();
                         // A pack that fails to parse is dropped and leaves the previous values in
@@ -144,7 +144,7 @@ namespace LANROTEC.Thick.BlowingScan.Client
                         SignType = p.signType;
                         IsSignFilter = p.isSignFilter;
                     } break;
-                case 5:
+                case OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.GET_STATE:
                     {
                         OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.Pack_CurrState p = new OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.Pack_CurrState();
                         if (!p.TryParse(infodata)) return;
@@ -158,7 +158,7 @@ namespace LANROTEC.Thick.BlowingScan.Client
                         SwapCoolTime= p.swapCoolTime;
                     }
                     break;
-                case 9:
+                case OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.GET_SIGNBM:
                     {
                         var p = new OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.Pack_BM();
                         if (!p.TryParse(infodata)) return;
@@ -189,7 +189,7 @@ namespace LANROTEC.Thick.BlowingScan.Client
         {
             switch (funcid)
             {
-                case 4:
+                case OBJ_INTERFACE.BLOWING_DETECT_OBJ_INTERFACE.CALL_GETSIGNLIST:
                     {
                         var p = new GetSignListReponse();
                         if (!p.TryParse(retdata)) return;

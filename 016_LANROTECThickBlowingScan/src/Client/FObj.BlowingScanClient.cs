@@ -22,7 +22,7 @@ namespace LANROTEC.Thick.BlowingScan.Client
         {
             // Fixed ID of the server-side object that every GetValueEx, SetValueEx, SenseConfigEx
             // and CallFunctionEx call addresses.
-            mServerID = 1073741825;//1073741825
+            mServerID = OBJ_INTERFACE_ID.RENZIJIA_ID;
         }
 
         #region IBlowing
