@@ -931,12 +931,11 @@ namespace LANROTEC.Thick.BlowingScan.Server
             bool bok = false;
             DateTime dt = e.Time;
             bool status = false;
-            // Bit Limit1_bit is tested here without the -1, so it is the 0-based bit after limit
-            // 1. That is the roll input (Roll_bit 11 at index 10).
-            if (MyBase.CHECKBIT(e.IChanged, Limit1_bit))
+            // Roll_bit is 1-based, like the limit bits.
+            if (MyBase.CHECKBIT(e.IChanged, Roll_bit - 1))
             {
                 bok = true;
-                if (!MyBase.CHECKBIT(e.IStatus, Limit1_bit))//上升
+                if (!MyBase.CHECKBIT(e.IStatus, Roll_bit - 1))//上升
                 {
                     status = true;
                 }
