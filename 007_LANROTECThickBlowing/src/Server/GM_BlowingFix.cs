@@ -694,7 +694,7 @@ namespace LANROTEC.Thick.Blowing.Server
                 {
                     mADListToDoNo_ToFilmInfo = mFrameInfoList.Last().NoStartAD;
                 }
-            }), this, 2);
+            }), this, MARKNO_CALFRAME);
         }
 
         /// <summary>

@@ -396,13 +396,13 @@ namespace LANROTEC.Thick.BlowingScan.Server
 
         void UpdatePosParam()
         {
-            // Writes are deferred to the poll loop; marker 1 is shared with the connect handler.
+            // Writes are deferred to the poll loop; MARKNO_UPDATEV is shared with the connect handler.
             PollModule.Current.Poll_JustOnce(() =>
             {
                 // Position parameters are re-sent on every change and on every reconnect, since
                 // the board only holds them while connected.
                 mQuaviVo.SetPosParam(UInt32.MaxValue, mInitParam.SVelocity, mInitParam.ATime, mInitParam.DTime, mInitParam.HVelocity1, mInitParam.HVelocity2);
-            }, this, 1);
+            }, this, MARKNO_UPDATEV);
         }
 
         void mQuaviVo_IsConnectedChanged()
@@ -412,7 +412,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
                 PollModule.Current.Poll_JustOnce(() =>
                 {
                     mQuaviVo.SetPosParam(UInt32.MaxValue, mInitParam.SVelocity, mInitParam.ATime, mInitParam.DTime, mInitParam.HVelocity1, mInitParam.HVelocity2);
-                }, this, 1);
+                }, this, MARKNO_UPDATEV);
             }
         }
 
