@@ -225,7 +225,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 		private void button_apply_click(object sender, RoutedEventArgs e)
 		{
 			// Authorization runs before validation. If it fails, nothing is checked or applied.
-			if (Window_Password.Authorize(1))
+			if (Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1))
 			{
 				if (!this.CheckValid(out string message))
 				{

@@ -73,7 +73,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 
 		private void button_apply_Click(object sender, RoutedEventArgs e)
 		{
-			if (Window_Password.Authorize(1))
+			if (Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1))
 			{
 				this.mProfile.Apply();
 				Window_Tip.Show("应用成功", null, TimeSpan.FromSeconds(2.0));
