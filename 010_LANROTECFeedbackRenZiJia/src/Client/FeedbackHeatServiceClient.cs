@@ -290,30 +290,30 @@ namespace LANROTEC.FeedbackRenZiJia.Client
         #region property
 
 		#region IsConnected
-		private bool ey;
+		private bool isConnected;
 		public bool IsConnected
 		{
-			get { return ey; }
+			get { return isConnected; }
 			set
 			{
-				if( ey == value )
+				if( isConnected == value )
 					return;
-				ey = value;
+				isConnected = value;
 				this.NotifyPropertyChanged("IsConnected");
 			}
 		}
 		#endregion
 
 		#region IsAuto
-		private bool ez;
+		private bool isAuto;
 		public bool IsAuto
 		{
-			get { return ez; }
+			get { return isAuto; }
 			set
 			{
-				if( ez == value )
+				if( isAuto == value )
 					return;
-				ez = value;
+				isAuto = value;
 				this.NotifyPropertyChanged("IsAuto");
 			}
 		}
@@ -324,60 +324,60 @@ namespace LANROTEC.FeedbackRenZiJia.Client
 		/// Local default shown before the first ID_Params arrives. Apply sends whatever is held
 		/// here.
 		/// </summary>
-		private int fa = 10;
+		private int delay = 10;
 		public int Delay
 		{
-			get { return fa; }
+			get { return delay; }
 			set
 			{
-				if( fa == value )
+				if( delay == value )
 					return;
-				fa = value;
+				delay = value;
 				this.NotifyPropertyChanged("Delay");
 			}
 		}
 		#endregion
 
 		#region HasCheck
-		private bool fb;
+		private bool hasCheck;
 		public bool HasCheck
 		{
-			get { return fb; }
+			get { return hasCheck; }
 			set
 			{
-				if( fb == value )
+				if( hasCheck == value )
 					return;
-				fb = value;
+				hasCheck = value;
 				this.NotifyPropertyChanged("HasCheck");
 			}
 		}
         #endregion
 
         #region HasCheckFilmVelocity
-        private bool fc;
+        private bool hasCheckFilmVelocity;
         public bool HasCheckFilmVelocity
         {
-            get { return fc; }
+            get { return hasCheckFilmVelocity; }
             set
             {
-                if (fc == value)
+                if (hasCheckFilmVelocity == value)
                     return;
-                fc = value;
+                hasCheckFilmVelocity = value;
                 this.NotifyPropertyChanged("HasCheckFilmVelocity");
             }
         }
         #endregion
 
         #region Step
-        private int fd = 5;
+        private int step = 5;
 		public int Step
 		{
-			get { return fd; }
+			get { return step; }
 			set
 			{
-				if( fd == value )
+				if( step == value )
 					return;
-				fd = value;
+				step = value;
 				this.NotifyPropertyChanged("Step");
 			}
 		}
@@ -385,126 +385,121 @@ namespace LANROTEC.FeedbackRenZiJia.Client
 
 		#region ChannelCnt
 		private int channelcnt = 44;
-		/// <summary>
-		/// fe is the field ChannelCnt reads and writes. channelcnt is never read or written in this
-		/// class.
-		/// </summary>
-		private int fe = 44;
 		public int ChannelCnt
 		{
-			get { return fe; }
+			get { return channelcnt; }
 			protected set
 			{
-				if( fe == value )
+				if( channelcnt == value )
 					return;
-				fe = value;
+				channelcnt = value;
 				this.NotifyPropertyChanged("ChannelCnt");
 			}
 		}
 		#endregion
 
 		#region NBolts
-		private int ff = 88;
+		private int nBolts = 88;
 		public int NBolts
 		{
-			get { return ff; }
+			get { return nBolts; }
 			protected set
 			{
-				if( ff == value )
+				if( nBolts == value )
 					return;
-				ff = value;
+				nBolts = value;
 				this.NotifyPropertyChanged("NBolts");
 			}
 		}
 		#endregion
 
         #region HeatsProductName
-        private string fg = "default";
+        private string heatsProductName = "default";
         public string HeatsProductName
         {
-            get { return fg; }
+            get { return heatsProductName; }
             protected set
             {
-                if (string.Equals(fg, value, StringComparison.Ordinal))
+                if (string.Equals(heatsProductName, value, StringComparison.Ordinal))
                     return;
-                fg = value;
+                heatsProductName = value;
                 this.NotifyPropertyChanged("HeatsProductName");
             }
         }
         #endregion
 
         #region IsConnectedWithPLC
-        private bool fh;
+        private bool isConnectedWithPLC;
 		public bool IsConnectedWithPLC
 		{
-			get { return fh; }
+			get { return isConnectedWithPLC; }
 			set
 			{
-				if( fh == value )
+				if( isConnectedWithPLC == value )
 					return;
-				fh = value;
+				isConnectedWithPLC = value;
 				this.NotifyPropertyChanged("IsConnectedWithPLC");
 			}
 		}
 		#endregion
 
 		#region LastChangedTime
-		private DateTime fi = DateTime.MinValue;
+		private DateTime lastChangedTime = DateTime.MinValue;
 		public DateTime LastChangedTime
 		{
-			get { return fi; }
+			get { return lastChangedTime; }
 			set
 			{
-				if( DateTime.Equals(fi, value) )
+				if( DateTime.Equals(lastChangedTime, value) )
 					return;
-				fi = value;
+				lastChangedTime = value;
 				this.NotifyPropertyChanged("LastChangedTime");
 			}
 		}
 		#endregion
 
 		#region Bads
-		private bool[] fj;
+		private bool[] bads;
 		public bool[] Bads
 		{
-			get { return fj; }
+			get { return bads; }
 			private set
 			{
 				// Compares references, not contents. A new array with equal contents still
 				// notifies, but the same array changed in place does not.
-				if(object.ReferenceEquals (fj, value) )
+				if(object.ReferenceEquals (bads, value) )
 					return;
-				fj = value;
+				bads = value;
 				this.NotifyPropertyChanged("Bads");
 			}
 		}
 		#endregion
 
 		#region HasFan
-		private bool fk;
+		private bool hasFan;
 		public bool HasFan
 		{
-			get { return fk; }
+			get { return hasFan; }
 			set
 			{
-				if( fk == value )
+				if( hasFan == value )
 					return;
-				fk = value;
+				hasFan = value;
 				this.NotifyPropertyChanged("HasFan");
 			}
 		}
 		#endregion
 
 		#region HasElectricity
-		private bool fl;
+		private bool hasElectricity;
 		public bool HasElectricity
 		{
-			get { return fl; }
+			get { return hasElectricity; }
 			set
 			{
-				if( fl == value )
+				if( hasElectricity == value )
 					return;
-				fl = value;
+				hasElectricity = value;
 				this.NotifyPropertyChanged("HasElectricity");
 			}
 		}
@@ -514,30 +509,30 @@ namespace LANROTEC.FeedbackRenZiJia.Client
 		/// <summary>
 		/// Starts at -2 until the server's first ID_ERROR reply overwrites it.
 		/// </summary>
-		private int fm = -2;
+		private int checkNo = -2;
 		public int CheckNo
 		{
-			get { return fm; }
+			get { return checkNo; }
 			set
 			{
-				if( fm == value )
+				if( checkNo == value )
 					return;
-				fm = value;
+				checkNo = value;
 				this.NotifyPropertyChanged("CheckNo");
 			}
 		}
 		#endregion
 
 		#region CheckEnable
-		private bool fn;
+		private bool checkEnable;
 		public bool CheckEnable
 		{
-			get { return fn; }
+			get { return checkEnable; }
 			set
 			{
-				if( fn == value )
+				if( checkEnable == value )
 					return;
-				fn = value;
+				checkEnable = value;
 				this.NotifyPropertyChanged("CheckEnable");
 			}
 		}
