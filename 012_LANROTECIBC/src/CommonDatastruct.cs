@@ -25,7 +25,7 @@ internal class ProcessedByFody
 /// PropertyChanged allocates nothing per change. Each string must match its property name exactly,
 /// or bound listeners filtering by name will never see the change.
 /// </summary>
-internal static class OBJ
+internal static class PropertyChangedEventArgsConstants
 {
     /// <summary>
     /// A single instance is shared by every object that raises this name, so receivers must treat

@@ -32,7 +32,7 @@ namespace LANROTEC.IBC.Client
                 // notifies normally.
                 if (object.Equals(this._PLCos, value)) return;
                 this._PLCos = value;
-                this.OnPropertyChanged(OBJ.PLCos);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.PLCos);
             }
         }
 
@@ -49,7 +49,7 @@ namespace LANROTEC.IBC.Client
             {
                 if (this._IsConnected == value) return;
                 this._IsConnected = value;
-                this.OnPropertyChanged(OBJ.IsConnected);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsConnected);
             }
         }
 

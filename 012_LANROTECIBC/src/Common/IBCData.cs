@@ -43,9 +43,9 @@ namespace LANROTEC.IBC.Common
                 // pattern.
                 if (this._isInletAirOn == value) return;
                 this._isInletAirOn = value;
-                // The event args come from OBJ rather than a new string, so the property name is
+                // The event args come from PropertyChangedEventArgsConstants rather than a new string, so the property name is
                 // fixed in one place and the same args object can be reused on every change.
-                this.OnPropertyChanged(OBJ.IsInletAirOn);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsInletAirOn);
             }
         }
 
@@ -65,7 +65,7 @@ namespace LANROTEC.IBC.Common
                 // raises an event every time.
                 if (this._inletAirFreq == value) return;
                 this._inletAirFreq = value;
-                this.OnPropertyChanged(OBJ.InletAirFreq);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.InletAirFreq);
             }
         }
 
@@ -85,7 +85,7 @@ namespace LANROTEC.IBC.Common
                 // display can show the target and the actual frequency side by side.
                 if (this._inletAirFreqSet == value) return;
                 this._inletAirFreqSet = value;
-                this.OnPropertyChanged(OBJ.InletAirFreqSet);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.InletAirFreqSet);
             }
         }
 
@@ -102,7 +102,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._isOutletAirOn == value) return;
                 this._isOutletAirOn = value;
-                this.OnPropertyChanged(OBJ.IsOutletAirOn);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsOutletAirOn);
             }
         }
 
@@ -118,7 +118,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._outletAirFreq == value) return;
                 this._outletAirFreq = value;
-                this.OnPropertyChanged(OBJ.OutletAirFreq);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.OutletAirFreq);
             }
         }
 
@@ -138,7 +138,7 @@ namespace LANROTEC.IBC.Common
                 // reported value change independently.
                 if (this._outletAirFreqSet == value) return;
                 this._outletAirFreqSet = value;
-                this.OnPropertyChanged(OBJ.OutletAirFreqSet);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.OutletAirFreqSet);
             }
         }
 
@@ -159,7 +159,7 @@ namespace LANROTEC.IBC.Common
                 // signal must go back to false before the next true will notify again.
                 if (this._isOutletAirFreqChanged == value) return;
                 this._isOutletAirFreqChanged = value;
-                this.OnPropertyChanged(OBJ.IsOutletAirFreqChanged);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsOutletAirFreqChanged);
             }
         }
 
@@ -176,7 +176,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._filmWidth == value) return;
                 this._filmWidth = value;
-                this.OnPropertyChanged(OBJ.FilmWidth);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.FilmWidth);
             }
         }
 
@@ -197,7 +197,7 @@ namespace LANROTEC.IBC.Common
                 // FilmWidth above.
                 if (this._filmWidthSet == value) return;
                 this._filmWidthSet = value;
-                this.OnPropertyChanged(OBJ.FilmWidthSet);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.FilmWidthSet);
             }
         }
 
@@ -216,7 +216,7 @@ namespace LANROTEC.IBC.Common
                 // row raise only one notification.
                 if (this._isFilmWidthChanged == value) return;
                 this._isFilmWidthChanged = value;
-                this.OnPropertyChanged(OBJ.IsFilmWidthChanged);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsFilmWidthChanged);
             }
         }
 
@@ -234,7 +234,7 @@ namespace LANROTEC.IBC.Common
                 // property name, ErrorCorrection.
                 if (this._errorCorrec == value) return;
                 this._errorCorrec = value;
-                this.OnPropertyChanged(OBJ.ErrorCorrection);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.ErrorCorrection);
             }
         }
 
@@ -251,7 +251,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._isIBCAuto == value) return;
                 this._isIBCAuto = value;
-                this.OnPropertyChanged(OBJ.IsIBCAuto);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsIBCAuto);
             }
         }
 
@@ -273,7 +273,7 @@ namespace LANROTEC.IBC.Common
                 // does not compute c.
                 if (this._k1 == value) return;
                 this._k1 = value;
-                this.OnPropertyChanged(OBJ.K1);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.K1);
             }
         }
 
@@ -294,7 +294,7 @@ namespace LANROTEC.IBC.Common
                 // 0 whatever K1 is.
                 if (this._k2 == value) return;
                 this._k2 = value;
-                this.OnPropertyChanged(OBJ.K2);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.K2);
             }
         }
 
@@ -311,7 +311,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._k3 == value) return;
                 this._k3 = value;
-                this.OnPropertyChanged(OBJ.K3);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.K3);
             }
         }
 
@@ -330,7 +330,7 @@ namespace LANROTEC.IBC.Common
                 // only stores and notifies, with no recalculation.
                 if (this._l == value) return;
                 this._l = value;
-                this.OnPropertyChanged(OBJ.L);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.L);
             }
         }
 
@@ -347,7 +347,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._bCorra == value) return;
                 this._bCorra = value;
-                this.OnPropertyChanged(OBJ.BubbleCorrA);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.BubbleCorrA);
             }
         }
 
@@ -364,7 +364,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._bCorrb == value) return;
                 this._bCorrb = value;
-                this.OnPropertyChanged(OBJ.BubbleCorrB);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.BubbleCorrB);
             }
         }
 
@@ -381,7 +381,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._bCorrc == value) return;
                 this._bCorrc = value;
-                this.OnPropertyChanged(OBJ.BubbleCorrC);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.BubbleCorrC);
             }
         }
 
@@ -398,7 +398,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._bCorrR == value) return;
                 this._bCorrR = value;
-                this.OnPropertyChanged(OBJ.BubbleCorrR);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.BubbleCorrR);
             }
         }
 
@@ -417,7 +417,7 @@ namespace LANROTEC.IBC.Common
                 // unvalidated, so zero or a negative value is passed through unchanged.
                 if (this._sampleInterval == value) return;
                 this._sampleInterval = value;
-                this.OnPropertyChanged(OBJ.SampleInterval);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.SampleInterval);
             }
         }
 
@@ -435,7 +435,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._area1Set == value) return;
                 this._area1Set = value;
-                this.OnPropertyChanged(OBJ.Area1Set);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area1Set);
             }
         }
 
@@ -452,7 +452,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._area1P == value) return;
                 this._area1P = value;
-                this.OnPropertyChanged(OBJ.Area1P);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area1P);
             }
         }
 
@@ -471,7 +471,7 @@ namespace LANROTEC.IBC.Common
                 // are stored as given. Area1D below follows the same rule.
                 if (this._area1I == value) return;
                 this._area1I = value;
-                this.OnPropertyChanged(OBJ.Area1I);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area1I);
             }
         }
 
@@ -488,7 +488,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._area1D == value) return;
                 this._area1D = value;
-                this.OnPropertyChanged(OBJ.Area1D);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area1D);
             }
         }
 
@@ -505,7 +505,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._area1Di == value) return;
                 this._area1Di = value;
-                this.OnPropertyChanged(OBJ.Area1DI);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area1DI);
             }
         }
 
@@ -522,7 +522,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._adjustFactor == value) return;
                 this._adjustFactor = value;
-                this.OnPropertyChanged(OBJ.AdjustFactor);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.AdjustFactor);
             }
         }
 
@@ -541,7 +541,7 @@ namespace LANROTEC.IBC.Common
                 // may differ.
                 if (this._pidResult == value) return;
                 this._pidResult = value;
-                this.OnPropertyChanged(OBJ.PIDResult);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.PIDResult);
             }
         }
 
@@ -561,7 +561,7 @@ namespace LANROTEC.IBC.Common
                 // 4 = 36. The value is stored only; nothing here derives it.
                 if (this._pidAdjust == value) return;
                 this._pidAdjust = value;
-                this.OnPropertyChanged(OBJ.PIDAdjust);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.PIDAdjust);
             }
         }
 
@@ -578,7 +578,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._inletAirVelocity == value) return;
                 this._inletAirVelocity = value;
-                this.OnPropertyChanged(OBJ.InletAirVelocity);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.InletAirVelocity);
             }
         }
 
@@ -595,7 +595,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._outletAirVelocity == value) return;
                 this._outletAirVelocity = value;
-                this.OnPropertyChanged(OBJ.OutletAirVelocity);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.OutletAirVelocity);
             }
         }
 
@@ -613,7 +613,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._area2Set == value) return;
                 this._area2Set = value;
-                this.OnPropertyChanged(OBJ.Area2Set);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area2Set);
             }
         }
 
@@ -630,7 +630,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._area2P == value) return;
                 this._area2P = value;
-                this.OnPropertyChanged(OBJ.Area2P);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area2P);
             }
         }
 
@@ -648,7 +648,7 @@ namespace LANROTEC.IBC.Common
                 // This has the same unenforced -1 to 1 range as Area1I, and likewise for Area2D.
                 if (this._area2I == value) return;
                 this._area2I = value;
-                this.OnPropertyChanged(OBJ.Area2I);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area2I);
             }
         }
 
@@ -665,7 +665,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._area2D == value) return;
                 this._area2D = value;
-                this.OnPropertyChanged(OBJ.Area2D);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Area2D);
             }
         }
 
@@ -685,7 +685,7 @@ namespace LANROTEC.IBC.Common
                 // numbering.
                 if (this._sensor1DeadZone == value) return;
                 this._sensor1DeadZone = value;
-                this.OnPropertyChanged(OBJ.Sensor1DeadZone);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Sensor1DeadZone);
             }
         }
 
@@ -702,7 +702,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._sensor2DeadZone == value) return;
                 this._sensor2DeadZone = value;
-                this.OnPropertyChanged(OBJ.Sensor2DeadZone);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Sensor2DeadZone);
             }
         }
 
@@ -719,7 +719,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._sensor3DeadZone == value) return;
                 this._sensor3DeadZone = value;
-                this.OnPropertyChanged(OBJ.Sensor3DeadZone);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Sensor3DeadZone);
             }
         }
 
@@ -736,7 +736,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._sensor1Factor == value) return;
                 this._sensor1Factor = value;
-                this.OnPropertyChanged(OBJ.Sensor1Factor);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Sensor1Factor);
             }
         }
 
@@ -753,7 +753,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._sensor2Factor == value) return;
                 this._sensor2Factor = value;
-                this.OnPropertyChanged(OBJ.Sensor2Factor);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Sensor2Factor);
             }
         }
 
@@ -770,7 +770,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._sensor3Factor == value) return;
                 this._sensor3Factor = value;
-                this.OnPropertyChanged(OBJ.Sensor3Factor);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.Sensor3Factor);
             }
         }
 
@@ -790,7 +790,7 @@ namespace LANROTEC.IBC.Common
                 // the property name, so bindings must use IsInletAirMotorError.
                 if (this._isInletAirMotorAlarm == value) return;
                 this._isInletAirMotorAlarm = value;
-                this.OnPropertyChanged(OBJ.IsInletAirMotorError);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsInletAirMotorError);
             }
         }
 
@@ -808,7 +808,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._isOutletAirMotorAlarm == value) return;
                 this._isOutletAirMotorAlarm = value;
-                this.OnPropertyChanged(OBJ.IsOutletAirMotorError);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsOutletAirMotorError);
             }
         }
 
@@ -828,7 +828,7 @@ namespace LANROTEC.IBC.Common
                 // the same time.
                 if (this._isInletAirCommAlarm == value) return;
                 this._isInletAirCommAlarm = value;
-                this.OnPropertyChanged(OBJ.IsInletAirCommError);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsInletAirCommError);
             }
         }
 
@@ -846,7 +846,7 @@ namespace LANROTEC.IBC.Common
             {
                 if (this._isOutletAirCommAlarm == value) return;
                 this._isOutletAirCommAlarm = value;
-                this.OnPropertyChanged(OBJ.IsOutletAirCommError);
+                this.OnPropertyChanged(PropertyChangedEventArgsConstants.IsOutletAirCommError);
             }
         }
         #endregion
