@@ -1,7 +1,7 @@
 using System.ComponentModel;
 
 // ReSharper disable once CheckNamespace
-internal static class r
+internal static class PropertyChangedEventArgsCache
 {
 	/// <summary>
 	/// Cached instances, so raising property changes allocates no new event args.

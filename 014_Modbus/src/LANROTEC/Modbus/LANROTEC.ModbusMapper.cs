@@ -540,7 +540,7 @@ namespace LANROTEC.Modbus
             {
                 if (actUpdateInterval == value) return;
                 actUpdateInterval = value;
-                ar(r.ActUpdateInterval);
+                FirePropertyChanged(PropertyChangedEventArgsCache.ActUpdateInterval);
             }
         }
         public int UpdateInterval = 200;

@@ -27,13 +27,13 @@ namespace LANROTEC.Modbus
 			if (ModbusDataChanged != null) ModbusDataChanged(this, new ModbusDataChangedEventArgs(dataarea, addr, num));
 		}
 
-		private int ap = 0;
+		private int drNeedUpdateCnt = 0;
 
-		private int aq = 0;
+		private int drCnt = 0;
 
 		// ReSharper disable once InconsistentNaming
 		// ReSharper disable once RedundantNameQualifier
-		protected void ar(System.ComponentModel.PropertyChangedEventArgs eventArgs)
+		protected void FirePropertyChanged(System.ComponentModel.PropertyChangedEventArgs eventArgs)
 		{
 			var eh = PropertyChanged;
 			eh?.Invoke(this, eventArgs);
@@ -43,14 +43,14 @@ namespace LANROTEC.Modbus
 		// ReSharper disable once UnusedAutoPropertyAccessor.Global
 		public int DRNeedUpdateCnt
 		{
-			get { return ap; }
+			get { return drNeedUpdateCnt; }
 			// Raises PropertyChanged only when the count actually changes.
 			private set
 			{
-				if (ap != value)
+				if (drNeedUpdateCnt != value)
 				{
-					ap = value;
-					ar(r.DRNeedUpdateCnt);
+					drNeedUpdateCnt = value;
+					FirePropertyChanged(PropertyChangedEventArgsCache.DRNeedUpdateCnt);
 				}
 			}
 		}
@@ -58,13 +58,13 @@ namespace LANROTEC.Modbus
 		// ReSharper disable once UnusedAutoPropertyAccessor.Global
 		public int DRCnt
 		{
-			get { return aq; }
+			get { return drCnt; }
 			private set
 			{
-				if (aq != value)
+				if (drCnt != value)
 				{
-					aq = value;
-					ar(r.DRCnt);
+					drCnt = value;
+					FirePropertyChanged(PropertyChangedEventArgsCache.DRCnt);
 				}
 			}
 		}
