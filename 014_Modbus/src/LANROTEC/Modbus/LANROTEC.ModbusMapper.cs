@@ -87,20 +87,20 @@ namespace LANROTEC.Modbus
         /// </summary>
         private int ParsePacketInClient(TCPConn conn, byte[] inBuf)
         {
-            int other = 0;
+            int usedLen = 0;
             do
             {
                 Pack_Proto p = new Pack_Proto();
-                int journeyLength;
-                if (p.TryParse(inBuf, other, out journeyLength))
+                int packLen;
+                if (p.TryParse(inBuf, usedLen, out packLen))
                 {
                     ParsePacket(conn, p);
-                    other += journeyLength;
+                    usedLen += packLen;
                 }
                 else
                     break;
-            } while (other < inBuf.Length);
-            return other;
+            } while (usedLen < inBuf.Length);
+            return usedLen;
         }
         /// <summary>
         /// Replies whose tranid matches no pending transaction are ignored. After an exception
