@@ -61,8 +61,8 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
                 PollModule.Current.Poll_JustOnce(delegate()
                 {
                     byte[] buf;
-                    this.GetValue(null, 0, memid_bearmark, out buf);
-                    FObjSys.Current.PushObjInfoEx(this, memid_bearmark, buf);
+                    this.GetValue(null, 0, memid_bookmark, out buf);
+                    FObjSys.Current.PushObjInfoEx(this, memid_bookmark, buf);
                 }, this, MARKNO_PUSH_BM);
             }
             else if (e.PropertyName == "BoltIsStable")
@@ -81,7 +81,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
         /// <summary>
         /// Member IDs are part of the wire protocol and must match the client.
         /// </summary>
-        const ushort memid_bearmark = 12;
+        const ushort memid_bookmark = 12;
         const ushort memid_isstables = 13;
 
         public override void GetValue(IFConn from, UInt32 srcid, UInt16 memid, out byte[] infodata)
@@ -125,7 +125,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
                         }.ToBytes();
                         break;
                     }
-                case memid_bearmark:
+                case memid_bookmark:
                     {
                         infodata = new Pack_BM
                         {
