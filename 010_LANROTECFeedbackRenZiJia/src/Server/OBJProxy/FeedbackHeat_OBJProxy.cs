@@ -18,7 +18,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
         public const ushort MARKNO_PUSH_PREHEATS = 7;
         public const ushort MARKNO_PUSH_ERROR = 8;
         public const ushort MARKNO_PUSH_CHECKENABLE = 9;
-        public const ushort MARKNO_PUSH_BM = 10;
+        public const ushort MARKNO_PUSH_ENABLE = 10;
 
         IFeedbackHeat data;
         public FeedbackHeat_OBJProxy(int objsys_idx, IFeedbackHeat data)
@@ -76,8 +76,8 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
             else if (e.PropertyName == "IsAuto")
             {
                 byte[] infodata;
-                GetValue(null, 0, MARKNO_PUSH_BM, out infodata);
-                FObjSys.Current.PushObjInfoEx(this, MARKNO_PUSH_BM, infodata);
+                GetValue(null, 0, MARKNO_PUSH_ENABLE, out infodata);
+                FObjSys.Current.PushObjInfoEx(this, MARKNO_PUSH_ENABLE, infodata);
             }
             else if (e.PropertyName == "HeatsProductName")
             {
@@ -136,7 +136,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
                         infodata = pk.ToBytes();
                         break;
                     }
-                case MARKNO_PUSH_BM:
+                case MARKNO_PUSH_ENABLE:
                     {
                         FEEDBACK_OBJ_INTERFACE.Pack_Enable pk = new FEEDBACK_OBJ_INTERFACE.Pack_Enable();
                         pk.enable = data.IsAuto;
