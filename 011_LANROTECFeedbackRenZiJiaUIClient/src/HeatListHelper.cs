@@ -215,7 +215,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
             // Nothing to search until a snapshot has arrived.
             if (Org_ThickPercentDiff == null) return;
             double maxhtr = -1;
-            int oldOrgBoltNo = OrgBoltNo;
+            int bestOrgBoltNo = OrgBoltNo;
             for (int i = 0; i < NBolts; i++)
             {
                 // Cycles 1..NBolts with wrap-around, so after NBolts steps every offset has been
@@ -229,16 +229,16 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
                 if (CurrHeatThickR > maxhtr)
                 {
                     maxhtr = CurrHeatThickR;
-                    oldOrgBoltNo = OrgBoltNo;
+                    bestOrgBoltNo = OrgBoltNo;
                 }
             }
-            OrgBoltNo = oldOrgBoltNo;
+            OrgBoltNo = bestOrgBoltNo;
 
             // The angle pass keeps the best correlation from the bolt pass, so an angle is taken
             // only if it beats it.
             double min = 300;
             double max = 358;
-            double oldRAngle = RAngle;
+            double bestRAngle = RAngle;
             for (double r = min; r < max; r += 1.0)
             {
                 RAngle = r;
@@ -246,10 +246,10 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
                 if (CurrHeatThickR > maxhtr)
                 {
                     maxhtr = CurrHeatThickR;
-                    oldRAngle = RAngle;
+                    bestRAngle = RAngle;
                 }
             }
-            RAngle = oldRAngle;
+            RAngle = bestRAngle;
             UpdateD();
 
             // Pushes the fitted factor to the heat cell's Kp through the binding set in Init.
