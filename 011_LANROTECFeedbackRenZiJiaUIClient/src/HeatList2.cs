@@ -103,7 +103,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
                 }
             };
 
-            PropertyChanged += new PropertyChangedEventHandler(HeatListHelper_PropertyChanged);
+            PropertyChanged += new PropertyChangedEventHandler(HeatList2_PropertyChanged);
             Clear(mFeedback.NBolts, mFeedback.ChannelCnt);
         }
 
@@ -132,7 +132,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
         /// refreshes once the record arrives. Invalid bookmarks are silently ignored, which leaves
         /// the old data shown.
         /// </summary>
-        void HeatListHelper_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void HeatList2_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Bookmark1")
             {
