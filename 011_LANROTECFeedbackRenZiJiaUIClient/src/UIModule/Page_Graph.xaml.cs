@@ -403,7 +403,6 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client.UIModule
         {
             // Points holding the shared null marker value are added but flagged empty, so the
             // chart shows a gap at that channel while later points keep their index.
-            int msgType = (int)Misc.MyBase.NULL_VALUE;
             double timeUint = 1;
             chart1.Series[series_string].Points.Clear();
             for (int i = 0; i < datas.Count(); i++)
@@ -412,7 +411,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client.UIModule
                 // matches the data index.
                 chart1.Series[series_string].Points.AddXY((1 + i), datas[i] / timeUint);
                 DataPoint punt = chart1.Series[series_string].Points[i];
-                if (datas[i] == msgType)
+                if (datas[i] == Misc.MyBase.NULL_VALUE)
                     punt.IsEmpty = true;
                 else
                     punt.IsEmpty = false;
@@ -655,11 +654,10 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client.UIModule
         {
             // The navigation service is read from application properties. If it is absent, the
             // settings page is not opened.
-            var mainwindow = Application.Current.Properties["NavigationService"] as NavigationService;
-            if (mainwindow != null)
+            var ns = Application.Current.Properties["NavigationService"] as NavigationService;
+            if (ns != null)
             {
-                Page_Setup ps = new Page_Setup();
-                mainwindow.Navigate(ps);
+                ns.Navigate(new Page_Setup());
             }
         }
 
