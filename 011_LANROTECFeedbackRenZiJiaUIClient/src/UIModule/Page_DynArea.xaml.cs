@@ -159,8 +159,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client.UIModule
             System.Windows.Navigation.NavigationService service = System.Windows.Application.Current.Properties["NavigationService"] as System.Windows.Navigation.NavigationService;
             if (service != null)
             {
-                Page_ErrorTable e404 = new Page_ErrorTable();
-                service.Navigate(e404);
+                service.Navigate(new Page_ErrorTable());
                 return;
             }
             return;
