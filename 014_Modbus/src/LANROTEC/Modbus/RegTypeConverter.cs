@@ -82,8 +82,7 @@ namespace LANROTEC.Modbus
 
             case REG_TYPE.FLOAT:
             {
-                var r = (float)t;
-                data = BitConverter.GetBytes(r);
+                data = BitConverter.GetBytes(t);
                 // Low word first, matching ToObject.
                 return new[] { (ushort)((data[1] << 8) | (data[0])), (ushort)((data[3] << 8) | (data[2])) };
             }
