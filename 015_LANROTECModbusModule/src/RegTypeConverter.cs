@@ -95,8 +95,7 @@ namespace LANROTEC.ModbusModule
                     }
                 case REG_TYPE.FLOAT:
                     {
-                        float v = (float)fdata;
-                        b = BitConverter.GetBytes(v);
+                        b = BitConverter.GetBytes(fdata);
                         return new ushort[] 
                         { 
                              (ushort)((b[1] << 8) | b[0]),
