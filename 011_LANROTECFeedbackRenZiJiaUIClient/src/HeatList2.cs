@@ -139,8 +139,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
                 if(IsValidBM(Bookmark1))
                 mHeatBuf.GetHeatsData(Bookmark1, (s, retdata) =>
                 {
-                    var t = retdata as LanrotecData_FeedbackHeat;
-                    _flydata1 = t;
+                    _flydata1 = retdata as LanrotecData_FeedbackHeat;
                     UpdateOrg(_flydata1, flydata1, ThickPercents[0], Heats[0]);
                     NotifyPropertyChanged("Data1");
                     UpdateD_Notify();
@@ -151,8 +150,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
                 if (IsValidBM(Bookmark2))
                     mHeatBuf.GetHeatsData(Bookmark2, (s, retdata) =>
                 {
-                    var t = retdata as LanrotecData_FeedbackHeat;
-                    _flydata2 = t;
+                    _flydata2 = retdata as LanrotecData_FeedbackHeat;
                     UpdateOrg(_flydata2, flydata2, ThickPercents[1], Heats[1]);
                     NotifyPropertyChanged("Data2");
                     UpdateD_Notify();
