@@ -19,8 +19,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client.UIModule
         {
             // Saves whatever the bound controls have already written into the shared SysParam
             // instance.
-            var sysparam = SysParam.Current;
-            sysparam.Save();
+            SysParam.Current.Save();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
