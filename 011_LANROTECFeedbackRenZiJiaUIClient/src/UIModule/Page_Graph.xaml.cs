@@ -341,8 +341,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client.UIModule
         {
             // The cursor position is truncated to an integer, so 3.7 selects channel 3. The value
             // is not checked against the channel count here.
-            int boltno = (int)e.NewPosition;
-            SelectBoltNo = boltno;
+            SelectBoltNo = (int)e.NewPosition;
         }
 
         void MHeatBuf_PropertyChanged(object sender, PropertyChangedEventArgs e)
