@@ -29,7 +29,7 @@ namespace LANROTEC.FeedbackRenZiJia.Client
 		{
             // This server ID must match the ID the remote object is registered under. A different
             // value sends every request to some other object, or to none.
-            mServerID = 2031618;
+            mServerID = OBJ_INTERFACE_ID.FEEDBACK_ID;
         }
 		#endregion
 

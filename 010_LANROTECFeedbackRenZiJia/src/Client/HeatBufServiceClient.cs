@@ -32,7 +32,7 @@ namespace LANROTEC.FeedbackRenZiJia.Client
         {
             // This must match the remote heat buffer object's server ID, in the same way as the
             // feedback client's ID.
-            mServerID = 2031620;
+            mServerID = OBJ_INTERFACE_ID.HEATBUF_ID;
         }
         #endregion
 

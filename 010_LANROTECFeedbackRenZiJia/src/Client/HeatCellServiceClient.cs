@@ -228,7 +228,7 @@ namespace LANROTEC.FeedbackRenZiJia.Client
         {
             // This fixed server object ID must match the heat cell object registered on the
             // server.
-            mServerID = 2031621;
+            mServerID = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.HEATCELL_ID;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace LANROTEC.FeedbackRenZiJia.Client
         {
             // This fixed server object ID must match the snapshot buffer object registered on the
             // server.
-            mServerID = 2031619;
+            mServerID = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.SNAPSHOT_ID;
         }
 
 

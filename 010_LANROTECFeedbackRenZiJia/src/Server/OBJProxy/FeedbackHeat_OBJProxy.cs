@@ -24,7 +24,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
         public FeedbackHeat_OBJProxy(int objsys_idx, IFeedbackHeat data)
             : base(objsys_idx)
         {
-            this.ID = 2031618;
+            this.ID = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.FEEDBACK_ID;
             this.data = data;
             this.data.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(data_PropertyChanged);
         }

@@ -22,7 +22,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
             : base(objsys_idx)
         {
             // Fixed object ID that clients address; it must stay unique and match the client side.
-            ID = 2031620;//接口对象
+            ID = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.HEATBUF_ID;//接口对象
             this.data = data;
             this.data.PropertyChanged += new PropertyChangedEventHandler(data_PropertyChanged);
         }

@@ -24,7 +24,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
             : base(objsys_idx)
         {
             // Fixed object ID that clients address; it must match the client side.
-            ID = 2031621;//接口对象
+            ID = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.HEATCELL_ID;//接口对象
             this.data = data;
             this.data.PropertyChanged += new PropertyChangedEventHandler(data_PropertyChanged);
         }

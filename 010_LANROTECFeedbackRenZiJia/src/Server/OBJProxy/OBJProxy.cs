@@ -19,14 +19,14 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
         {
             var g = gage;
             mServerOBJProxy = new Server_OBJProxy(objsys_idx, g.mServer);
-            // Object IDs 2031622 and 2032384 are fixed here and must match what clients request.
-            mRemoteHistoryOBJProxy = new LANROTEC.Thick.RemoteHistory.RemoteHistory_OBJProxy(objsys_idx, 2031622, g.mfeedback.mHeatBuf.mHistory);
+            // Object IDs REMOTEHISTORY_ID and WARNING_OBJ_ID are fixed here and must match what clients request.
+            mRemoteHistoryOBJProxy = new LANROTEC.Thick.RemoteHistory.RemoteHistory_OBJProxy(objsys_idx, LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.REMOTEHISTORY_ID, g.mfeedback.mHeatBuf.mHistory);
             mFeedbackOBJProxy = new FeedbackHeat_OBJProxy(objsys_idx, g.mfeedback);
             mBufOBJProxy = new HeatBuf_OBJProxy(objsys_idx, g.mfeedback.mHeatBuf);
             mCellOBJProxy = new HeatCell_OBJProxy(objsys_idx, g.mfeedback.mHeatCell);
             mSnapShotOBJProxy = new SnapShotBuf_OBJProxy(objsys_idx, g.mfeedback.mSnapShotBuf);
 
-            mWarnSystemOBJProxy = new LANROTEC.OBJComponents.Server.OBJProxy.WarningSystem_OBJProxy(objsys_idx, 2032384, g.mfeedback.mWarning);
+            mWarnSystemOBJProxy = new LANROTEC.OBJComponents.Server.OBJProxy.WarningSystem_OBJProxy(objsys_idx, LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.WARNING_OBJ_ID, g.mfeedback.mWarning);
             
             // Starts listening on every interface at the configured port; only the server proxy's
             // ID is passed in this list.

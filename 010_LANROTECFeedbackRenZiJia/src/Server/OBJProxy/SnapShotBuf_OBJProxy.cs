@@ -17,7 +17,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server.OBJProxy
             : base(objsys_idx)
         {
             // Fixed object ID that clients address; it must match the client side.
-            ID = 2031619;//接口对象
+            ID = LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.SNAPSHOT_ID;//接口对象
             this.data = data;
         }
 
