@@ -579,7 +579,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
                 });
 
             // Warning client registers several IDs, so GetIDs is connected instead of a single ID.
-            mWarningService = new LANROTEC.OBJComponents.Client.WarningServiceClient(2032384);
+            mWarningService = new LANROTEC.OBJComponents.Client.WarningServiceClient(LANROTEC.FeedbackRenZiJia.OBJ_INTERFACE.OBJ_INTERFACE_ID.WARNING_OBJ_ID);
             FObjSys.Current.Connect_to_Another_OBJSys(SysParam.Current.ServerEP,
                 mWarningService.GetIDs());
 
