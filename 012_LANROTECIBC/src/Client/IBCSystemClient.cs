@@ -58,9 +58,8 @@ namespace LANROTEC.IBC.Client
         IFConn mConn;
         public IBCSystemClient()
         {
-            // The server object id is built from two fields: 0x1F shifted into the high 16 bits,
-            // plus 0x20<<4 = 0x200, giving 0x1F0200. The sync client uses this value + 1.
-            mServerID = (0x1F << 16) + (0x20 << 4); //Server 端的 OS_id 填在這邊!
+            // The server object id is IBC_OBJ_ID (0x1F0200). The sync client uses this value + 1.
+            mServerID = OBJ_INTERFACE.OBJ_INTERFACE.IBC_OBJ_ID; //Server 端的 OS_id 填在這邊!
             this.syncPropServiceClient =
                 new SyncPropServiceClient
                 (
@@ -71,12 +70,12 @@ namespace LANROTEC.IBC.Client
             // Item is registered under the name "Item" here too, so both the server sync and the
             // PLC proxy write into the same object.
             this.PLCos = new PLCProxySystemServiceClient
-            ((0x1F << 16) + (0x21 << 4) /* 機台 id */,
+            (OBJ_INTERFACE.OBJ_INTERFACE.IBC_OBJ_PLCOS_ID /* 機台 id */,
                 new Dictionary<string, INotifyPropertyChanged>() { { "Item", Item } }); //機構裡面要被Syc到的物件
             this.CtrlList =
                new BufferServiceClient<LanrotecData_IBCCtrl>
                (
-                   (0x1F << 16) + (0x22 << 4) /* 機台 id */
+                   OBJ_INTERFACE.OBJ_INTERFACE.IBC_OBJ_CTRLLIST_ID /* 機台 id */
                );
 
         }
