@@ -581,7 +581,7 @@ namespace LANROTEC.FeedbackRenZiJia.Server
             PollModule.Current.Poll_JustOnce(() =>
             {
                LoadHeatsLast();
-            }, this, 2);
+            }, this, MARKNO_LOAD);
          }
          else if (e.PropertyName == "NBolts")
          {
