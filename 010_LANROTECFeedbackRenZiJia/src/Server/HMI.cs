@@ -74,11 +74,11 @@ namespace LANROTEC.FeedbackRenZiJia.Server
 
         void RegToPropertyNameInit()
         {
-            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.Coil, 0, 1, "HasElectricity"));
-            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.Coil, 1, 1, "HasFan"));
-            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.HoldRegister, 0, 1, "ChannelCnt"));
-            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.HoldRegister, 1, 1, "HeatUpdate"));
-            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.HoldRegister, 2, 1, "CurrUpdate"));
+            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.Coil, ADDR_M_HasElectricCurrent, 1, "HasElectricity"));
+            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.Coil, ADDR_M_HasFan, 1, "HasFan"));
+            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.HoldRegister, ADDR_D_ChannelCnt, 1, "ChannelCnt"));
+            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.HoldRegister, ADDR_D_HeatUpdate, 1, "HeatUpdate"));
+            rpn.Add(new RegToPropertyName(PLCRegister.RegChangedEventArgs.REG_TYPE.HoldRegister, ADDR_D_CurrUpdate, 1, "CurrUpdate"));
         }
 
         #region Command
