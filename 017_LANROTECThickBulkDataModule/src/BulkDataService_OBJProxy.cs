@@ -88,13 +88,13 @@ namespace LANROTEC.Thick.BulkDataModule
                 // rather than when the event fires. The latest values are therefore sent.
                 PollModule.Current.Poll_JustOnce(() =>
                     {
-                        byte[] i2;
+                        byte[] bytes;
                         // Reuses GetValue with a null connection; GET_PARAMS does not look at from
                         // or srcid.
-                        GetValue(null, 0, BULKDATA_OBJ_INTERFACE.GET_PARAMS, out i2);
+                        GetValue(null, 0, BULKDATA_OBJ_INTERFACE.GET_PARAMS, out bytes);
                         // Pushed under GET_PARAMS, which has the same value (15) as PUSH_PARAMS,
                         // so clients treat both the same way.
-                        CurrObjSys.PushObjInfoEx(this, BULKDATA_OBJ_INTERFACE.GET_PARAMS, i2);
+                        CurrObjSys.PushObjInfoEx(this, BULKDATA_OBJ_INTERFACE.GET_PARAMS, bytes);
                     }, this, MARKNO_PUSH_PARAMS);
             }
         }
@@ -134,14 +134,14 @@ namespace LANROTEC.Thick.BulkDataModule
             {
                 case BULKDATA_OBJ_INTERFACE.CALL_PUSH_NEWFRAMEDATA:
                     {
-                        BULKDATA_OBJ_INTERFACE.Pack_CallPushNewFrameDataParam i2 = new BULKDATA_OBJ_INTERFACE.Pack_CallPushNewFrameDataParam();
-                        if (!i2.TryParse(infodata))
+                        BULKDATA_OBJ_INTERFACE.Pack_CallPushNewFrameDataParam pack = new BULKDATA_OBJ_INTERFACE.Pack_CallPushNewFrameDataParam();
+                        if (!pack.TryParse(infodata))
                             break;
 
                         // The ConnContext travels through the service as AsyncState, so the reply
                         // is routed to the caller's connection, source id and magic. The same
                         // context lets ClosePush match the subscription later.
-                        mBulkData.PushNewFrameData(i2, (AsyncState, retData) =>
+                        mBulkData.PushNewFrameData(pack, (AsyncState, retData) =>
                         {
                             ConnContext cc = (ConnContext)AsyncState;
 
@@ -155,23 +155,23 @@ namespace LANROTEC.Thick.BulkDataModule
                     }
                 case BULKDATA_OBJ_INTERFACE.CALL_CLOSE_PUSH_NEWFRAMEDATA:
                     {
-                        BULKDATA_OBJ_INTERFACE.Pack_CallClosePushNewFrameData i2 = new BULKDATA_OBJ_INTERFACE.Pack_CallClosePushNewFrameData();
-                        if (!i2.TryParse(infodata))
+                        BULKDATA_OBJ_INTERFACE.Pack_CallClosePushNewFrameData pack = new BULKDATA_OBJ_INTERFACE.Pack_CallClosePushNewFrameData();
+                        if (!pack.TryParse(infodata))
                             break;
 
                         // Closing reuses a new ConnContext built from the same connection; the
                         // service must match subscriptions by connection and mask, not by context
                         // identity.
-                        mBulkData.ClosePushNewFrameData(i2, new ConnContext(from, srcid, magic));
+                        mBulkData.ClosePushNewFrameData(pack, new ConnContext(from, srcid, magic));
                         break;
                     }
                 case BULKDATA_OBJ_INTERFACE.CALL_GET_FRAMEDATA:
                     {
-                        BULKDATA_OBJ_INTERFACE.Pack_CallGetFrameDataParam i2 = new BULKDATA_OBJ_INTERFACE.Pack_CallGetFrameDataParam();
-                        if (!i2.TryParse(infodata))
+                        BULKDATA_OBJ_INTERFACE.Pack_CallGetFrameDataParam pack = new BULKDATA_OBJ_INTERFACE.Pack_CallGetFrameDataParam();
+                        if (!pack.TryParse(infodata))
                             break;
 
-                        mBulkData.GetFrameData(i2, (AsyncState, retData) =>
+                        mBulkData.GetFrameData(pack, (AsyncState, retData) =>
                         {
                             ConnContext cc = (ConnContext)AsyncState;
 
@@ -183,20 +183,20 @@ namespace LANROTEC.Thick.BulkDataModule
                     break;
                 case BULKDATA_OBJ_INTERFACE.CALL_CLOSE_PUSH_FRAMEDATA:
                     {
-                        BULKDATA_OBJ_INTERFACE.Pack_CallClosePushFrameData i2 = new BULKDATA_OBJ_INTERFACE.Pack_CallClosePushFrameData();
-                        if (!i2.TryParse(infodata))
+                        BULKDATA_OBJ_INTERFACE.Pack_CallClosePushFrameData pack = new BULKDATA_OBJ_INTERFACE.Pack_CallClosePushFrameData();
+                        if (!pack.TryParse(infodata))
                             break;
 
-                        mBulkData.ClosePushFrameData(i2, new ConnContext(from,srcid,magic));
+                        mBulkData.ClosePushFrameData(pack, new ConnContext(from,srcid,magic));
                         break;
                     }
                 case BULKDATA_OBJ_INTERFACE.CALL_GET_TRENDDATA:
                     {
-                        BULKDATA_OBJ_INTERFACE.Pack_CallGetTrendDataParam i2 = new BULKDATA_OBJ_INTERFACE.Pack_CallGetTrendDataParam();
-                        if (!i2.TryParse(infodata))
+                        BULKDATA_OBJ_INTERFACE.Pack_CallGetTrendDataParam pack = new BULKDATA_OBJ_INTERFACE.Pack_CallGetTrendDataParam();
+                        if (!pack.TryParse(infodata))
                             break;
 
-                        mBulkData.GetTrendData(i2, (AsyncState, retData) =>
+                        mBulkData.GetTrendData(pack, (AsyncState, retData) =>
                             {
                                 ConnContext cc = (ConnContext)AsyncState;
 
@@ -208,11 +208,11 @@ namespace LANROTEC.Thick.BulkDataModule
                     }
                 case BULKDATA_OBJ_INTERFACE.CALL_CLOSE_PUSH_TRENDDATA:
                     {
-                        BULKDATA_OBJ_INTERFACE.Pack_CallClosePushTrendData i2 = new BULKDATA_OBJ_INTERFACE.Pack_CallClosePushTrendData();
-                        if (!i2.TryParse(infodata))
+                        BULKDATA_OBJ_INTERFACE.Pack_CallClosePushTrendData pack = new BULKDATA_OBJ_INTERFACE.Pack_CallClosePushTrendData();
+                        if (!pack.TryParse(infodata))
                             break;
 
-                        mBulkData.ClosePushTrendData(i2, new ConnContext(from, srcid, magic));
+                        mBulkData.ClosePushTrendData(pack, new ConnContext(from, srcid, magic));
 
                         break;
                     }
@@ -222,11 +222,11 @@ namespace LANROTEC.Thick.BulkDataModule
                     break;
                 case BULKDATA_OBJ_INTERFACE.CALL_GET_FRAMEDATAMIX:
                     {
-                        Pack_CallGetFrameDataMixRequest i2 = new Pack_CallGetFrameDataMixRequest();
-                        if (!i2.TryParse(infodata))
+                        Pack_CallGetFrameDataMixRequest pack = new Pack_CallGetFrameDataMixRequest();
+                        if (!pack.TryParse(infodata))
                             break;
 
-                        mBulkData.GetFrameDataMix(i2, (AsyncState, retData) =>
+                        mBulkData.GetFrameDataMix(pack, (AsyncState, retData) =>
                         {
                             ConnContext cc = (ConnContext)AsyncState;
 
@@ -238,17 +238,17 @@ namespace LANROTEC.Thick.BulkDataModule
                     }
                 case BULKDATA_OBJ_INTERFACE.CALL_CLOSE_PUSH_FRAMEDATAMIX:
                     {
-                        Pack_CallClosePushFrameDataMixRequest i2 = new Pack_CallClosePushFrameDataMixRequest();
-                        if (!i2.TryParse(infodata))
+                        Pack_CallClosePushFrameDataMixRequest pack = new Pack_CallClosePushFrameDataMixRequest();
+                        if (!pack.TryParse(infodata))
                             break;
 
-                        mBulkData.ClosePushFrameDataMix(i2, new ConnContext(from,srcid,magic));
+                        mBulkData.ClosePushFrameDataMix(pack, new ConnContext(from,srcid,magic));
 
                         break;
                     }
                 case BULKDATA_OBJ_INTERFACE.CALL_GET_LIST_NEW_10:
                     {
-                        BULKDATA_OBJ_INTERFACE.Pack_CallGetListReponse i2 = new BULKDATA_OBJ_INTERFACE.Pack_CallGetListReponse();
+                        BULKDATA_OBJ_INTERFACE.Pack_CallGetListReponse pack = new BULKDATA_OBJ_INTERFACE.Pack_CallGetListReponse();
 
                         // Newest-10 split: with 25 frames this returns frames 15..24, and
                         // CALL_GET_LIST_OTHER returns 0..14. Together the two calls cover the
@@ -259,25 +259,25 @@ namespace LANROTEC.Thick.BulkDataModule
                             // Fewer than 10 frames returns them all; an empty store returns an
                             // empty list, not a dropped reply.
                             if (cnt > 10) cnt = 10;
-                            i2.list.AddRange(mBulkData.Datas.Skip(mBulkData.Datas.Count - cnt));
+                            pack.list.AddRange(mBulkData.Datas.Skip(mBulkData.Datas.Count - cnt));
                         }
 
-                        CurrObjSys.PushCallFunctionEx(from, srcid, ID, magic, funcid, i2.ToBytes());
+                        CurrObjSys.PushCallFunctionEx(from, srcid, ID, magic, funcid, pack.ToBytes());
                         break;
                     }
                 case BULKDATA_OBJ_INTERFACE.CALL_GET_LIST_OTHER:
                     {
-                        BULKDATA_OBJ_INTERFACE.Pack_CallGetListReponse i2 = new BULKDATA_OBJ_INTERFACE.Pack_CallGetListReponse();
+                        BULKDATA_OBJ_INTERFACE.Pack_CallGetListReponse pack = new BULKDATA_OBJ_INTERFACE.Pack_CallGetListReponse();
 
                         int cnt = mBulkData.Datas.Count;
                         // With 10 or fewer frames there is nothing outside the newest 10, so the
                         // list is empty.
                         if (cnt > 10)
                         {
-                            i2.list.AddRange(mBulkData.Datas.Take(cnt - 10));
+                            pack.list.AddRange(mBulkData.Datas.Take(cnt - 10));
                         }
 
-                        CurrObjSys.PushCallFunctionEx(from, srcid, ID, magic, funcid, i2.ToBytes());
+                        CurrObjSys.PushCallFunctionEx(from, srcid, ID, magic, funcid, pack.ToBytes());
                         break;
                     }
                 default:
@@ -295,12 +295,12 @@ namespace LANROTEC.Thick.BulkDataModule
             switch (memid)
             {
                 case BULKDATA_OBJ_INTERFACE.GET_PARAMS:
-                    BULKDATA_OBJ_INTERFACE.Pack_Params i2 = new BULKDATA_OBJ_INTERFACE.Pack_Params();
-                    i2.count = mBulkData.Count;
-                    i2.currentbookmark = mBulkData.CurrentBookmark;
-                    i2.nbolts = mBulkData.NBolts;
-                    i2.boltNo1st = mBulkData.BoltNo1st;
-                    infodata = i2.ToBytes();
+                    BULKDATA_OBJ_INTERFACE.Pack_Params pack = new BULKDATA_OBJ_INTERFACE.Pack_Params();
+                    pack.count = mBulkData.Count;
+                    pack.currentbookmark = mBulkData.CurrentBookmark;
+                    pack.nbolts = mBulkData.NBolts;
+                    pack.boltNo1st = mBulkData.BoltNo1st;
+                    infodata = pack.ToBytes();
                     break;
             }
         }
