@@ -410,7 +410,7 @@ namespace LANROTEC.Thick.BulkDataModule
                 // Asks for the parameters and both frame lists, then subscribes to pushed info.
                 // The replies arrive in PushGetValue, PushCallFunction and PushInfo.
                 this.CurrObjSys.GetValueEx(this.mConn, this.mServerID, this.ID
-                    , BULKDATA_OBJ_INTERFACE.infoID_Params);
+                    , BULKDATA_OBJ_INTERFACE.GET_PARAMS);
                 this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID
                     , BULKDATA_OBJ_INTERFACE.funID_RequestList, null);
                 this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID
@@ -504,7 +504,7 @@ namespace LANROTEC.Thick.BulkDataModule
         {
             switch (memid)
             {
-                case BULKDATA_OBJ_INTERFACE.infoID_Params:
+                case BULKDATA_OBJ_INTERFACE.GET_PARAMS:
                     {
                         var param = new BULKDATA_OBJ_INTERFACE.Pack_Params();
                         if (!param.TryParse(infodata)) return;
@@ -527,7 +527,7 @@ namespace LANROTEC.Thick.BulkDataModule
             {
                 // A pushed parameter update is handled exactly like a reply to GetValueEx.
                 case BULKDATA_OBJ_INTERFACE.infoID_Params:
-                    PushGetValue(from, srcid, BULKDATA_OBJ_INTERFACE.infoID_Params, infodata);
+                    PushGetValue(from, srcid, BULKDATA_OBJ_INTERFACE.GET_PARAMS, infodata);
                     break;
                 // A pushed change carries one frame, or null, and goes through the single-frame
                 // AddList.

@@ -92,9 +92,7 @@ namespace LANROTEC.Thick.BulkDataModule
                         // Reuses GetValue with a null connection; GET_PARAMS does not look at from
                         // or srcid.
                         GetValue(null, 0, BULKDATA_OBJ_INTERFACE.GET_PARAMS, out bytes);
-                        // Pushed under GET_PARAMS, which has the same value (15) as PUSH_PARAMS,
-                        // so clients treat both the same way.
-                        CurrObjSys.PushObjInfoEx(this, BULKDATA_OBJ_INTERFACE.GET_PARAMS, bytes);
+                        CurrObjSys.PushObjInfoEx(this, BULKDATA_OBJ_INTERFACE.PUSH_PARAMS, bytes);
                     }, this, MARKNO_PUSH_PARAMS);
             }
         }
