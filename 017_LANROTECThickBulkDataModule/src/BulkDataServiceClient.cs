@@ -296,7 +296,7 @@ namespace LANROTEC.Thick.BulkDataModule
         /// </summary>
         public void GetFrameData(BULKDATA_OBJ_INTERFACE.Pack_CallGetFrameDataParam param, AsyncCBHandler AsyncDelegate, Object AsyncState)
         {
-            this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID, (ushort)BULKDATA_OBJ_INTERFACE.funID_GetFrameData, param.ToBytes());
+            this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID, BULKDATA_OBJ_INTERFACE.funID_GetFrameData, param.ToBytes());
 
             var dr = new DataRequest() { Param = param, AsyncState = AsyncState, AsyncDelegate = AsyncDelegate };
             if (!dataRequestList.Exists(_dr => _dr.Equals(dr)))
@@ -311,14 +311,14 @@ namespace LANROTEC.Thick.BulkDataModule
         /// </summary>
         public void ClosePushFrameData(BULKDATA_OBJ_INTERFACE.Pack_CallClosePushFrameData param, Object AsyncState)
         {
-            FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID, this.ID, (ushort)BULKDATA_OBJ_INTERFACE.funID_ClosePushFrameData, param.ToBytes());
+            FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID, this.ID, BULKDATA_OBJ_INTERFACE.funID_ClosePushFrameData, param.ToBytes());
 
             var dr = new DataRequest() { Param = param, AsyncState = AsyncState };
             dataRequestList.Remove(dr);
         }
         public void GetTrendData(BULKDATA_OBJ_INTERFACE.Pack_CallGetTrendDataParam param, AsyncCBHandler AsyncDelegate, Object AsyncState)
         {
-            this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID, (ushort)BULKDATA_OBJ_INTERFACE.funID_GetTrendData, param.ToBytes());
+            this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID, BULKDATA_OBJ_INTERFACE.funID_GetTrendData, param.ToBytes());
 
             var dr = new DataRequest() { Param = param, AsyncState = AsyncState, AsyncDelegate = AsyncDelegate };
             if (!dataRequestList.Exists(_dr => _dr.Equals(dr)))
@@ -328,14 +328,14 @@ namespace LANROTEC.Thick.BulkDataModule
         }
         public void ClosePushTrendData(BULKDATA_OBJ_INTERFACE.Pack_CallClosePushTrendData param, Object AsyncState)
         {
-            FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID, this.ID, (ushort)BULKDATA_OBJ_INTERFACE.funID_ClosePushTrendData, param.ToBytes());
+            FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID, this.ID, BULKDATA_OBJ_INTERFACE.funID_ClosePushTrendData, param.ToBytes());
 
             var dr = new DataRequest() { Param = param, AsyncState = AsyncState };
             dataRequestList.Remove(dr);
         }
         public void PushNewFrameData(BULKDATA_OBJ_INTERFACE.Pack_CallPushNewFrameDataParam param, AsyncCBHandler AsyncDelegate, Object AsyncState)
         {
-            this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID, (ushort)BULKDATA_OBJ_INTERFACE.funID_PushNewFrameData, param.ToBytes());
+            this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID, BULKDATA_OBJ_INTERFACE.funID_PushNewFrameData, param.ToBytes());
 
             var dr = new DataRequest() { Param = param, AsyncState = AsyncState, AsyncDelegate = AsyncDelegate };
             if (!dataRequestList.Exists(_dr => _dr.Equals(dr)))
@@ -345,14 +345,14 @@ namespace LANROTEC.Thick.BulkDataModule
         }
         public void ClosePushNewFrameData(BULKDATA_OBJ_INTERFACE.Pack_CallClosePushNewFrameData param, Object AsyncState)
         {
-            FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID, this.ID, (ushort)BULKDATA_OBJ_INTERFACE.funID_ClosePushNewFrameData, param.ToBytes());
+            FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID, this.ID, BULKDATA_OBJ_INTERFACE.funID_ClosePushNewFrameData, param.ToBytes());
 
             var dr = new DataRequest() { Param = param, AsyncState = AsyncState };
             dataRequestList.Remove(dr);
         }
         public void GetFrameDataMix(Pack_CallGetFrameDataMixRequest param, AsyncCBHandler AsyncDelegate, Object AsyncState)
         {
-            this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID, (ushort)BULKDATA_OBJ_INTERFACE.funID_GetFrameData2, param.ToBytes());
+            this.CurrObjSys.CallFunctionEx(this.mConn, this.mServerID, this.ID, BULKDATA_OBJ_INTERFACE.funID_GetFrameData2, param.ToBytes());
 
             var dr = new DataRequest() { Param = param, AsyncState = AsyncState, AsyncDelegate = AsyncDelegate };
             if (!dataRequestList.Exists(_dr => _dr.Equals(dr)))
@@ -362,7 +362,7 @@ namespace LANROTEC.Thick.BulkDataModule
         }
         public void ClosePushFrameDataMix(Pack_CallClosePushFrameDataMixRequest param, Object AsyncState)
         {
-            FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID, this.ID, (ushort)BULKDATA_OBJ_INTERFACE.funID_ClosePushFrameData2, param.ToBytes());
+            FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID, this.ID, BULKDATA_OBJ_INTERFACE.funID_ClosePushFrameData2, param.ToBytes());
 
             var dr = new DataRequest() { Param = param, AsyncState = AsyncState };
             dataRequestList.Remove(dr);
@@ -375,7 +375,7 @@ namespace LANROTEC.Thick.BulkDataModule
         public void Clear()
         {
             FObjSys.Current.CallFunctionEx(this.mConn, this.mServerID
-                , this.ID, (UInt16)BULKDATA_OBJ_INTERFACE.funID_ClearAll, null/*参数为空*/);
+                , this.ID, BULKDATA_OBJ_INTERFACE.funID_ClearAll, null/*参数为空*/);
         }
         /// <summary>
         /// Drops matching subscriptions locally only. No close call is sent to the server, so
