@@ -264,7 +264,7 @@ namespace LANROTEC.Thick.BulkDataModule
         /// The default server ID is passed through unchanged to the id constructor.
         /// </summary>
         public BulkDataServiceClient()
-            : this(0x003c0001)
+            : this(BULKDATA_OBJ_INTERFACE.ID)
         {
 
         }
