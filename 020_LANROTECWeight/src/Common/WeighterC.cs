@@ -1601,34 +1601,25 @@ namespace LANROTEC.Weight.Common {
             }
         }
 
-        /// <summary>
-        /// The field name carries a "_Have" suffix, but the string is "IsErrorOfBlender2", which
-        /// matches the property. The string is what bindings see, so the field name does not matter
-        /// to them.
-        /// </summary>
-        static PropertyChangedEventArgs _IsErrorOfBlender2_HavePropertyChangedEventArgs = new PropertyChangedEventArgs("IsErrorOfBlender2");
+        static PropertyChangedEventArgs _IsErrorOfBlender2PropertyChangedEventArgs = new PropertyChangedEventArgs("IsErrorOfBlender2");
         bool _IsErrorOfBlender2;
         public bool IsErrorOfBlender2 {
             get => _IsErrorOfBlender2;
             set {
                 if (_IsErrorOfBlender2 == value) return;
                 _IsErrorOfBlender2 = value;
-                this.OnPropertyChanged(_IsErrorOfBlender2_HavePropertyChangedEventArgs);
+                this.OnPropertyChanged(_IsErrorOfBlender2PropertyChangedEventArgs);
             }
         }
 
-        /// <summary>
-        /// Same naming as above: the string matches the property IsErrorOfMixerMotor, not the field
-        /// name.
-        /// </summary>
-        static PropertyChangedEventArgs _IsErrorOfMixerMotor_HavePropertyChangedEventArgs = new PropertyChangedEventArgs("IsErrorOfMixerMotor");
+        static PropertyChangedEventArgs _IsErrorOfMixerMotorPropertyChangedEventArgs = new PropertyChangedEventArgs("IsErrorOfMixerMotor");
         bool _IsErrorOfMixerMotor;
         public bool IsErrorOfMixerMotor {
             get => _IsErrorOfMixerMotor;
             set {
                 if (_IsErrorOfMixerMotor == value) return;
                 _IsErrorOfMixerMotor = value;
-                this.OnPropertyChanged(_IsErrorOfMixerMotor_HavePropertyChangedEventArgs);
+                this.OnPropertyChanged(_IsErrorOfMixerMotorPropertyChangedEventArgs);
             }
         }
 
