@@ -200,7 +200,7 @@ namespace LANROTEC.Weight.Server
             {
                 LastCumulativeProductions.Add(w, w.CumulativeProduction);
 
-                w.PropertyChanged += WeightSystem_MBServer_PropertyChanged;
+                w.PropertyChanged += Weighter_PropertyChanged;
                 MixBuffer.Add(w, new BufferStorage<LanrotecData_Mix>(w.Number + "_mixbuffer.csv", 5, 2000));
                 RollMixBuffer.Add(w, new BufferStorage<LanrotecData_Mix>(w.Number + "_rollmixbuffer.csv", 1, 400));
             }
@@ -215,7 +215,7 @@ namespace LANROTEC.Weight.Server
             };
         }
 
-        void WeightSystem_MBServer_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void Weighter_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var w = sender as WeighterC;
             // A record is taken when the bucket valve opens, capturing the batch total and each
