@@ -35,51 +35,51 @@ namespace LANROTEC.Weight.UI.Client
 		}
 		void InitDataGrid()
 		{
-			DataGridTextColumn cloumm_rid = new DataGridTextColumn
+			DataGridTextColumn column = new DataGridTextColumn
 			{
 				CanUserSort = false,
 				CanUserReorder = false,
 				Header = "时间",
 				Binding = new Binding("Time") { StringFormat = "{0:MM/dd HH:mm}" },
 			};
-			gridFlows.Columns.Add(cloumm_rid);
-			cloumm_rid = new DataGridTextColumn
+			gridFlows.Columns.Add(column);
+			column = new DataGridTextColumn
 			{
 				CanUserSort = false,
 				CanUserReorder = false,
 				Header = "总流量 kg/h",
 				Binding = new Binding("Total") { StringFormat = "{0:F1}" },
 			};
-			gridFlows.Columns.Add(cloumm_rid);
+			gridFlows.Columns.Add(column);
 			// Each layer adds three columns, so three layers give 2 + 3*3 = 11 columns in all.
 			for (int i = 0; i < mWeighterCsService.ItemsCnt; i++)
 			{
 				// Layers are lettered from 'A', so index 2 gives "C层".
 				string layer = (((char)('A' + i))).ToString() + "层";
-				cloumm_rid = new DataGridTextColumn
+				column = new DataGridTextColumn
 				{
 					CanUserSort = false,
 					CanUserReorder = false,
 					Header = layer + "流量 kg/h",
 					Binding = new Binding("Items[" + i.ToString() + "].Flow") { StringFormat = "{0:F1}" },
 				};
-				gridFlows.Columns.Add(cloumm_rid);
-				cloumm_rid = new DataGridTextColumn
+				gridFlows.Columns.Add(column);
+				column = new DataGridTextColumn
 				{
 					CanUserSort = false,
 					CanUserReorder = false,
 					Header = layer + "比例 %",
 					Binding = new Binding("Items[" + i.ToString() + "].ScrewPDisp") { StringFormat = "{0:F1}" },
 				};
-				gridFlows.Columns.Add(cloumm_rid);
-				cloumm_rid = new DataGridTextColumn
+				gridFlows.Columns.Add(column);
+				column = new DataGridTextColumn
 				{
 					CanUserSort = false,
 					CanUserReorder = false,
 					Header = layer + "频率 Hz",
 					Binding = new Binding("Items[" + i.ToString() + "].ScrewMotorFreq") { StringFormat = "{0:F1}" },
 				};
-				gridFlows.Columns.Add(cloumm_rid);
+				gridFlows.Columns.Add(column);
 			}
 		}
 		public Page_FlowTable()

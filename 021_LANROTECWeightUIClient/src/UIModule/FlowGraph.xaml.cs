@@ -70,9 +70,9 @@ namespace LANROTEC.Weight.UI.Client.UIModule
             var navigationService = Application.Current.Properties["NavigationService"] as NavigationService;
             if (navigationService != null)
             {
-                var page_graph = new Page_FlowTable();
-                page_graph.Init();
-                navigationService.Navigate(page_graph);
+                var page_table = new Page_FlowTable();
+                page_table.Init();
+                navigationService.Navigate(page_table);
             }
         }
 

@@ -19,9 +19,9 @@ namespace LANROTEC.Weight.UI.Client.UIModule
 
         public FrameworkElement GetComponent(int id)
         {
-            FlowGraph Single_dw = new FlowGraph();
-            Single_dw.Init(id);
-            return Single_dw;
+            FlowGraph comp = new FlowGraph();
+            comp.Init(id);
+            return comp;
         }
 
         public FrameworkElement GetThumbnail(int id)

@@ -19,9 +19,9 @@ namespace LANROTEC.Weight.UI.Client.UIModule
 
         public FrameworkElement GetComponent(int id)
         {
-            MenuSelect Single_dw = new MenuSelect();
-            Single_dw.Init(id);
-            return Single_dw;
+            MenuSelect comp = new MenuSelect();
+            comp.Init(id);
+            return comp;
         }
 
         public FrameworkElement GetThumbnail(int id)
