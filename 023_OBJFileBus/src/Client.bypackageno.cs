@@ -47,22 +47,22 @@ namespace OBJ_FileBus
         void DisposeEvent()
         {
 
-            IEnumerable<int> wait_wait_waitcnts = from _eventargs in mEventArgs where _eventargs.mState == FileBusEventArgs.STATE.WAIT_SEND select _eventargs.mWaitCnt;
-            if (wait_wait_waitcnts.Count() == 0)
+            IEnumerable<int> waitcnts = from _eventargs in mEventArgs where _eventargs.mState == FileBusEventArgs.STATE.WAIT_SEND select _eventargs.mWaitCnt;
+            if (waitcnts.Count() == 0)
                 return;
-            int waitcnt_max = wait_wait_waitcnts.Max();
-            FileBusEventArgs _eventargs_wait_wait_max = (from _eventargs in mEventArgs where _eventargs.mWaitCnt == waitcnt_max && _eventargs.mState == FileBusEventArgs.STATE.WAIT_SEND select _eventargs).First();
+            int waitcnt_max = waitcnts.Max();
+            FileBusEventArgs eventargs_max = (from _eventargs in mEventArgs where _eventargs.mWaitCnt == waitcnt_max && _eventargs.mState == FileBusEventArgs.STATE.WAIT_SEND select _eventargs).First();
 
             //将所有的计数器都加一
             foreach (FileBusEventArgs _eventargs in mEventArgs)
             {
                 _eventargs.mWaitCnt++;
             }
-            _eventargs_wait_wait_max.mWaitCnt = 0;
-            _eventargs_wait_wait_max.mState = FileBusEventArgs.STATE.WAIT_REPLY;
-            if (_eventargs_wait_wait_max is PushRegistEventArgs)
+            eventargs_max.mWaitCnt = 0;
+            eventargs_max.mState = FileBusEventArgs.STATE.WAIT_REPLY;
+            if (eventargs_max is PushRegistEventArgs)
             {
-                PushRegistEventArgs _eventargs = _eventargs_wait_wait_max as PushRegistEventArgs;
+                PushRegistEventArgs _eventargs = eventargs_max as PushRegistEventArgs;
 
                 Send(new Message
                 {
@@ -70,9 +70,9 @@ namespace OBJ_FileBus
                     args = new PushParamMessageArgs() { path = _eventargs.mPath }
                 });
             }
-            else if (_eventargs_wait_wait_max is DelEventArgs)
+            else if (eventargs_max is DelEventArgs)
             {
-                DelEventArgs _eventargs = _eventargs_wait_wait_max as DelEventArgs;
+                DelEventArgs _eventargs = eventargs_max as DelEventArgs;
                 Send(
                      new Message
                      {
@@ -81,9 +81,9 @@ namespace OBJ_FileBus
                      }
                     );
             }
-            else if (_eventargs_wait_wait_max is ReadInfoEventArgs)
+            else if (eventargs_max is ReadInfoEventArgs)
             {
-                ReadInfoEventArgs _eventargs = _eventargs_wait_wait_max as ReadInfoEventArgs;
+                ReadInfoEventArgs _eventargs = eventargs_max as ReadInfoEventArgs;
                 Send(
                      new Message
                      {
@@ -92,9 +92,9 @@ namespace OBJ_FileBus
                      }
                     );
             }
-            else if (_eventargs_wait_wait_max is ReadEventArgs)
+            else if (eventargs_max is ReadEventArgs)
             {
-                ReadEventArgs _eventargs = _eventargs_wait_wait_max as ReadEventArgs;
+                ReadEventArgs _eventargs = eventargs_max as ReadEventArgs;
 
                 Send(
                      new Message
@@ -105,9 +105,9 @@ namespace OBJ_FileBus
                     );
 
             }
-            else if (_eventargs_wait_wait_max is WriteEventArgs)
+            else if (eventargs_max is WriteEventArgs)
             {
-                WriteEventArgs _eventargs = _eventargs_wait_wait_max as WriteEventArgs;
+                WriteEventArgs _eventargs = eventargs_max as WriteEventArgs;
                 byte[] buf;
                 //上传PackageSize*PackageNo到PackageSize*(PackageNo+1)的文件内容
                 mFileSystemInfo.GetContent(GetAbsPath(_eventargs.mPath), ref _eventargs.guid_local, _eventargs.mPackageNo, _eventargs.mPackageSize, out buf, out _eventargs.mFileSize);
