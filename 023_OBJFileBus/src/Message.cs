@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.IO.Compression;
 
 namespace OBJ_FileBus {
     [Serializable]
@@ -24,11 +23,11 @@ namespace OBJ_FileBus {
         }
 
         public static Message Bytes2Message(byte[] order_bytes) {
-            Stream compressStream = new MemoryStream(order_bytes);
+            Stream stream = new MemoryStream(order_bytes);
             IFormatter deForm = new BinaryFormatter();
             deForm.Binder = new MessageBinder();
-            Message msg = ((Message)deForm.Deserialize((Stream)compressStream));
-            compressStream.Close();
+            Message msg = ((Message)deForm.Deserialize((Stream)stream));
+            stream.Close();
             return msg;
         }
 
