@@ -26,7 +26,7 @@ namespace OBJ_FileBus {
             Stream stream = new MemoryStream(order_bytes);
             IFormatter deForm = new BinaryFormatter();
             deForm.Binder = new MessageBinder();
-            Message msg = ((Message)deForm.Deserialize((Stream)stream));
+            Message msg = ((Message)deForm.Deserialize(stream));
             stream.Close();
             return msg;
         }
