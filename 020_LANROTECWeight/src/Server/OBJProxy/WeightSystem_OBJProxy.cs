@@ -60,10 +60,10 @@ namespace LANROTEC.Weight.Server.OBJProxy
                 WeighterC item = data.Items[i];
                 // Mix IDs are WEIGHTS_OBJ_ID + 5 + i. For i = 2 this gives 0x207.
                 mMixBufferOBJProxy.Add(item, new Buffer_OBJProxy<LanrotecData_Mix>(objsys_idx,
-                    OBJ_INTERFACE.OBJ_INTERFACE.WEIGHTS_OBJ_MIX_ID((int)i), 
+                    OBJ_INTERFACE.OBJ_INTERFACE.WEIGHTS_OBJ_MIX_ID(i), 
                     data.MixBuffer[item]));
                 mRollMixBufferOBJProxy.Add(item, new Buffer_OBJProxy<LanrotecData_Mix>(objsys_idx,
-                    OBJ_INTERFACE.OBJ_INTERFACE.WEIGHTS_OBJ_ROLLMIX_ID((int)i),
+                    OBJ_INTERFACE.OBJ_INTERFACE.WEIGHTS_OBJ_ROLLMIX_ID(i),
                     data.RollMixBuffer[item]));
             }
         }
