@@ -108,8 +108,7 @@ namespace LANROTEC.Thick.RemoteHistory
 
         public void GetPaths(DateTime dt_begin, DateTime dt_end, string profilename, GetPathsReponseHandler return_func, object state)
         {
-            var paths = GetPaths(dt_begin, dt_end, profilename);
-            return_func(paths, state);
+            return_func(GetPaths(dt_begin, dt_end, profilename), state);
         }
 
         List<string> GetPaths(DateTime dt_begin, DateTime dt_end, string profilename)
@@ -150,8 +149,7 @@ namespace LANROTEC.Thick.RemoteHistory
 
         public void GetRootPath(GetRootPathReponseHandler return_func, object state)
         {
-            string path = Environment.CurrentDirectory;
-            return_func(path, state);
+            return_func(Environment.CurrentDirectory, state);
         }
         #endregion
         #region 时间管理
