@@ -470,9 +470,7 @@ namespace LANROTEC.Weight.Server
                 {
                     ERR_STATE state = PLCos.IsConnectedWithPLC ? ERR_STATE.OFF : ERR_STATE.HAPPENING;
                     ERRNO errno = ERRNOs.ERRNO_PLC_DISCONNECTED;
-                    byte code = errno.Code;
-                    string description = errno.Descrption;
-                    mWarning.Add(code, description, state);
+                    mWarning.Add(errno.Code, errno.Descrption, state);
                 });
             }, TimeSpan.FromSeconds(3), true, false, this, MARKNO_DELAY_ISCONNECTED, true);
         }
