@@ -106,10 +106,9 @@ namespace LANROTEC.Winder.UI.Client.UIModule
             // Values reach the dialog as int, dropping fractions, so 1500.7 becomes 1500.
             window.Init((int)item.MeasureLenSet, (int)item.MeasurePreWarning);
             window.Owner = LANROTEC.ControlLibrary.COMMON.GetWindow(this);
-            bool? res = window.ShowDialog();
             // The winder is written only when the dialog returns true; closing any other way
             // leaves it unchanged.
-            if (res == true)
+            if (window.ShowDialog() == true)
             {
                 item.MeasureLenSet = (float)window.viewmodel.MeasureLenSet;
                 item.MeasurePreWarning = (float)window.viewmodel.MeasurePreWarning;
