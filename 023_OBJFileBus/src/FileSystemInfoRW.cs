@@ -53,21 +53,19 @@ namespace OBJ_FileBus {
         /// 读文档信息
         /// </summary>
         public static bool GetInfo(string path, out FileAttributes fileattr, out DateTime createtime, out DateTime lastwritetime, out int size) {
-            string _path = path;
-
             fileattr = FileAttributes.Normal;
             createtime = DateTime.MinValue;
             lastwritetime = DateTime.MinValue;
             size = 0;
-            if (Directory.Exists(_path)) {
-                DirectoryInfo dir = new DirectoryInfo(_path);
+            if (Directory.Exists(path)) {
+                DirectoryInfo dir = new DirectoryInfo(path);
                 fileattr = FileAttributes.Directory;
                 createtime = dir.CreationTime;
                 lastwritetime = dir.LastWriteTime;
                 return true;
             }
-            else if (File.Exists(_path)) {
-                FileInfo fi = new FileInfo(_path);
+            else if (File.Exists(path)) {
+                FileInfo fi = new FileInfo(path);
                 fileattr = FileAttributes.Normal;
                 createtime = fi.CreationTime;
                 lastwritetime = fi.LastWriteTime;
@@ -97,12 +95,11 @@ namespace OBJ_FileBus {
 
         private OptFileContentResult GetDirectoryContent(string path, ref string guid, ushort package_size, out byte[] buf, out UInt32 filesize) {
             filesize = 0;
-            string _path = path;
             buf = null;
 
             DirectoryInfo di;
             XmlDocument doc = new XmlDocument();
-            di = new DirectoryInfo(_path);
+            di = new DirectoryInfo(path);
             XmlElement root = doc.CreateElement(FileAttributes.Directory.ToString());
             root.SetAttribute("name", di.Name);
             root.SetAttribute("ctime", di.CreationTime.ToString());
@@ -143,17 +140,14 @@ namespace OBJ_FileBus {
             filesize = 0;
 
 
-            string _guid = guid;
             TempFileRW fw;
-            IEnumerable<TempFileRW> r = mTempFile.Where(_fw => (_fw.GUID == _guid));
+            IEnumerable<TempFileRW> r = mTempFile.Where(_fw => (_fw.GUID == guid));
             if (r.Count() > 0)
                 fw = r.First();
             else
                 return OptFileContentResult.GUIDErr;
 
-            string file_path = fw.Temp;
-
-            FileStream fs = new FileStream(file_path, FileMode.Open);
+            FileStream fs = new FileStream(fw.Temp, FileMode.Open);
             filesize = (UInt32)fs.Length;
 
             int readsize = package_size;
@@ -185,8 +179,7 @@ namespace OBJ_FileBus {
         private OptFileContentResult GetFileContent(string path, ref string guid, ushort package_size, out byte[] buf, out UInt32 filesize) {
             filesize = 0;
             buf = null;
-            string _path = path;
-            FileStream fs = new FileStream(_path, FileMode.Open, FileAccess.Read);
+            FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             filesize = (UInt32)fs.Length;
             uint readsize = package_size;
             if (readsize > filesize) readsize = filesize;
@@ -240,7 +233,6 @@ namespace OBJ_FileBus {
         }
 
         public OptFileContentResult SetFileContent(string path, ref string guid, uint filesize, ushort package_size, UInt16 package_no, byte[] context) {
-            string _path = path;
             TempFileRW fw;
             if (package_no == 0) {
                 fw = new TempFileRW();
