@@ -26,7 +26,7 @@ namespace OBJ_FileBus
 
         void mClient_SendMessageEvent(byte[] msg)
         {
-            CurrObjSys.CallFunctionEx(conn, 270008321u, ID, (ushort)32, msg);
+            CurrObjSys.CallFunctionEx(conn, FILEBUS_OBJ_INTERFACE.ID, ID, FILEBUS_OBJ_INTERFACE.CALL_MSG, msg);
         }
 
 
@@ -40,7 +40,7 @@ namespace OBJ_FileBus
         {
             switch (funcid)
             {
-                case 32:
+                case FILEBUS_OBJ_INTERFACE.CALL_MSG:
                     mClient.RequestService(retdata);
                     break;
             }
@@ -56,7 +56,7 @@ namespace OBJ_FileBus
         {
             switch (infoid)
             {
-                case 2:
+                case FILEBUS_OBJ_INTERFACE.PUSH_MSG:
                     mClient.RequestService(infodata);
                     break;
             }
