@@ -82,7 +82,7 @@ namespace LANROTEC.Thick.RemoteHistory
             {
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, REMOTEHISTORY_OBJ_INTERFACE.GET_PARAMS);
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, REMOTEHISTORY_OBJ_INTERFACE.GET_STATE);
-                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, 0xFFFFFFFF, 0);
+                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, 0xFFFFFFFF, SENSE_CONFIG.SENSE);
             }
         }
 
