@@ -26,8 +26,7 @@ namespace LANROTEC.Weight.UI.Client
 			sysparam = SysParam.Current;
             mWeighterCsService = new WeightSystemClient(sysparam.BinCnts);
 			Misc.BindingOperations.SetBinding(mWeighterCsService, "BinCnts", sysparam, "BinCnts");
-			// The warning client is set up with 768.
-			mWarningService = new WarningServiceClient(768);
+			mWarningService = new WarningServiceClient(LANROTEC.Weight.OBJ_INTERFACE.OBJ_INTERFACE.WARNING_OBJ_ID);
 
 			FObjSys.Current.Connect_to_Another_OBJSys(sysparam.ServerEP,
 				mWeighterCsService.GetIDs()

@@ -88,7 +88,7 @@ namespace LANROTEC.Weight.Server
             // must be built after the directory switch.
             mData = new WeightSystem();            
             mServerOBJProxy = new WeightSystem_OBJProxy(0, mData);
-            mWarnSystemOBJProxy = new WarningSystem_OBJProxy(0, 768, mData.mWarning);
+            mWarnSystemOBJProxy = new WarningSystem_OBJProxy(0, LANROTEC.Weight.OBJ_INTERFACE.OBJ_INTERFACE.WARNING_OBJ_ID, mData.mWarning);
 
             Init2();
 
