@@ -44,8 +44,7 @@ namespace LANROTEC.Weight.Client
             objNames.Add("Accessory", this.Accessory);
             for (var i = 0; i < Items.Count(); i++)
                 objNames.Add(string.Format("Items[{0}]", i), Items[i]);
-            // mServerID + 1 equals WEIGHTS_OBJ_SYNCPROP_ID on the server.
-            syncPropServiceClient = new SyncPropServiceClient(mServerID + 1, objNames);
+            syncPropServiceClient = new SyncPropServiceClient(OBJ_INTERFACE.OBJ_INTERFACE.WEIGHTS_OBJ_SYNCPROP_ID, objNames);
 
             // The PLC table has no "." entry, so only the accessory and the weighers are exposed
             // to it.

@@ -47,8 +47,7 @@ namespace LANROTEC.Weight.Server.OBJProxy
             objNames.Add("Accessory", data.Accessory);
             for (var i = 0; i < data.Items.Count(); i++)
                 objNames.Add(string.Format("Items[{0}]", i), data.Items[i]);
-            // WEIGHTS_OBJ_SYNCPROP_ID is WEIGHTS_OBJ_ID + 1, which is the same ID the client
-            // computes as mServerID + 1.
+            // WEIGHTS_OBJ_SYNCPROP_ID is WEIGHTS_OBJ_ID + 1.
             syncProp_OBJProxy = new SyncProp_OBJProxy(objsys_idx, OBJ_INTERFACE.OBJ_INTERFACE.WEIGHTS_OBJ_SYNCPROP_ID, objNames);
             plcOS_OBJProxy = new PLCProxySystem_OBJProxy(objsys_idx, OBJ_INTERFACE.OBJ_INTERFACE.WEIGHTS_OBJ_PLCOS_ID, data.PLCos);
             mFlowListOBJProxy = new Buffer_OBJProxy<LanrotecData_Flow>(objsys_idx, OBJ_INTERFACE.OBJ_INTERFACE.WEIGHTS_OBJ_FLOW_ID, data.FlowList);
