@@ -267,8 +267,8 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.module = value;
 
-                // Event args come from am rather than being built on each change.
-                this.OnPropertyChanged(am.Module);
+                // Event args come from LayoutPropertyChangedEventArgs rather than being built on each change.
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.Module);
             }
         }
 
@@ -284,7 +284,7 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.id = value;
 
-                this.OnPropertyChanged(am.ID);
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.ID);
             }
         }
 
@@ -350,7 +350,7 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.column = value;
 
-                this.OnPropertyChanged(am.Column);
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.Column);
             }
         }
 
@@ -365,7 +365,7 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.row = value;
 
-                this.OnPropertyChanged(am.Row);
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.Row);
             }
         }
 
@@ -380,7 +380,7 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.columnspan = value;
 
-                this.OnPropertyChanged(am.ColumnSpan);
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.ColumnSpan);
             }
         }
 
@@ -396,7 +396,7 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.rowspan = value;
 
-                this.OnPropertyChanged(am.RowSpan);
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.RowSpan);
             }
         }
 
@@ -442,7 +442,7 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.columncount = value;
 
-                this.OnPropertyChanged(am.ColumnCount);
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.ColumnCount);
             }
         }
 
@@ -458,7 +458,7 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.rowcount = value;
 
-                this.OnPropertyChanged(am.RowCount);
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.RowCount);
             }
         }
 
@@ -474,7 +474,7 @@ namespace ThickTcpUiInWindow.UIModule
 
                 this.header = value;
 
-                this.OnPropertyChanged(am.Header);
+                this.OnPropertyChanged(LayoutPropertyChangedEventArgs.Header);
             }
         }
 

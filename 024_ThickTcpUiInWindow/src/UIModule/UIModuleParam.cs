@@ -65,7 +65,7 @@ namespace ThickTcpUiInWindow.UIModule
     /// <summary>
     /// Shared change-event args of the layout classes.
     /// </summary>
-    static class am
+    static class LayoutPropertyChangedEventArgs
     {
         public static readonly PropertyChangedEventArgs Module = new PropertyChangedEventArgs("Module");
         public static readonly PropertyChangedEventArgs ID = new PropertyChangedEventArgs("ID");
