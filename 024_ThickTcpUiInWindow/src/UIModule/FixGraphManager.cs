@@ -127,24 +127,24 @@ namespace ThickTcpUiInWindow.UIModule
         }
 
         /// <summary>
-        /// Resets every buffer, including the partial interval in data3 and temp, so the next point
-        /// starts a fresh interval; data4 (the moving-average window) is kept.
+        /// Resets every buffer, including the partial interval in intervalSamples and pendingChartValues, so the next point
+        /// starts a fresh interval; mixWindow (the moving-average window) is kept.
         /// </summary>
         public void Clear()
         {
             mDatas.Clear();
             mPoints.Clear();
-            data3.Clear();
-            temp.Clear();
-            data3_totaltime = TimeSpan.Zero;
+            intervalSamples.Clear();
+            pendingChartValues.Clear();
+            intervalElapsed = TimeSpan.Zero;
         }
 
-        List<double> temp = new List<double>();
+        List<double> pendingChartValues = new List<double>();
 
-        List<int> data3 = new List<int>();
-        TimeSpan data3_totaltime = TimeSpan.Zero;
+        List<int> intervalSamples = new List<int>();
+        TimeSpan intervalElapsed = TimeSpan.Zero;
 
-        List<int> data4 = new List<int>();//使用均值滤波
+        List<int> mixWindow = new List<int>();//使用均值滤波
 
         /// <summary>
         /// Readings are divided by factor on output, so a raw 12345 plots as 123.45.
@@ -170,7 +170,7 @@ namespace ThickTcpUiInWindow.UIModule
             if (graphparam.Len < 100) graphparam.Len = 100;
             else if (graphparam.Len > 50000) graphparam.Len = 50000;
 
-            List<double> mTemp = new List<double>();
+            List<double> newPoints = new List<double>();
 
             //抽出间隔
             TimeSpan interval;
@@ -184,34 +184,34 @@ namespace ThickTcpUiInWindow.UIModule
             //求均值
             for (int i = 0; i < e.data.Length; i++)
             {
-                data3.Add(e.data[i]);
+                intervalSamples.Add(e.data[i]);
                 // Time accumulates per sample, so each reading counts for e.ts regardless of how
                 // many arrive per event.
-                data3_totaltime = data3_totaltime + e.ts;
+                intervalElapsed = intervalElapsed + e.ts;
                 int data = MyBase.NULL_VALUE;
 
                 //当前间隔时间超过线程配置的间隔时间就会计算平均值
-                if (data3_totaltime >= interval)
+                if (intervalElapsed >= interval)
                 {
-                    data = MyMath.Avg(data3.ToArray());
-                    data3.Clear();
+                    data = MyMath.Avg(intervalSamples.ToArray());
+                    intervalSamples.Clear();
                     // Carrying the remainder instead of zeroing keeps the average spacing equal to
                     // interval, e.g. 1000 ms interval with 1100 ms accumulated leaves 100 ms.
-                    data3_totaltime = data3_totaltime - interval;
+                    intervalElapsed = intervalElapsed - interval;
 
                     // Invalid averages are skipped entirely, so no point is produced for that
                     // interval and the moving-average window is not advanced.
                     if (MyBase.ISVALIDATA(data))
                     {
-                        data4.Add(data);
-                        while (data4.Count > graphparam.Mix) data4.RemoveAt(0);
+                        mixWindow.Add(data);
+                        while (mixWindow.Count > graphparam.Mix) mixWindow.RemoveAt(0);
 
-                        mTemp.Add(data4.Average() / factor);
+                        newPoints.Add(mixWindow.Average() / factor);
                     }
                 }
             }
 
-            if (mTemp.Count > 0)
+            if (newPoints.Count > 0)
             {
                 //实时刷新时间和滤波算法
                 State = e.time.ToString("HH:mm:ss") + " / ";
@@ -220,7 +220,7 @@ namespace ThickTcpUiInWindow.UIModule
                 else
                     State = e.time.ToString("HH:mm:ss") + " / " + (graphparam.Interval * 1.28).ToString() + "ms";
 
-                AddPoint(mTemp);
+                AddPoint(newPoints);
             }
         }
 
@@ -265,11 +265,11 @@ namespace ThickTcpUiInWindow.UIModule
                 int len = graphparam.Len / 2000;
                 foreach (double value in data)
                 {
-                    temp.Add(value);
-                    if (temp.Count >= len)
+                    pendingChartValues.Add(value);
+                    if (pendingChartValues.Count >= len)
                     {
-                        mPoints.Add(new double[] { temp.Average() });
-                        temp.Clear();
+                        mPoints.Add(new double[] { pendingChartValues.Average() });
+                        pendingChartValues.Clear();
                     }
                 }
 
