@@ -78,11 +78,11 @@ namespace ThickTcpUiInWindow
 					// window.
 					mPwKeep.SetPSK(PSK);
 					break;
-				case AUTHORIZE_RESULT.ERROR_LEVEL1:
+				case AUTHORIZE_RESULT.ERR_LEVEL:
 					Window_WarningTip.Show("错误", "权限不足", TimeSpan.FromSeconds(2));
 					this.DialogResult = false;
 					break;
-				case AUTHORIZE_RESULT.ERROR_LEVEL2:
+				case AUTHORIZE_RESULT.ERR_PW:
 					Window_WarningTip.Show("错误", "密码错误", TimeSpan.FromSeconds(2));
 					this.DialogResult = false;
 					break;

@@ -79,10 +79,10 @@ namespace ThickTcpUiInWindow
 					Code = info.code;
 					switch (info.ret)
 					{
-						case AREA_ERR.OK:
+						case AREA_ERR.NO_ERR:
 							Window_Tip.Show("成功", "设置成功！！" , TimeSpan.FromSeconds(2));
 							break;
-						case AREA_ERR.ERR_CONFIRM:
+						case AREA_ERR.DUP_ACCESS:
 							Window_Tip.Show("错误", "授权码重复！！", TimeSpan.FromSeconds(2));
 							break;
 						case AREA_ERR.ERR_ACCESS:
