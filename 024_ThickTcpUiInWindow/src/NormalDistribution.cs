@@ -65,11 +65,9 @@ namespace ThickTcpUiInWindow
         public static double XBAR(List<Double> sampleData, int mostPrecision)
         {
             //zoom the x line and get the XBAR
-            double xbar = Math.Round(
+            return Math.Round(
                 sampleData.Average(),
                 mostPrecision);
-
-            return xbar;
         }
 
         /// <summary>
@@ -98,16 +96,12 @@ namespace ThickTcpUiInWindow
         public static double USL(double xbar, double sigma)
         {
             // USL and LSL sit at three sigma either side of the mean.
-            double usl = xbar + 3 * sigma;
-
-            return usl;
+            return xbar + 3 * sigma;
         }
 
         public static double LSL(double xbar, double sigma)
         {
-            double lsl = xbar - 3 * sigma;
-
-            return lsl;
+            return xbar - 3 * sigma;
         }
 
         /// <summary>
@@ -135,7 +129,7 @@ namespace ThickTcpUiInWindow
 
 
             // Peak height of the normal density, 1/(sqrt(2π)·sigma); sigma 0 makes this infinite.
-            double yData1 = Math.Round(1 / Math.Sqrt(2 * Math.PI) / (double)sigma, mostPrecison);
+            double yData1 = Math.Round(1 / Math.Sqrt(2 * Math.PI) / sigma, mostPrecison);
             // X轴点
             List<double> xData = new List<double>();
             // Y轴点
@@ -183,11 +177,11 @@ namespace ThickTcpUiInWindow
             // Padding is proportional to the value, e.g. min 47 with multiple 100 gives 47 - 0.47
             // = 46.53.
             chartArea.AxisX.Minimum =
-                    (double)Math.Round(min_x - min_x * 1 / multiple, mostPrecison);
+                    Math.Round(min_x - min_x * 1 / multiple, mostPrecison);
             chartArea.AxisX.Maximum =
-                    (double)Math.Round(max_x + max_x * 1 / multiple, mostPrecison);
-            chartArea.AxisY.Minimum = (double)Math.Round(min_y, mostPrecison);
-            chartArea.AxisY.Maximum = (double)Math.Round(max_Y, mostPrecison);
+                    Math.Round(max_x + max_x * 1 / multiple, mostPrecison);
+            chartArea.AxisY.Minimum = Math.Round(min_y, mostPrecison);
+            chartArea.AxisY.Maximum = Math.Round(max_Y, mostPrecison);
         }
 
         public void AddStripLine(ChartArea chartArea, string lineName, double lineOffset, double lineWidth, System.Drawing.Color lineColor)
@@ -211,8 +205,8 @@ namespace ThickTcpUiInWindow
         /// </summary>
         public static void ResetAxisBySampleData(List<Double> sampleData, Chart chart)
         {
-            double maX = Convert.ToDouble(sampleData.Max());
-            double miX = Convert.ToDouble(sampleData.Min());
+            double maX = sampleData.Max();
+            double miX = sampleData.Min();
             double old_Xmax = chart.ChartAreas[0].AxisX.Maximum;
             double old_Xmin = chart.ChartAreas[0].AxisX.Minimum;
             if (old_Xmin > old_Xmax)
