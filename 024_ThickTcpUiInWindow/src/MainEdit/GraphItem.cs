@@ -264,11 +264,10 @@ namespace ThickTcpUiInWindow.MainEdit
             get => this.typeID;
             set
             {
-                GraphComponent obj = this;
                 if (string.Equals(this.typeID, value, StringComparison.Ordinal))
                     return;
                 this.typeID = value;
-                obj.NotifyPropertyChanged("TypeID");
+                NotifyPropertyChanged("TypeID");
             }
         }
 
@@ -294,11 +293,10 @@ namespace ThickTcpUiInWindow.MainEdit
             get => this.type;
             set
             {
-                GraphComponent obj = this;
-                if (object.Equals((object)this.type, (object)value))
+                if (object.Equals(this.type, value))
                     return;
                 this.type = value;
-                obj.NotifyPropertyChanged("Type");
+                NotifyPropertyChanged("Type");
             }
         }
 
@@ -332,11 +330,10 @@ namespace ThickTcpUiInWindow.MainEdit
             get => this.id;
             set
             {
-                GraphComponentType obj = this;
                 if (string.Equals(this.id, value, StringComparison.Ordinal))
                     return;
                 this.id = value;
-                obj.NotifyPropertyChanged("ID");
+                NotifyPropertyChanged("ID");
             }
         }
 
@@ -346,11 +343,10 @@ namespace ThickTcpUiInWindow.MainEdit
             get => this.background;
             set
             {
-                GraphComponentType obj = this;
-                if (object.Equals((object)this.background, (object)value))
+                if (object.Equals(this.background, value))
                     return;
                 this.background = value;
-                obj.NotifyPropertyChanged("Background");
+                NotifyPropertyChanged("Background");
             }
         }
 
@@ -359,11 +355,10 @@ namespace ThickTcpUiInWindow.MainEdit
             get => this.header;
             set
             {
-                GraphComponentType obj = this;
                 if (string.Equals(this.header, value, StringComparison.Ordinal))
                     return;
                 this.header = value;
-                obj.NotifyPropertyChanged("Header");
+                NotifyPropertyChanged("Header");
             }
         }
 
@@ -372,11 +367,10 @@ namespace ThickTcpUiInWindow.MainEdit
             get => this.isUnique;
             set
             {
-                GraphComponentType obj = this;
                 if (this.isUnique == value)
                     return;
                 this.isUnique = value;
-                obj.NotifyPropertyChanged("IsUnique");
+                NotifyPropertyChanged("IsUnique");
             }
         }
 
@@ -423,11 +417,10 @@ namespace ThickTcpUiInWindow.MainEdit
             get => this.isCustom;
             set
             {
-                GraphComponentType obj = this;
                 if (this.isCustom == value)
                     return;
                 this.isCustom = value;
-                obj.NotifyPropertyChanged("IsCustom");
+                NotifyPropertyChanged("IsCustom");
             }
         }
 
