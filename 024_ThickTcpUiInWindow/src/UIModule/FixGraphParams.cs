@@ -18,8 +18,7 @@ namespace ThickTcpUiInWindow.UIModule
 
         public FixGraphParams()
         {
-            string path = Path.Combine("layout", "fixgraph.xml");
-            FilePath = path;
+            FilePath = Path.Combine("layout", "fixgraph.xml");
         }
 
         /// <summary>

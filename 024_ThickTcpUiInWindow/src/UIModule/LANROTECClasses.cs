@@ -197,15 +197,13 @@ namespace ThickTcpUiInWindow.UIModule
 
         public void Load()
         {
-            string filepath = System.IO.Path.Combine(BasePath, "graphcustom.xml");
-            SaveToXmlHepler.Load(filepath, this);
+            SaveToXmlHepler.Load(System.IO.Path.Combine(BasePath, "graphcustom.xml"), this);
             
         }
 
         public void Save()
         {
-            string filepath = System.IO.Path.Combine(BasePath, "graphcustom.xml");
-            SaveToXmlHepler.Save(filepath, this);
+            SaveToXmlHepler.Save(System.IO.Path.Combine(BasePath, "graphcustom.xml"), this);
         }
 
 

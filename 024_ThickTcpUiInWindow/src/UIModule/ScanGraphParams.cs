@@ -77,8 +77,7 @@ namespace ThickTcpUiInWindow.UIModule
 
         public ScanGraphParams()
         {
-            string path = Path.Combine("layout", "scangraph.xml");
-            FilePath = path;
+            FilePath = Path.Combine("layout", "scangraph.xml");
         }
 
         /// <summary>

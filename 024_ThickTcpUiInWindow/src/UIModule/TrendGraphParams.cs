@@ -17,8 +17,7 @@ namespace ThickTcpUiInWindow.UIModule
 
         public TrendGraphParams()
         {
-            string filepath = Path.Combine("layout", "trendgraph.xml");
-            FilePath = filepath;
+            FilePath = Path.Combine("layout", "trendgraph.xml");
         }
 
         private static TrendGraphParams current = null;
