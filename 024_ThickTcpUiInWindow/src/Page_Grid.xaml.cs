@@ -414,8 +414,7 @@ namespace ThickTcpUiInWindow
             s.Filter = "*.csv|csv";
             s.FileName = DateTime.Now.ToString("yyyyMMdd_HHmmss");
             if (s.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
-            string path = s.FileName;
-            string FileName = path;//解析后文件名
+            string FileName = s.FileName;//解析后文件名
 
             // GB2312 is used so the CSV opens with Chinese text intact in Excel on Chinese
             // Windows.

@@ -617,8 +617,7 @@ namespace ThickTcpUiInWindow
                 }
                 while (!s.EndOfStream)
                 {
-                    string content = s.ReadLine();
-                    sw.WriteLine(content);
+                    sw.WriteLine(s.ReadLine());
                 }
                 s.Close();
             }
