@@ -51,10 +51,9 @@ namespace ThickTcpUiInWindow.MainEdit
                 case NotifyCollectionChangedAction.Add:
                     foreach (DynAreaComponent c in e.NewItems)
                     {
-                        GraphComponentType ct = c.Type;
                         // Counts are adjusted here for every add and remove, so the toolbox usage
                         // counts stay in step without a full recount.
-                        ct.Count++;
+                        c.Type.Count++;
                         ButtonComponentAdd(stackpanel_dynArea, c);
                     }
                     break;
@@ -70,10 +69,8 @@ namespace ThickTcpUiInWindow.MainEdit
                 case NotifyCollectionChangedAction.Remove:
                     foreach (DynAreaComponent c in e.OldItems)
                     {
-                        GraphComponentType ct = c.Type;
-                        ct.Count--;
-                        System.Windows.Controls.Button b = c.mButton;
-                        stackpanel_dynArea.Children.Remove(b);
+                        c.Type.Count--;
+                        stackpanel_dynArea.Children.Remove(c.mButton);
                     }
                     break;
             }
