@@ -11,7 +11,6 @@ namespace ThickTcpUiInWindow
     {
         ABHelper mABHelper;
         public double A, B;
-        double a, b;
         public Window_ABHelper()
         {
             InitializeComponent();
@@ -25,10 +24,8 @@ namespace ThickTcpUiInWindow
         /// </summary>
         public void Init(double Comp,double Shift)
         {
-            a = Comp;
-            b = Shift;
-            mABHelper.A = a;
-            mABHelper.B = b;
+            mABHelper.A = Comp;
+            mABHelper.B = Shift;
             A = mABHelper.A;
             B = mABHelper.B;
         }

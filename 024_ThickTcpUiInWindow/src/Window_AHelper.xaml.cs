@@ -11,7 +11,6 @@ namespace ThickTcpUiInWindow
     {
         ABHelper mABHelper;
         public double A ;
-        double a ;
         public Window_AHelper()
         {
             InitializeComponent();
@@ -25,8 +24,7 @@ namespace ThickTcpUiInWindow
         /// </summary>
         public void Init(double Comp)
         {
-            a = Comp;           
-            mABHelper.A = a;
+            mABHelper.A = Comp;
             A = mABHelper.A;          
         }
         /// <summary>
