@@ -316,7 +316,7 @@ namespace ThickTcpUiInWindow
 
         private void button_apply_Click(object sender, RoutedEventArgs e)
         {
-            if (Window_Password.Authorize(1))
+            if (Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1))
             {
                 mCurveService.Apply();
                 Window_Tip.Show("应用成功", null, TimeSpan.FromSeconds(2));   

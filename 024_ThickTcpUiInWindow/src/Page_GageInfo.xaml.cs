@@ -395,7 +395,7 @@ namespace ThickTcpUiInWindow
 		{
 			// The start/stop toggle runs only after a level-1 password check succeeds; the if/else
 			// below is the body of this if.
-			if (Window_Password.Authorize(1))
+			if (Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1))
 			if (mGageInfoService.IsRunning) mGageInfoService.Stop();
 			else mGageInfoService.Start();
 		}

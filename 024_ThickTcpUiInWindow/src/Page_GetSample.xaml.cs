@@ -65,7 +65,7 @@ namespace ThickTcpUiInWindow
         {
             // Apply is sent only after level 1 password authorization; if authorization fails
             // nothing is sent.
-            if (Window_Password.Authorize(1))
+            if (Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1))
             {
                 mGetSampleService.Apply();
                 Window_Tip.Show("应用成功", null, TimeSpan.FromSeconds(2));

@@ -38,7 +38,7 @@ namespace ThickTcpUiInWindow
         private void button_apply_Click(object sender, RoutedEventArgs e)
         {
             // Parameters are applied only after level 1 password authorization.
-            if (Window_Password.Authorize(1))
+            if (Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1))
             {
                 mInitParamService.Apply();
                 Window_Tip.Show("应用成功", null, TimeSpan.FromSeconds(2));

@@ -230,7 +230,7 @@ namespace ThickTcpUiInWindow
         {
             if (this.ProfileNeedPw )
             {
-                if (Window_Password.Authorize(1) == false) return;
+                if (Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1) == false) return;
             }
 
             // Detached while writing, so the service does not echo these two assignments back into
