@@ -134,7 +134,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
         /// </summary>
         private void button_apply_oNo_Click(object sender, RoutedEventArgs e)
         {
-            if (!Window_Password.Authorize(1))
+            if (!Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1))
                 return;
 
             if (CheckValid())
@@ -153,7 +153,7 @@ namespace LANROTEC.FeedbackRenZiJia.UI.Client
         /// </summary>
         private void button_apply_Click(object sender, RoutedEventArgs e)
         {
-            if (!Window_Password.Authorize(1))
+            if (!Window_Password.Authorize(WINDOW_PASSWORD_USERLEVEL.level1))
                 return;
 
             if (CheckValid())
