@@ -11,6 +11,7 @@ using LANROTEC.FeedbackRenZiJia.Common;
 using LANROTEC.Thick.Blowing.IService;
 using Xunit;
 using BLOWING = LANROTEC.Thick.Blowing.OBJ_INTERFACE.BLOWING_OBJ_INTERFACE;
+using OBJ_INTERFACE_ID = LANROTEC.Thick.Blowing.OBJ_INTERFACE.OBJ_INTERFACE_ID;
 
 /// <summary>
 /// The blowing gauge as 010 sees it, on its own socket: the scanning gauge of the test process
@@ -42,9 +43,9 @@ public class GaugeFrames
             uint dest = r.ReadUInt32(), src = r.ReadUInt32();
             ushort id = r.ReadUInt16();
             r.ReadBytes(len - 15);
-            if (dest == 0x40000001 && cmd == 1 && id == 1)
-                Send(2, src, 1, new BLOWING.Pack_Params() { channelcnt = 40, bpc = 2, orgBolt = 1 }.ToBytes());
-            else if (dest == 0x40000001 && cmd == 6)
+            if (dest == OBJ_INTERFACE_ID.RENZIJIA_ID && cmd == 1 && id == BLOWING.GET_PARAMS)
+                Send(2, src, BLOWING.GET_PARAMS, new BLOWING.Pack_Params() { channelcnt = 40, bpc = 2, orgBolt = 1 }.ToBytes());
+            else if (dest == OBJ_INTERFACE_ID.RENZIJIA_ID && cmd == 6)
                 subscriber = src;
             else if (cmd == 9)
                 Send(9, 0, 0, new byte[0]);   // heartbeat, so the link is not dropped as silent
@@ -55,14 +56,14 @@ public class GaugeFrames
 
     public void Push(RenZiJiaDataEventArgs frame)
     {
-        Send(7, subscriber, 10, frame.ToBytes());
+        Send(7, subscriber, BLOWING.PUSH_DATA, frame.ToBytes());
     }
 
     void Send(byte cmd, uint dest, ushort id, byte[] data)
     {
         var m = new MemoryStream();
         var w = new BinaryWriter(m);
-        w.Write(19 + data.Length); w.Write(cmd); w.Write(dest); w.Write(0x40000001u); w.Write(id); w.Write(0u); w.Write(data);
+        w.Write(19 + data.Length); w.Write(cmd); w.Write(dest); w.Write(OBJ_INTERFACE_ID.RENZIJIA_ID); w.Write(id); w.Write(0u); w.Write(data);
         lock (this)
             stream.Write(m.ToArray(), 0, (int)m.Length);
     }

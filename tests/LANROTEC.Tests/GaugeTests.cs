@@ -272,7 +272,7 @@ public class GaugeTests : IClassFixture<GaugeTests.Server>
     public void GaugeFramesReachABulkClientAndTheRemoteHistoryListsThem()
     {
         var bulk = Gauge.Connect(() => new BulkDataServiceClient());
-        var history = Gauge.Connect(() => new RemoteHistorySerivceClient(0x300B0001));
+        var history = Gauge.Connect(() => new RemoteHistorySerivceClient(LANROTEC.Thick.Base.OBJ_INTERFACE.OBJ_INTERFACE_ID.REMOTEHISTORY_ID));
         Assert.True(Loop.WaitFor(() => bulk.IsReady && history.IsConnected));
         int count = Loop.Invoke(() => bulk.Count);
         Loop.Invoke(() =>

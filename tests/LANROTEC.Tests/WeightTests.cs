@@ -22,7 +22,7 @@ public class WeightTests : IClassFixture<WeightTests.Server>
     /// </summary>
     public class Server : IDisposable
     {
-        const uint BlowingDetectID = 0x40000002;
+        const uint BlowingDetectID = LANROTEC.Thick.Blowing.OBJ_INTERFACE.OBJ_INTERFACE_ID.BDETECT_ID;
         public PLCRegister Bank = new PLCRegister(65536, 65536);
         public BlowingDetect Detect;
         public WeightSystemClient Client;
