@@ -7,9 +7,7 @@ namespace LANROTEC.Thick.Base.Common
         /// EN2 takes film speed from the encoder, ROUND from the sensor, as the comment above says.
         /// </summary>
         EN2,
-        ROUND,
-        // The host 016's names: the encoder, the roll-turn input.
-        ENCODER1 = EN2, INIT = ROUND
+        ROUND
     }
    
 }

@@ -372,7 +372,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
             {
                 // Film speed from encoder 2 applies only when that is the selected source; other
                 // sources set FilmVelocity elsewhere.
-                if (mInitParam.FilmVSrc != Common.FilmVSRC.ENCODER1) return;
+                if (mInitParam.FilmVSrc != Common.FilmVSRC.EN2) return;
                 double v = mQuaviVo.Speed2 * mInitParam.Encoder2_mmpp;
                 v = v * 60 / 1000;
                 mDynArea.FilmVelocity = v;
@@ -540,7 +540,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
         /// </summary>
         private void mQuaviVo_IStatusChangedEvent_round(object sender, IStatusChangedEventArgs e)
         {
-            if (mInitParam.FilmVSrc != Common.FilmVSRC.INIT) return;
+            if (mInitParam.FilmVSrc != Common.FilmVSRC.ROUND) return;
             if (!MyBase.CHECKBIT(e.IChanged, 10)) return;
             if (MyBase.CHECKBIT(e.IStatus, 10)) return;
 
@@ -573,7 +573,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
         }
         private void round_t_Tick(object sender, EventArgs e)
         {
-            if (mInitParam.FilmVSrc != Common.FilmVSRC.INIT)
+            if (mInitParam.FilmVSrc != Common.FilmVSRC.ROUND)
             {
                 round_t.Stop();
                 return;
