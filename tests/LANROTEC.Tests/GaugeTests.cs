@@ -69,7 +69,7 @@ static class Gauge
         if (Directory.Exists(Path.GetDirectoryName(Dir)))
             Directory.Delete(Path.GetDirectoryName(Dir), true);
         Directory.CreateDirectory(Dir);
-        string shipped = Path.Combine(Path.GetDirectoryName(src), "..", "..", "016_LANROTECThickBlowingScan", "Gage1");
+        string shipped = Path.Combine(Path.GetDirectoryName(src), "..", "..", "LANROTEC.Thick.BlowingScan", "Gage1");
         string sys = File.ReadAllText(Path.Combine(shipped, "sysparam.xml"));
         File.Copy(Path.Combine(shipped, "gsample.xml"), Path.Combine(Dir, "gsample.xml"));
         File.WriteAllText(Path.Combine(Dir, "curve.xml"), "<CurveCollection>");

@@ -30,7 +30,7 @@ public class IBCTests : IClassFixture<IBCTests.Server>
             IPEndPoint plc = Loop.NewEP(), relay = Loop.NewEP(), ep = Loop.NewEP();
             Loop.Invoke(() => new ServerTCP(Bank, (ushort)plc.Port));
             Link = new Relay(relay, plc);
-            LineServer.Start("012_LANROTECIBC", relay, ep, name => new LANROTEC.IBC.Server.TDGage(name));
+            LineServer.Start("LANROTEC.IBC", relay, ep, name => new LANROTEC.IBC.Server.TDGage(name));
             Loop.Invoke(() =>
             {
                 Client = new IBCSystemClient();

@@ -26,7 +26,7 @@ public class IBCUiTests : IClassFixture<IBCUiTests.Gage>
             Directory.CreateDirectory(dir);
             IPEndPoint plc = Loop.NewEP(), ep = Loop.NewEP();
             Loop.Invoke(() => new ServerTCP(Bank, (ushort)plc.Port));
-            Server = LineServer.Start("012_LANROTECIBC", plc, ep, name => new LANROTEC.IBC.Server.TDGage(name));
+            Server = LineServer.Start("LANROTEC.IBC", plc, ep, name => new LANROTEC.IBC.Server.TDGage(name));
             Loop.Invoke(() =>
             {
                 // SysParam reads and writes ibcparam.xml in the working directory.

@@ -44,7 +44,7 @@ public class WeightTests : IClassFixture<WeightTests.Server>
                 detectProxy = new BlowingDetect_OBJProxy(0, Detect);
                 FObjSys.Current.Start_Conn_Server(blowing);
             });
-            LineServer.Start("020_LANROTECWeight", plc, ep, name =>
+            LineServer.Start("LANROTEC.Weight", plc, ep, name =>
             {
                 File.WriteAllText(Path.Combine(name, "system.xml"),
                     "<TDGage><OBJ_Port>" + ep.Port + "</OBJ_Port><BlowingEP>" + blowing + "</BlowingEP></TDGage>");

@@ -68,7 +68,7 @@ public class WinderTests : IClassFixture<WinderTests.Server>
         {
             IPEndPoint plc = Loop.NewEP(), ep = Loop.NewEP();
             Loop.Invoke(() => new ServerTCP(Bank, (ushort)plc.Port));
-            LineServer.Start("002_LANROTECWinder", plc, ep, name => new LANROTEC.Winder.Server.TDGage(name));
+            LineServer.Start("LANROTEC.Winder", plc, ep, name => new LANROTEC.Winder.Server.TDGage(name));
             Loop.Invoke(() =>
             {
                 Client = new WinderSystemServiceClient();
