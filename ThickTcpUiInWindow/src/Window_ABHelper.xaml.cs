@@ -19,8 +19,7 @@ namespace ThickTcpUiInWindow
             
         }
         /// <summary>
-        /// Seeds the dialog with the current slope and offset; A and B keep these start values
-        /// until the caller reads them again.
+        /// Seeds the dialog with the current slope and offset.
         /// </summary>
         public void Init(double Comp,double Shift)
         {
@@ -30,8 +29,7 @@ namespace ThickTcpUiInWindow
             B = mABHelper.B;
         }
         /// <summary>
-        /// Closing with true only tells the caller to accept; the caller then reads the edited
-        /// values from the bound helper.
+        /// Copies the edited slope and offset to A and B, where the caller reads them.
         /// </summary>
         private void button_apply_Click(object sender, RoutedEventArgs e)
         {

@@ -19,8 +19,7 @@ namespace ThickTcpUiInWindow
             
         }
         /// <summary>
-        /// Seeds the dialog with the current slope; A keeps this start value until the caller reads
-        /// it again.
+        /// Seeds the dialog with the current slope.
         /// </summary>
         public void Init(double Comp)
         {
@@ -28,7 +27,7 @@ namespace ThickTcpUiInWindow
             A = mABHelper.A;          
         }
         /// <summary>
-        /// Closing with true only signals acceptance; the edited value stays in the bound helper.
+        /// Copies the edited slope to A, where the caller reads it.
         /// </summary>
         private void button_apply_Click(object sender, RoutedEventArgs e)
         {
