@@ -353,7 +353,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
         }
         /// <summary>
         /// When the film info changes at a time earlier than a scan's last timed point, that scan
-        /// and all later ones have their angle index reset so their angles are recomputed.
+        /// and all later ones drop their equations so their angles and equations are recomputed.
         /// </summary>
         void mPDetect_FilmInfoChangedEvent(object sender, BlowingDetect.FilmInfoChangedEventArgs e)
         {
@@ -369,7 +369,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
                         for (int j = i; j < mScanInfoList.Count; j++)
                         {
                             sic = mScanInfoList[j];
-                            sic.IndexOfToGetAngle = 0;
+                            sic.Reset2GetAngle();
                         }
                         break;
                     }
@@ -759,8 +759,8 @@ namespace LANROTEC.Thick.BlowingScan.Server
         private bool ToThicks(int scaninfo_idx)
         {
             ScanInfoCell sic = mScanInfoList[scaninfo_idx];
-            // A full scan is solved once: lockbm stops it being solved again until Reset_IsFull or
-            // a new cell clears the state.
+            // A full scan is solved once: after a successful solve lockbm stops it being solved
+            // again; a failed solve is tried again when more of its points get angles.
             if (sic.IsFull)
             {
                 if (sic.lockbm)
@@ -776,6 +776,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
                     else mBulkData.Change(sic.bookmark, 0, sic.thicks, Direction2FR_DATA_TYPE(sic.Direction), sic.thicks_dt);
                     if (DataEvent != null) { DataEvent(this, new RenZiJiaDataEventArgs() { Time = sic.thicks_dt, EndTime = sic.EndTime, Direction = sic.Direction, RotatePeriod = mPDetect.RenZiJiaPeriod, RotationCnt = mPDetect.RotationCnt, Frame = sic.thicks }); }
                     mBulkData.Save();
+                    sic.lockbm = true;
                 }
                 else
                 {
@@ -788,7 +789,6 @@ namespace LANROTEC.Thick.BlowingScan.Server
                         sic.bookmark = -1;
                     }
                 }
-                sic.lockbm = true;
                 return true;
             }
             else
@@ -957,6 +957,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
                 ScanNo = scanNo;
                 frame.Clear();
                 equationList.Clear();
+                IndexOfToSolveEquationQuick = 0;
                 IsFull = false;
                 IndexOfToGetTime = 0;
                 IndexOfToGetAngle = 0;
@@ -988,6 +989,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
             {
                 IndexOfToGetAngle = 0;
                 equationList.Clear();
+                IndexOfToSolveEquationQuick = 0;
                 for (int i = 0; i < thicks.Count(); i++) thicks[i] = MyBase.NULL_VALUE;
             }
             public enum GetAngleResult
@@ -1050,13 +1052,13 @@ namespace LANROTEC.Thick.BlowingScan.Server
             {
                 int boltindexOrg = 1;//传感器顺序和探测区顺序相差一个螺栓位置。
                 int thicklen4calc = thicks.Count();
+                // The footprint's angle1 ± j may leave [0,360); it is wrapped back first.
+                if (a >= 360) a -= 360;
+                else if (a < 0) a += 360;
                 // Maps an angle in degrees onto a bolt index; with 88 bolts, 90° gives index 22
                 // before the OrgBoltNo shift.
                 int boltindex = (int)((a / 360) * thicklen4calc);
                 boltindex += orgboltno - boltindexOrg;
-                // Only one wrap is applied, and only upward; a negative angle from angle1 - j is
-                // not wrapped here, and an index at or above twice the bolt count would still be
-                // out of range.
                 if (boltindex >= thicklen4calc) boltindex -= thicklen4calc;
                 return boltindex;
             }
@@ -1130,7 +1132,7 @@ namespace LANROTEC.Thick.BlowingScan.Server
             {
                 List<int> boltindexs = new List<int>();
                 // IndexOfToSolveEquationQuick advances with i, so each equation is used only once;
-                // Reset and Reset_IsFull do not zero it.
+                // Reset and Reset2GetAngle zero it with the equations, Reset_IsFull does not.
                 for (int i = IndexOfToSolveEquationQuick; i < equationList.Count; i++, IndexOfToSolveEquationQuick++)
                 {
                     EquationCell eq = equationList[i];
