@@ -51,8 +51,10 @@ namespace ThickTcpUiInWindow
         /// <returns>the multiple that should be used to zoom up</returns>
         public static double ZoomMultiple(ref int mostPrecision)
         {
-            // For 3 places this gives 100, for 5 places 10000; at 2 or fewer places the result is
-            // forced to 100 and precision to 4.
+            // For 3 places this gives 100; more than 4 places, such as the 15 digits of a
+            // computed value, count as 4 (1000); at 2 or fewer places the result is forced to 100
+            // and precision to 4.
+            if (mostPrecision > 4) mostPrecision = 4;
             double multiple = Math.Pow(10, mostPrecision - 1);
             if (mostPrecision <= 2)
             {
