@@ -168,7 +168,7 @@ namespace ThickTcpUiInWindow.UIModule
 
             //存储数据点限制
             if (graphparam.Len < 100) graphparam.Len = 100;
-            else if (graphparam.Len > 50000) graphparam.Len = 50000;
+            else if (graphparam.Len > 100000) graphparam.Len = 100000;
 
             List<double> newPoints = new List<double>();
 
