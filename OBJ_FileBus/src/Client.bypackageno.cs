@@ -211,7 +211,10 @@ namespace OBJ_FileBus
                 {
                     string file_abs_path = _eventargs.GetFilePath(GetAbsPath(path));
                     FileSystemInfoRW.OptFileContentResult eResult = mFileSystemInfo.SetFileContent(file_abs_path, ref _eventargs.guid_local, mess_read_ret.filesize, mess_read_ret.package_size, mess_read_ret.package_no, mess_read_ret.filecontent);
-                    if (errno == ERRNO.DOING)
+                    // A package that cannot be written here ends the read as failed.
+                    if (eResult != FileSystemInfoRW.OptFileContentResult.OK && eResult != FileSystemInfoRW.OptFileContentResult.Doing)
+                        _eventargs.mErrno = ERRNO.ERROR;
+                    else if (errno == ERRNO.DOING)
                     {
                         FileElement target = new FileElement(mess_read_ret.fileattr, System.IO.Path.GetFileName(path)) { CreateTime = mess_read_ret.createtime, LastWriteTime = mess_read_ret.lastwritetime, Size = (int)mess_read_ret.filesize ,DownloadSize =mess_read_ret.package_size*(mess_read_ret.package_no+1)};
                         Root.ToUpdate(path, target, false);

@@ -90,6 +90,12 @@ public class FileBusTests
             Assert.Equal(new[] { 20000, 20000 }, new[] { fe.Size, fe.DownloadSize });
             Assert.False(fe.Update);
 
+            // A folder standing where the copy goes: the read fails.
+            File.Delete(bus.Client.GetAbsPath("\\d\\b.bin"));
+            Directory.CreateDirectory(bus.Client.GetAbsPath("\\d\\b.bin"));
+            Assert.Equal(ERRNO.ERROR, bus.Do(h => bus.Client.ReadFile("\\d\\b.bin", this, h)).mErrno);
+            Directory.Delete(bus.Client.GetAbsPath("\\d\\b.bin"));
+
             Assert.Equal(ERRNO.OK, bus.Do(h => bus.Client.Del("\\a.bin", this, h)).mErrno);
             Assert.False(File.Exists(Path.Combine(bus.Root, "a.bin")));
         }
