@@ -260,6 +260,9 @@ public class GaugeTests : IClassFixture<GaugeTests.Server>
         Assert.Equal(AUTHORIZE_RESULT.OK, b.Authorize("1234", 2));
         Assert.Equal(AUTHORIZE_RESULT.ERR_LEVEL, b.Authorize("1234", 3));
         Assert.Equal(AUTHORIZE_RESULT.ERR_PW, b.Authorize("4321", 1));
+        var server = Gauge.Gage.mPassword;
+        Assert.Equal(new[] { AUTHORIZE_RESULT.OK, AUTHORIZE_RESULT.ERR_LEVEL, AUTHORIZE_RESULT.ERR_PW },
+            Loop.Invoke(() => new[] { server.Authorize("1234", 2), server.Authorize("1234", 3), server.Authorize("4321", 1) }));
     }
 
     /// <summary>

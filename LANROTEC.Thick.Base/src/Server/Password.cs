@@ -35,7 +35,10 @@ namespace LANROTEC.Thick.Base.Server
         // ÃÜÂëÐ£Ñé
         public AUTHORIZE_RESULT Authorize(string pw, int level)
         {
-            return AUTHORIZE_RESULT.OK;
+            if (PWs.Count() == 0) return AUTHORIZE_RESULT.OK;
+            PasswordCell cell = PWs.Find(p => p.Password == pw);
+            if (cell == null) return AUTHORIZE_RESULT.ERR_PW;
+            return cell.Level >= level ? AUTHORIZE_RESULT.OK : AUTHORIZE_RESULT.ERR_LEVEL;
         }
 
 
