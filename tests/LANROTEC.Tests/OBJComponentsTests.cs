@@ -18,6 +18,40 @@ public class OBJComponentsTests
         public event PropertyChangedEventHandler PropertyChanged;
     }
 
+    /// <summary>A PLC link that counts the plans set on it.</summary>
+    class Link : LANROTEC.OBJComponents.IService.IPLCProxySystemService
+    {
+        public Item Obj = new Item();
+        public int SetPlans;
+        bool connected;
+        public bool IsConnectedWithPLC { get { return connected; } }
+        public Dictionary<string, INotifyPropertyChanged> ObjNames { get { return new Dictionary<string, INotifyPropertyChanged>() { { "obj", Obj } }; } }
+        public void SetPlan(string objname, IEnumerable<string> propertynames, long planID) { SetPlans++; }
+        public void FeedPlan(long planID) { }
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public void Connect(bool connected)
+        {
+            this.connected = connected;
+            PropertyChanged(this, new PropertyChangedEventArgs("IsConnectedWithPLC"));
+        }
+    }
+
+    [Fact]
+    public void ADisposedPlanIsNotSetAgainWhenThePlcComesBack()
+    {
+        var link = new Link();
+        Loop.Invoke(() =>
+        {
+            var plan = new SetPLCUpdatePlan(link, link.Obj, "Speed");
+            link.Connect(true);
+            plan.Dispose();
+            link.Connect(false);
+            link.Connect(true);
+        });
+        Assert.Equal(1, link.SetPlans);
+    }
+
     [Fact]
     public void PropertiesSyncBothWaysAndAnObjectAddedLaterGetsItsValues()
     {

@@ -162,8 +162,10 @@ namespace LANROTEC.OBJComponents.Client
     /// </summary>
     public class SetPLCUpdatePlan : IDisposable
     {
+        static long lastPlanID = DateTime.Now.Ticks;
         IPLCProxySystemService PLCos;
         long planid;
+        bool disposed;
         DispatcherTimer timer;
         string objname;
         IEnumerable<string> propertynames;
@@ -174,9 +176,8 @@ namespace LANROTEC.OBJComponents.Client
             // obj must be a value in ObjNames, matched by reference. Otherwise First throws
             // InvalidOperationException.
             this.objname = PLCos.ObjNames.Where(kv => kv.Value == obj).First().Key;
-            // The plan ID is the current tick count, so two plans created in the same tick share
-            // one ID.
-            planid = DateTime.Now.Ticks;
+            // IDs count up from the tick count at the first plan, so each plan has its own.
+            planid = System.Threading.Interlocked.Increment(ref lastPlanID);
 
             timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(2);
@@ -196,6 +197,8 @@ namespace LANROTEC.OBJComponents.Client
 
             Misc.BindingOperations.SetBinding(PLCos, "IsConnectedWithPLC", () =>
             {
+                // A disposed plan is not set again.
+                if (disposed) return;
                 if (PLCos.IsConnectedWithPLC)
                 {
                     // SetPlan is sent again on every reconnect, with the same planid.
@@ -209,6 +212,7 @@ namespace LANROTEC.OBJComponents.Client
 
         public void Dispose()
         {
+            disposed = true;
             timer.Stop();
         }
     }
